@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.Common;
+
+public interface IServerSyncLogger
+{
+    void Log(string message);
+    bool IsEnabled { get; set; }
+    void DeleteOldLogFiles();
+}

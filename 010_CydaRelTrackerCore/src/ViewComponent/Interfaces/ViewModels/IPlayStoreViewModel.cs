@@ -1,0 +1,17 @@
+using System;
+
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+
+/// <summary>
+/// The event name is spelled as declared; handlers must use it as written.
+/// </summary>
+public interface IPlayStoreViewModel
+{
+    #region Event Declarations
+
+    event EventHandler ClosePlatStoreControlHandler;
+
+    void ClosePlayStoreOptionCommandHandler();
+
+    #endregion
+}

@@ -1,0 +1,11 @@
+namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
+{
+    /// <summary>
+    /// Window display state: normal or minimized.
+    /// </summary>
+    public enum WindowStateEnum
+    {
+        Normal,
+        Minimize
+    }
+}
