@@ -37,7 +37,7 @@ namespace Evnerex.ElasticSearch.Models
             datastream.Namespace = StaticConfig.ServiceEnvironment;
 
             var host = Host;
-            host.Architecture = StaticConfig.OSPlatform;
+            host.Architecture = StaticConfig.Architecture;
             host.Hostname = StaticConfig.MachineName;
             host.User.Domain = StaticConfig.UserDomain;
 
@@ -58,11 +58,12 @@ namespace Evnerex.ElasticSearch.Models
         }
 
         /// <summary>
-        /// Error is not added here, which leaves the Error accessor null for messages built by
-        /// either constructor.
+        /// Every group is added here; a group left empty (Error on events without an exception) is
+        /// left out of the output.
         /// </summary>
         private void AddGroups()
         {
+            AddGroup(new ECSGroupError());
             AddGroup(new ECSGroupClient());
             AddGroup(new ECSGroupUser());
             AddGroup(new ECSGroupDataStream());
