@@ -15,8 +15,7 @@ namespace EltaNor {
         IEnumerable<ISpeedTestServer> ServerList { get; }
 
         /// <summary>
-        /// Unimplemented
-        /// Should return the target Server from the UID ID attribute defined in the ISpeedTestServer interface
+        /// Returns the target Server from the UID ID attribute defined in the ISpeedTestServer interface
         /// </summary>
         /// <param name="ServerID"></param>
         /// <returns>Target Server</returns>
