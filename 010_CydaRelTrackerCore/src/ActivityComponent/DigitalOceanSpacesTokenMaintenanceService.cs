@@ -74,7 +74,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                         if (result != null)
                         {
                             _loggingManager.Debug("Got response from GetAzureSasUri from DigitalOcean Spaces and now Deserialize the result");
-                            var convertIntoResult = JsonConvert.DeserializeObject<BTrakJsonResult>(result);
+                            var convertIntoResult = JsonConvert.DeserializeObject<PrivoNorJsonResult>(result);
                             _loggingManager.Info($"Got response from GetAzureSasUri api {convertIntoResult}");
                             // Data is passed through ToString and parsed a second time, so it must
                             // hold the connection object as JSON text; a false Success or null

@@ -6,7 +6,6 @@ using System.Text;
 using System.Threading.Tasks;
 using CydaRel.Tracker.Core.Common.Constants;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
-using CydaRel.Tracker.Core.DataComponent;
 using Unity;
 
 namespace CydaRel.Tracker.Core.Common

@@ -90,6 +90,23 @@ namespace CydaRel.Tracker.Core.Common
             return Create(repository, appender, DefaultCapacity);
         }
 
+        /// <summary>
+        /// Attaches the appender to the repository's decision logger, which keeps its lines out of the
+        /// shared log the decision lines are copied from.
+        /// </summary>
+        public static TaskTrackerDecisionLog Create(ILoggerRepository repository, IAppender appender, int capacity)
+        {
+            if (repository is null) throw new ArgumentNullException(nameof(repository));
+
+            var logger = repository.GetLogger(LoggerName);
+            if (logger is log4net.Repository.Hierarchy.Logger hierarchyLogger)
+            {
+                hierarchyLogger.Additivity = false;
+                hierarchyLogger.AddAppender(appender);
+            }
+            return new TaskTrackerDecisionLog(repository, logger, capacity);
+        }
+
         public long DroppedCount => Interlocked.Read(ref _dropped);
 
         public int WriterManagedThreadId => _writer.ManagedThreadId;

@@ -62,13 +62,13 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
             // equals the new session's start, with no gap and no overlap between them.
             await StopInternalAsync(
                 reason: "ShiftDayRollover",
-                stoppedUtc: sharedNow).ConfigureAwait(false);
+                occurredUtcOverride: sharedNow).ConfigureAwait(false);
 
             // Re-open with the same target. StartInternalAsync / StartOnProjectInternalAsync
             // re-resolve the timesheet date, so the new session lands on today.
             if (!string.IsNullOrEmpty(taskId))
             {
-                await StartInternalAsync(taskId: taskId, overrideUtc: sharedNow).ConfigureAwait(false);
+                await StartInternalAsync(taskId: taskId, occurredUtcOverride: sharedNow, suppressOutboundEvent: false, allowNoTaskInAnyMode: false).ConfigureAwait(false);
             }
             else if (!string.IsNullOrEmpty(projectId))
             {
@@ -77,7 +77,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
             else
             {
                 // Task-less session — reopen as NoTaskRunning.
-                await StartInternalAsync(taskId: null, overrideUtc: sharedNow, isNoTaskSession: true).ConfigureAwait(false);
+                await StartInternalAsync(taskId: null, occurredUtcOverride: sharedNow, suppressOutboundEvent: false, allowNoTaskInAnyMode: true).ConfigureAwait(false);
             }
         }
 
@@ -399,7 +399,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
 
                 if (shiftDay?.RunningDate != null && recoveredDay?.RunningDate != null)
                 {
-                    return shiftDay.RunningDate.Value.Date == recoveredDay.RunningDate.Value.Date;
+                    return shiftDay.RunningDate.Date == recoveredDay.RunningDate.Date;
                 }
                 return utc.Date == nowUtc.Date;
             }
@@ -540,7 +540,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
                 await StopInternalAsync(
                     reason: "DayFinish",
                     markPaused: webOriginated,
-                    reasonOverride: TaskPauseReason.DayFinished).ConfigureAwait(false);
+                    eventReason: TaskPauseReason.DayFinished).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

@@ -590,7 +590,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
         /// mode or with allowNoTaskInAnyMode. An empty string passes that check and starts a
         /// NoTaskRunning session.
         /// </summary>
-        private async Task StartInternalAsync(string taskId, DateTime? occurredUtcOverride, bool suppressOutboundEvent, bool allowNoTaskInAnyMode, string description = null)
+        private async Task StartInternalAsync(string taskId, DateTime? occurredUtcOverride, bool suppressOutboundEvent, bool allowNoTaskInAnyMode, string description = null, string projectId = null, string activityTypeId = null)
         {
             _loggingManager.Info($"[TaskTracker] StartAsync ENTER taskId={taskId ?? "(null)"} mode={_currentMode}.");
             var mem = (ITaskTrackerMemory)_inMemoryDb;
@@ -674,6 +674,8 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
             var session = new TaskSessionAppEntity
             {
                 TaskId = taskId,
+                ProjectId = projectId,
+                ActivityTypeId = activityTypeId,
                 StartedUtc = startUtc,
                 State = string.IsNullOrEmpty(taskId) ? TaskSessionState.NoTaskRunning : TaskSessionState.Running,
                 StartedInMode = _currentMode
@@ -713,12 +715,16 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
                 _loggingManager.Info("[TaskTracker] StartAsync: outbound Start event suppressed (web-originated).");
             }
             PersistCurrentSessionAsync();
-            // A non-empty task id updates the recent list and the last-task pointer. Null or empty
-            // records a no-task session.
+            // A non-empty task id updates the recent list and the last-task pointer, a project session
+            // its project pointer. Otherwise a no-task session is recorded.
             if (!string.IsNullOrEmpty(taskId))
             {
                 _taskCacheService.PushRecent(taskId);
                 PersistLastTaskPointerAsync(taskId, null, null, startUtc);
+            }
+            else if (!string.IsNullOrEmpty(projectId))
+            {
+                PersistLastTaskPointerAsync(null, projectId, activityTypeId, startUtc);
             }
             else
             {

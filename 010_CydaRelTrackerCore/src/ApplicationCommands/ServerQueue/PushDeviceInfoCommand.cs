@@ -64,7 +64,7 @@ namespace CydaRel.Tracker.Core.ApplicationCommands.ServerQueue
             {
                 // Malformed JSON throws here and is caught in Execute.
                 var currentActivityRelatedResultModel =
-                    JsonConvert.DeserializeObject<BTrakJsonResult>(currentActivityRelatedResult);
+                    JsonConvert.DeserializeObject<PrivoNorJsonResult>(currentActivityRelatedResult);
                 // Covers a body that deserializes to null; only an explicit Success of true counts
                 // as confirmed.
                 if (currentActivityRelatedResultModel?.Success == true)

@@ -9,6 +9,7 @@ public enum EnvironmentSpecialFolderEnum
     /// folder.
     /// </summary>
     LocalApplicationData = (int)Environment.SpecialFolder.LocalApplicationData,
+    ApplicationData = (int)Environment.SpecialFolder.ApplicationData,
     Startup = (int)Environment.SpecialFolder.Startup
 }
 

@@ -3,6 +3,7 @@ using Unity;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.ActivityComponent.TaskTracker;
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Enums;
 using CydaRel.Tracker.Core.ApplicationCommands.MainQueue;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Interfaces;

@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using GalaSoft.MvvmLight.Threading;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Common;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;

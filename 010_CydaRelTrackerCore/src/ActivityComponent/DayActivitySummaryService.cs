@@ -1,0 +1,262 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
+using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker;
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Interfaces;
+using CydaRel.Tracker.Core.ApplicationCommands;
+using CydaRel.Tracker.Core.ApplicationCommands.ActivityViolationCommands;
+using CydaRel.Tracker.Core.ApplicationCommands.Interfaces;
+using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.Common.Interfaces;
+using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
+using CydaRel.Tracker.Core.ConfigComponent.Models;
+using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Entities;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
+using Unity;
+
+namespace CydaRel.Tracker.Core.ActivityComponent
+{
+    /// <summary>
+    /// Keeps the signed-in user's day as stretches (working, break, offline) in
+    /// IInMemoryDb.DayActivitySummaryModels and moves the tracker between them. Pause and resume
+    /// mark the break in TimeBreakDetailsAppEntity and mail the manager through the server. While
+    /// tracking runs, a tracking tick each minute queues the behaviour rule check of the running
+    /// application.
+    /// </summary>
+    public class DayActivitySummaryService : IDayActivitySummaryService, IActivityController
+    {
+        private static readonly TimeSpan TrackingTickPeriod = TimeSpan.FromMinutes(1);
+
+        private readonly ILoggingManager _loggingManager;
+        private readonly IInMemoryDb _inMemoryDb;
+        private readonly IApplicationDateTimeService _applicationDateTimeService;
+        private readonly IDateCalendarService _dateCalendarService;
+        private readonly IUserService _userService;
+        private readonly IServerService _serverService;
+        private readonly ITaskEventBatchSyncService _taskEventBatchSyncService;
+        private readonly ITaskWrapper _taskWrapper;
+        private readonly IUnityContainer _unityContainer;
+        private readonly object _stretchLock = new object();
+        private Timer _trackingTickTimer;
+        private DateTime? _plannedBreakEndUtc;
+
+        public DayActivitySummaryService(ILoggingManager loggingManager, IInMemoryDb inMemoryDb,
+            IApplicationDateTimeService applicationDateTimeService, IDateCalendarService dateCalendarService,
+            IUserService userService, IServerService serverService, ITaskEventBatchSyncService taskEventBatchSyncService,
+            ITaskWrapper taskWrapper, IUnityContainer unityContainer)
+        {
+            _loggingManager = loggingManager;
+            _inMemoryDb = inMemoryDb;
+            _applicationDateTimeService = applicationDateTimeService;
+            _dateCalendarService = dateCalendarService;
+            _userService = userService;
+            _serverService = serverService;
+            _taskEventBatchSyncService = taskEventBatchSyncService;
+            _taskWrapper = taskWrapper;
+            _unityContainer = unityContainer;
+        }
+
+        public DayActivitySummaryModel GetTheMostRecentActivity()
+        {
+            var userId = _inMemoryDb.UserContextAppEntity?.UserId;
+            lock (_stretchLock)
+            {
+                return _inMemoryDb.DayActivitySummaryModels?
+                    .Where(x => x.UserId == userId)
+                    .OrderBy(x => x.StartApplicationDateTimeEntity)
+                    .LastOrDefault();
+            }
+        }
+
+        /// <summary>
+        /// The status of the open stretch; Offline when the day has none open.
+        /// </summary>
+        public TrackerStatusEnum GetTheCurrentStatus()
+        {
+            var mostRecent = GetTheMostRecentActivity();
+            return mostRecent == null || mostRecent.EndApplicationDateTimeEntity != null ? TrackerStatusEnum.Offline : mostRecent.TrackerStatus;
+        }
+
+        public void StartTracking(bool userInitiated, ApplicationDateTimeEntity applicationDateTimeEntity, string reason)
+        {
+            Utilities.TryCatch($"Start tracking ({reason})", () =>
+            {
+                var at = applicationDateTimeEntity ?? _applicationDateTimeService.GetCurrentUtcDateTime();
+                _loggingManager.Info($"Start tracking at {at}, user initiated {userInitiated}: {reason}");
+                if (GetTheCurrentStatus() != TrackerStatusEnum.Working)
+                {
+                    StartStretch(TrackerStatusEnum.Working, at, null);
+                }
+                _inMemoryDb.TrackingInProgress = true;
+                _trackingTickTimer ??= new Timer(_ => OnTrackingTick(), null, TimeSpan.Zero, TrackingTickPeriod);
+            });
+        }
+
+        public void PauseAsync(PauseCommandEventArgs pauseCommandEventArgs, string reason)
+        {
+            Utilities.TryCatch($"Pause ({reason})", () =>
+            {
+                if (GetTheCurrentStatus() == TrackerStatusEnum.Break)
+                {
+                    _loggingManager.Info($"Pause ignored, a break is already running: {reason}");
+                    return;
+                }
+
+                var pauseTime = pauseCommandEventArgs.PauseTime ?? _applicationDateTimeService.GetCurrentUtcDateTime();
+                _loggingManager.Info($"Pausing at {pauseTime} for {pauseCommandEventArgs.PauseAmount} ({pauseCommandEventArgs.BreakReason}): {reason}");
+                StartStretch(TrackerStatusEnum.Break, pauseTime, pauseCommandEventArgs.BreakReason);
+                _plannedBreakEndUtc = pauseTime.RunningDateTime + pauseCommandEventArgs.PauseAmount;
+                _inMemoryDb.TrackingInProgress = false;
+
+                var breakDetails = _inMemoryDb.TimeBreakDetailsAppEntity ?? (_inMemoryDb.TimeBreakDetailsAppEntity = new TimeBreakDetailsAppEntity());
+                breakDetails.BreakOutTime = null;
+                breakDetails.BreakInTime = pauseTime.RunningDateTime;
+
+                var mail = new SendPauseOrResumeEmailToManagerInputModel
+                {
+                    UserId = _inMemoryDb.UserContextAppEntity?.UserId,
+                    BreakReason = pauseCommandEventArgs.BreakReason,
+                    PauseDateTime = pauseTime.RunningDateTime,
+                    PausePeriodInMinutes = (int)pauseCommandEventArgs.PauseAmount.TotalMinutes
+                };
+                _taskWrapper.ExecuteAsyncFunctionInNewThread("Pause mail to manager", async () =>
+                {
+                    var sent = await _userService.SendPauseStatusMailToManager(mail).ConfigureAwait(false);
+                    _loggingManager.Info($"Pause mail to manager {(sent != null ? "sent" : "not sent")}");
+                });
+            });
+        }
+
+        public void ResumeAsync(bool forceEarlyResume, ApplicationDateTimeEntity applicationDateTimeEntity, string reason)
+        {
+            Utilities.TryCatch($"Resume ({reason})", () =>
+            {
+                var breakStretch = GetTheMostRecentActivity();
+                if (breakStretch == null || breakStretch.TrackerStatus != TrackerStatusEnum.Break || breakStretch.EndApplicationDateTimeEntity != null)
+                {
+                    _loggingManager.Info($"Resume ignored, no break is running: {reason}");
+                    return;
+                }
+
+                var resumeTime = applicationDateTimeEntity ?? _applicationDateTimeService.GetCurrentUtcDateTime();
+                if (forceEarlyResume && resumeTime.RunningDateTime < _plannedBreakEndUtc)
+                {
+                    _loggingManager.Info($"Break ends before its planned end {_plannedBreakEndUtc:O}");
+                }
+                _loggingManager.Info($"Resuming at {resumeTime}: {reason}");
+                StartStretch(TrackerStatusEnum.Working, resumeTime, null);
+                _inMemoryDb.TrackingInProgress = true;
+                if (_inMemoryDb.TimeBreakDetailsAppEntity != null)
+                {
+                    _inMemoryDb.TimeBreakDetailsAppEntity.BreakOutTime = resumeTime.RunningDateTime;
+                }
+
+                var mail = new SendPauseOrResumeEmailToManagerInputModel
+                {
+                    UserId = breakStretch.UserId,
+                    BreakReason = breakStretch.BreakReason,
+                    PauseDateTime = breakStretch.StartApplicationDateTimeEntity.RunningDateTime,
+                    ResumeDateTime = resumeTime.RunningDateTime,
+                    PausePeriodInMinutes = (int)(resumeTime.RunningDateTime - breakStretch.StartApplicationDateTimeEntity.RunningDateTime).TotalMinutes
+                };
+                _taskWrapper.ExecuteAsyncFunctionInNewThread("Resume mail to manager", async () =>
+                {
+                    var sent = await _userService.SendResumeStatusMailToManager(mail).ConfigureAwait(false);
+                    _loggingManager.Info($"Resume mail to manager {(sent ? "sent" : "not sent")}");
+                });
+            });
+        }
+
+        /// <summary>
+        /// The window is closing: what the day holds is pushed to the server before the process
+        /// goes.
+        /// </summary>
+        public async Task CrashSync(string reason)
+        {
+            _loggingManager.Info($"Crash sync: {reason}");
+            await _serverService.TrySyncToServerAsync(reason, null).ConfigureAwait(false);
+            await _taskEventBatchSyncService.FlushAsync().ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// The user exits: the open stretch ends at exitTime (now when null), tracking stops and the
+        /// day is pushed to the server.
+        /// </summary>
+        public async Task ExitSync(string reason, ApplicationDateTimeEntity exitTime)
+        {
+            _loggingManager.Info($"Exit sync: {reason}");
+            Utilities.TryCatch("Closing the open stretch on exit", () =>
+            {
+                StartStretch(TrackerStatusEnum.Offline, exitTime ?? _applicationDateTimeService.GetCurrentUtcDateTime(), null);
+                _inMemoryDb.TrackingInProgress = false;
+                _trackingTickTimer?.Dispose();
+                _trackingTickTimer = null;
+            });
+            await CrashSync(reason).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Hands the views a fresh copy of the day's stretches, so bound lists show the latest.
+        /// </summary>
+        public Task RefreshViewsAsync()
+        {
+            lock (_stretchLock)
+            {
+                _inMemoryDb.DayActivitySummaryModels = (_inMemoryDb.DayActivitySummaryModels ?? new List<DayActivitySummaryModel>()).ToList();
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Ends the open stretch at the given time and opens one with the given status there.
+        /// Offline only ends the open stretch.
+        /// </summary>
+        private void StartStretch(TrackerStatusEnum trackerStatus, ApplicationDateTimeEntity at, string breakReason)
+        {
+            var userId = _inMemoryDb.UserContextAppEntity?.UserId;
+            lock (_stretchLock)
+            {
+                var stretches = (_inMemoryDb.DayActivitySummaryModels ?? new List<DayActivitySummaryModel>()).ToList();
+                foreach (var open in stretches.Where(x => x.UserId == userId && x.EndApplicationDateTimeEntity == null))
+                {
+                    open.EndApplicationDateTimeEntity = at;
+                }
+                if (trackerStatus != TrackerStatusEnum.Offline)
+                {
+                    var timeSheetDate = _dateCalendarService.GetTimeSheetDateBasedOnTime(_inMemoryDb.TrackerConfigFromServer?.WorkHours, at);
+                    stretches.Add(new DayActivitySummaryModel
+                    {
+                        UserId = userId,
+                        TimeSheetDate = (timeSheetDate ?? at).RunningDate,
+                        TrackerStatus = trackerStatus,
+                        StartApplicationDateTimeEntity = at,
+                        BreakReason = breakReason
+                    });
+                }
+                _inMemoryDb.DayActivitySummaryModels = stretches;
+            }
+        }
+
+        private void OnTrackingTick()
+        {
+            Utilities.TryCatch("Tracking tick", () =>
+            {
+                var runningActivity = _inMemoryDb.ActivityStreamsForSyncAppEntity?.RunningActivityLogAppEntity;
+                if (!_inMemoryDb.TrackingInProgress || runningActivity == null)
+                {
+                    return;
+                }
+                var command = _unityContainer.Resolve<CheckApplicationBehaviorViolationCommand>();
+                command.Payload = runningActivity;
+                command.Description = $"Tracking tick for {runningActivity.MatchedBehaviourRuleLookUpWord}";
+                _unityContainer.Resolve<ICydaRelCommandManager>(CydaRelCommandManager.MainQueue).QueueCommandForExecution(command);
+            });
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace CydaRel.Tracker.Core.ActivityComponent.Models.Hub
+{
+    public class UserRealTimeData
+    {
+    }
+}

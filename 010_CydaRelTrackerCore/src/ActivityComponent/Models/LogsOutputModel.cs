@@ -1,0 +1,6 @@
+namespace CydaRel.Tracker.Core.ActivityComponent.Models
+{
+    public class LogsOutputModel
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Enums
+{
+    public enum TaskRecordType
+    {
+        Working = 0,
+        Break = 1
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
+{
+    public interface ITaskPrefetchService
+    {
+        Task PrefetchAsync();
+    }
+}

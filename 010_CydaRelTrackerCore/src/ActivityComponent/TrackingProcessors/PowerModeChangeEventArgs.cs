@@ -1,0 +1,8 @@
+using System;
+
+namespace CydaRel.Tracker.Core.ActivityComponent.TrackingProcessors
+{
+    public class PowerModeChangeEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,148 @@
+using Newtonsoft.Json;
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using CydaRel.Tracker.Core.Common.ConfigManager;
+using CydaRel.Tracker.Core.Common.Interfaces;
+using CydaRel.Tracker.Core.ConfigComponent.Models;
+using CydaRel.Tracker.Core.InMemoryDatabase;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Entities;
+
+namespace CydaRel.Tracker.Core.Common
+{
+    /// <summary>
+    /// Calls the tracker server at the address the settings give (IConfigManager.CydaRelApiUrl).
+    /// Every request goes through the agent's rate limiter (RateLimitingHandler) and carries the
+    /// signed-in user's bearer token. Replies come back as text: the body of a successful answer,
+    /// "Unauthorized" or "Forbidden" for those statuses, null for any other failure status, and
+    /// "NetworkNotAvailable" when the server could not be reached.
+    /// </summary>
+    public class ApiWrapper : IApiWrapper
+    {
+        public const string NetworkNotAvailable = "NetworkNotAvailable";
+
+        private static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(30);
+
+        private readonly IConfigManager _configManager;
+        private readonly IInMemoryDb _inMemoryDb;
+        private readonly ILoggingManager _loggingManager;
+        private readonly IApiLogger _apiLogger;
+        private readonly HttpClient _httpClient;
+
+        public ApiWrapper(IConfigManager configManager, IInMemoryDb inMemoryDb, ILoggingManager loggingManager, IApiLogger apiLogger, IApiRateLimiter apiRateLimiter)
+        {
+            _configManager = configManager;
+            _inMemoryDb = inMemoryDb;
+            _loggingManager = loggingManager;
+            _apiLogger = apiLogger;
+            // The per-call timeout is applied with a cancellation token, so the client's own one
+            // never cuts a longer requestTimeout short.
+            _httpClient = new HttpClient(new RateLimitingHandler(apiRateLimiter, new HttpClientHandler())) { Timeout = Timeout.InfiniteTimeSpan };
+        }
+
+        public Task<string> PostEntityToApi<T>(string apiUrl, T dto, TimeSpan? requestTimeout = null)
+        {
+            return SendAsync(HttpMethod.Post, apiUrl, dto, requestTimeout ?? DefaultTimeout);
+        }
+
+        public Task<string> PostEntityToActivityTrackerApi<T>(string apiUrl, T dto)
+        {
+            return SendAsync(HttpMethod.Post, apiUrl, dto, DefaultTimeout);
+        }
+
+        public async Task<T> GetResultsFromApiWithAuthorizationUsingGet<T>(string serviceUrl)
+        {
+            var result = await SendAsync<object>(HttpMethod.Get, serviceUrl, null, DefaultTimeout).ConfigureAwait(false);
+            // Only a body that is JSON is read; the status words and the network sentinel give
+            // the default.
+            if (string.IsNullOrWhiteSpace(result) || result == NetworkNotAvailable || result == nameof(HttpStatusCode.Unauthorized) || result == nameof(HttpStatusCode.Forbidden))
+            {
+                return default;
+            }
+            return JsonConvert.DeserializeObject<T>(result);
+        }
+
+        /// <summary>
+        /// The server keeps the clock; serverUtc and localUtc are only logged.
+        /// </summary>
+        public Task<string> GetUtcTime(DateTime? serverUtc = null, DateTime? localUtc = null)
+        {
+            _loggingManager.Debug($"Fetching server UTC; last baseline server {serverUtc}, local {localUtc}");
+            return SendAsync<object>(HttpMethod.Get, ApiUrls.GetUtcTime, null, DefaultTimeout);
+        }
+
+        public Task<string> UploadInfoToServer(DeviceInfoModel deviceInfoDetails)
+        {
+            return SendAsync(HttpMethod.Post, ApiUrls.UpsertSystemInformationInServer, deviceInfoDetails, DefaultTimeout);
+        }
+
+        /// <summary>
+        /// The tracker configuration for this device and company, or null when the server did not
+        /// hand one out.
+        /// </summary>
+        public async Task<TrackerConfigFromServerModel> GetConfiguration(string deviceId, Guid? companyId)
+        {
+            var result = await PostEntityToApi(ApiUrls.GetConfiguration, new { DeviceId = deviceId, CompanyId = companyId }).ConfigureAwait(false);
+            if (string.IsNullOrWhiteSpace(result) || result == NetworkNotAvailable || result == nameof(HttpStatusCode.Unauthorized) || result == nameof(HttpStatusCode.Forbidden))
+            {
+                _loggingManager.Warn($"No tracker configuration from the server: {result}");
+                return null;
+            }
+            var configurationResult = JsonConvert.DeserializeObject<PrivoNorJsonResult>(result);
+            return configurationResult?.Success == true && configurationResult.Data != null
+                ? JsonConvert.DeserializeObject<TrackerConfigFromServerModel>(JsonConvert.SerializeObject(configurationResult.Data))
+                : null;
+        }
+
+        private async Task<string> SendAsync<T>(HttpMethod method, string relativeUrl, T dto, TimeSpan timeout)
+        {
+            if (!Uri.TryCreate(_configManager.CydaRelApiUrl, UriKind.Absolute, out var baseUri))
+            {
+                _loggingManager.Error($"The tracker server address is not set ({_configManager.CydaRelApiUrl}); {relativeUrl} not called.");
+                return NetworkNotAvailable;
+            }
+
+            // A base address without a trailing slash would lose its last path segment.
+            var uri = new Uri(new Uri(baseUri.AbsoluteUri.TrimEnd('/') + "/"), relativeUrl);
+            try
+            {
+                using var request = new HttpRequestMessage(method, uri);
+                var bearerToken = _inMemoryDb.UserContextAppEntity?.BearerToken;
+                if (!string.IsNullOrWhiteSpace(bearerToken))
+                {
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearerToken);
+                }
+                if (method != HttpMethod.Get)
+                {
+                    request.Content = new StringContent(JsonConvert.SerializeObject(dto), Encoding.UTF8, "application/json");
+                }
+
+                using var timeoutSource = new CancellationTokenSource(timeout);
+                using var response = await _httpClient.SendAsync(request, timeoutSource.Token).ConfigureAwait(false);
+                var body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                _apiLogger.Log($"{method} {relativeUrl} => {(int)response.StatusCode} {response.ReasonPhrase}");
+                if (response.IsSuccessStatusCode)
+                {
+                    return body;
+                }
+                if (response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.Forbidden)
+                {
+                    return response.StatusCode.ToString();
+                }
+                _loggingManager.Warn($"{method} {relativeUrl} answered {(int)response.StatusCode} {response.ReasonPhrase}: {body}");
+                return null;
+            }
+            catch (Exception exception) when (exception is HttpRequestException || exception is OperationCanceledException)
+            {
+                _loggingManager.Error($"{method} {relativeUrl}: the server could not be reached", exception);
+                _apiLogger.Log($"{method} {relativeUrl} => {NetworkNotAvailable}");
+                return NetworkNotAvailable;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace CydaRel.Tracker.Core.DatabaseComponent.Interfaces
+{
+    public interface ISyncBehaviourRuleViolatedApplications
+    {
+        Task SyncBehaviourRuleViolatedApplicationsFromInMemoryToLocalDatabase();
+    }
+}

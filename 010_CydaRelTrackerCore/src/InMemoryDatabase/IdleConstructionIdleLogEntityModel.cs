@@ -1,0 +1,13 @@
+namespace CydaRel.Tracker.Core.InMemoryDatabase
+{
+    /// <summary>
+    /// State of the idle span being built.
+    /// </summary>
+    public class IdleConstructionIdleLogEntityModel
+    {
+        /// <summary>
+        /// True once the idle span has been confirmed as a full idle cycle.
+        /// </summary>
+        public bool CompletedIdleCycle { get; set; }
+    }
+}

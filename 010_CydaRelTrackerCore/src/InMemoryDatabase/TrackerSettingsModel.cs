@@ -1,0 +1,39 @@
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Enums;
+using CydaRel.Tracker.Core.InMemoryDatabase.Enums;
+
+namespace CydaRel.Tracker.Core.InMemoryDatabase
+{
+    public class TrackerSettingsModel
+    {
+        /// <summary>
+        /// True while the company is on its trial.
+        /// </summary>
+        public bool IsOnTrail { get; set; }
+
+        /// <summary>
+        /// False when tracking is disabled from the site; null when the site does not say.
+        /// </summary>
+        public bool? IsTrackingEnabled { get; set; }
+
+        /// <summary>
+        /// The task-tracker mode the site chose; null when it names none.
+        /// </summary>
+        public TaskTrackerMode? TaskTrackerMode { get; set; }
+
+        /// <summary>
+        /// The level the tracker's log is written at.
+        /// </summary>
+        public LogLevel LogLevelEnum { get; set; }
+
+        /// <summary>
+        /// True when the screens are blocked while the idle-time alert is open (the user cannot leave the alert).
+        /// </summary>
+        public bool BlockScreensOnIdle { get; set; }
+
+        /// <summary>
+        /// True when neither a subscription nor a trial lets the company track: the tracker shows the subscription
+        /// check instead of its views.
+        /// </summary>
+        public bool IsSubscriptionEnded { get; set; }
+    }
+}

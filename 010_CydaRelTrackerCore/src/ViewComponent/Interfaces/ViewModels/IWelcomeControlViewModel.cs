@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+
+/// <summary>
+/// The welcome panel of the task tracker.
+/// </summary>
+public interface IWelcomeControlViewModel
+{
+}

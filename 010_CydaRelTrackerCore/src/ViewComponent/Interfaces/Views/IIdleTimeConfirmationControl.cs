@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
+
+/// <summary>
+/// The idle-time alert asking whether the away time was work.
+/// </summary>
+public interface IIdleTimeConfirmationControl
+{
+}

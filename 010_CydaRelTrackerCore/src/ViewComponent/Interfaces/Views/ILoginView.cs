@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
+
+/// <summary>
+/// The sign-in form.
+/// </summary>
+public interface ILoginView
+{
+}

@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
+
+/// <summary>
+/// The more-options page of the tracker.
+/// </summary>
+public interface IMoreOptionsControl
+{
+}

@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
+
+/// <summary>
+/// The popup offering the app-store link.
+/// </summary>
+public interface IPlayStoreLinkPopUpControl
+{
+}

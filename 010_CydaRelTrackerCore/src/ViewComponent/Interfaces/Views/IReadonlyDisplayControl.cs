@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
+
+/// <summary>
+/// The tracker's status page without pause and resume choices.
+/// </summary>
+public interface IReadonlyDisplayControl
+{
+}

@@ -1,0 +1,8 @@
+namespace CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
+
+/// <summary>
+/// The splash shown while the tracker starts.
+/// </summary>
+public interface ISplashControl
+{
+}
