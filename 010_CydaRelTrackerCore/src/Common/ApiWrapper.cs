@@ -99,7 +99,96 @@ namespace CydaRel.Tracker.Core.Common
                 : null;
         }
 
-        private async Task<string> SendAsync<T>(HttpMethod method, string relativeUrl, T dto, TimeSpan timeout)
+        /// <summary>
+        /// Posts a file as a form, with the device and company it comes from.
+        /// </summary>
+        public Task<string> PostFileToActivityTrackerApi(string apiUrl, string deviceId, Guid? companyId, StreamContent streamContent)
+        {
+            var form = new MultipartFormDataContent
+            {
+                { new StringContent(deviceId ?? string.Empty), "deviceId" },
+                { new StringContent(companyId?.ToString() ?? string.Empty), "companyId" },
+                { streamContent, "file", "file" }
+            };
+            return SendContentAsync(HttpMethod.Post, apiUrl, form, DefaultTimeout);
+        }
+
+        /// <summary>
+        /// True when the address answers a GET successfully.
+        /// </summary>
+        public async Task<bool> CheckBasePathUrlIfWorkingFine(string basePathUrl)
+        {
+            var result = await SendAsync<object>(HttpMethod.Get, basePathUrl, null, DefaultTimeout).ConfigureAwait(false);
+            return result != null && result != NetworkNotAvailable && result != nameof(HttpStatusCode.Unauthorized) && result != nameof(HttpStatusCode.Forbidden);
+        }
+
+        public async Task<CorpBasePathsModel> GetBasePathsConfiguration(Guid? companyId)
+        {
+            var data = await GetDataAsync(string.Format(ApiUrls.GetBasePathsConfiguration, companyId)).ConfigureAwait(false);
+            return data == null ? null : JsonConvert.DeserializeObject<CorpBasePathsModel>(JsonConvert.SerializeObject(data));
+        }
+
+        /// <summary>
+        /// The configured server is the corporate one.
+        /// </summary>
+        public Task<string> PostEntityToCorpActivityTrackerApi<T>(string apiUrl, T dto)
+        {
+            return PostEntityToApi(apiUrl, dto);
+        }
+
+        /// <summary>
+        /// The reply is not read.
+        /// </summary>
+        public Task PostEntityToSignalrApi<T>(string apiUrl, T dto)
+        {
+            return PostEntityToApi(apiUrl, dto);
+        }
+
+        public async Task<string> GetHybridWorkModuleBasePathUrl(Guid? companyId)
+        {
+            return (await GetDataAsync(string.Format(ApiUrls.GetModuleBasePathUrls, companyId)).ConfigureAwait(false))?.ToString();
+        }
+
+        /// <summary>
+        /// Posts to the hybrid work module of the user's company, at the configured server when
+        /// the module has no address of its own.
+        /// </summary>
+        public async Task<string> PostEntityToMicroServiceApi<T>(string apiUrl, T dto)
+        {
+            return await SendAsync(HttpMethod.Post, await MicroServiceUrlAsync(apiUrl).ConfigureAwait(false), dto, DefaultTimeout).ConfigureAwait(false);
+        }
+
+        public async Task<WorkModeOutputModel> GetEntityFromMicroServiceApi()
+        {
+            var data = await GetDataAsync(await MicroServiceUrlAsync(ApiUrls.GetWorkModeConfiguration).ConfigureAwait(false)).ConfigureAwait(false);
+            return data == null ? null : JsonConvert.DeserializeObject<WorkModeOutputModel>(JsonConvert.SerializeObject(data));
+        }
+
+        private async Task<string> MicroServiceUrlAsync(string apiUrl)
+        {
+            var basePath = await GetHybridWorkModuleBasePathUrl(_inMemoryDb.UserContextAppEntity?.CompanyId).ConfigureAwait(false);
+            return string.IsNullOrWhiteSpace(basePath) ? apiUrl : basePath.TrimEnd('/') + "/" + apiUrl;
+        }
+
+        /// <summary>
+        /// Data of a successful GET reply, else null.
+        /// </summary>
+        private async Task<object> GetDataAsync(string serviceUrl)
+        {
+            var result = await GetResultsFromApiWithAuthorizationUsingGet<PrivoNorJsonResult>(serviceUrl).ConfigureAwait(false);
+            return result?.Success == true ? result.Data : null;
+        }
+
+        private Task<string> SendAsync<T>(HttpMethod method, string relativeUrl, T dto, TimeSpan timeout)
+        {
+            var content = method == HttpMethod.Get ? null : new StringContent(JsonConvert.SerializeObject(dto), Encoding.UTF8, "application/json");
+            return SendContentAsync(method, relativeUrl, content, timeout);
+        }
+
+        /// <summary>
+        /// relativeUrl may also be a full address, which replaces the configured one.
+        /// </summary>
+        private async Task<string> SendContentAsync(HttpMethod method, string relativeUrl, HttpContent content, TimeSpan timeout)
         {
             if (!Uri.TryCreate(_configManager.CydaRelApiUrl, UriKind.Absolute, out var baseUri))
             {
@@ -117,10 +206,7 @@ namespace CydaRel.Tracker.Core.Common
                 {
                     request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearerToken);
                 }
-                if (method != HttpMethod.Get)
-                {
-                    request.Content = new StringContent(JsonConvert.SerializeObject(dto), Encoding.UTF8, "application/json");
-                }
+                request.Content = content;
 
                 using var timeoutSource = new CancellationTokenSource(timeout);
                 using var response = await _httpClient.SendAsync(request, timeoutSource.Token).ConfigureAwait(false);

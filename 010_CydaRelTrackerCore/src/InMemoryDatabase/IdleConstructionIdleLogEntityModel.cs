@@ -9,5 +9,10 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         /// True once the idle span has been confirmed as a full idle cycle.
         /// </summary>
         public bool CompletedIdleCycle { get; set; }
+
+        /// <summary>
+        /// How long the user has been idle, as the idle-time alert shows it.
+        /// </summary>
+        public string IdleLogDescription { get; set; }
     }
 }

@@ -30,6 +30,7 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         private bool _trackingInProgress;
         private bool _isExitInProgress;
         private bool _isUserLogout;
+        private string _currentStatusCheckingColor;
         private ActivityStreamsForSyncAppEntityModel _activityStreamsForSyncAppEntity = new ActivityStreamsForSyncAppEntityModel();
         private List<ApplicationTimeRestrictionViolatedAppModel> _applicationTimeRestrictionViolatedApplications = new List<ApplicationTimeRestrictionViolatedAppModel>();
         private List<TrackerEventModel> _trackerEventModels = new List<TrackerEventModel>();
@@ -118,6 +119,12 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         {
             get => _isUserLogout;
             set => SetAndRaise(ref _isUserLogout, value);
+        }
+
+        public string CurrentStatusCheckingColor
+        {
+            get => _currentStatusCheckingColor;
+            set => SetAndRaise(ref _currentStatusCheckingColor, value);
         }
 
         public ConcurrentDictionary<Guid, DigitalOceanSpacesConnectionModel> DigitalOceanSpacesConnection { get; } =

@@ -26,5 +26,10 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         public StorageConfigurationModel StorageConfiguration { get; set; }
 
         public List<DynamicConfigurationItem> DynamicConfigurations { get; set; }
+
+        /// <summary>
+        /// The break reasons the company offers when the user pauses.
+        /// </summary>
+        public List<BreakReasonsModel> BreakReasons { get; set; }
     }
 }

@@ -106,7 +106,8 @@ namespace CydaRel.Tracker.Core.ServerComponent
                 await PublishTimeLogsAsync().ConfigureAwait(false);
                 await PublishWorkTimeMatrixAnswersAsync().ConfigureAwait(false);
                 await TakeSyncResponseValuesAsync().ConfigureAwait(false);
-                _statusCounterProvider.TrackerLatestSyncMarker = _applicationDateTimeService.GetCurrentUtcDateTime().RunningDateTime;
+                _statusCounterProvider.ServerTime = _applicationDateTimeService.GetCurrentUtcDateTime().RunningDateTime;
+                _statusCounterProvider.TrackerLatestSyncMarker = _statusCounterProvider.ServerTime;
             }
             catch (Exception exception)
             {

@@ -22,5 +22,10 @@ namespace CydaRel.Tracker.Core.ConfigComponent.Models
         /// The questions asked for this reason, as JSON.
         /// </summary>
         public string QuestionJson { get; set; }
+
+        /// <summary>
+        /// The reason's icon (a file or an avares:// address), shown beside it in the list.
+        /// </summary>
+        public string ImagePath { get; set; }
     }
 }

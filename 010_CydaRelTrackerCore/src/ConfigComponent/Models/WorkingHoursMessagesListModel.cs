@@ -5,5 +5,6 @@ namespace CydaRel.Tracker.Core.ConfigComponent.Models
     /// </summary>
     public class WorkingHoursMessagesListModel
     {
+        public string Message { get; set; }
     }
 }

@@ -40,6 +40,11 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.Interfaces
 
         bool IsUserLogout { get; set; }
 
+        /// <summary>
+        /// The colour (e.g. #29B8AE) of the tracker's current status, which the status frames and the highlighted rows take.
+        /// </summary>
+        string CurrentStatusCheckingColor { get; set; }
+
         ConcurrentDictionary<Guid, DigitalOceanSpacesConnectionModel> DigitalOceanSpacesConnection { get; }
 
         ActivityStreamsForSyncAppEntityModel ActivityStreamsForSyncAppEntity { get; set; }

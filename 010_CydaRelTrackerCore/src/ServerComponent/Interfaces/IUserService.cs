@@ -32,4 +32,14 @@ public interface IUserService
     /// Sends the one-time password and the new password; null when the call threw or the reply was blank.
     /// </summary>
     Task<PrivoNorJsonResult> ResetPassword(UpdatePasswordUiEntity resetPasswordUiEntity);
+
+    /// <summary>
+    /// Signs in with the user name and password; null when the call threw or the reply was blank.
+    /// </summary>
+    Task<PrivoNorJsonResult> GetLoggedInEntityFromServer(LoginInputUiEntity loginInputUiEntity);
+
+    /// <summary>
+    /// Signs in to the company the user picked.
+    /// </summary>
+    Task<PrivoNorJsonResult> LoginWithSelectedCompany(CompanyLoginCredentialsUiEntity loginCredentialsUiEntity);
 }

@@ -1,0 +1,326 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
+using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
+using CydaRel.Tracker.Core.ConfigComponent.Models;
+using CydaRel.Tracker.Core.InMemoryDatabase;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Common;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+using Unity;
+
+namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
+{
+    /// <summary>
+    /// The idle-time alert. "I was working" asks for a description of the work, "I took a break" for a reason (and
+    /// the reason's questions). Submitting resumes tracking with the answer as the reason and closes the alert.
+    /// </summary>
+    public class IdleTimeConfirmationViewModel : ViewModelBase, IIdleTimeConfirmationViewModel
+    {
+        private readonly ILoggingManager _loggingManager;
+        private readonly IDayActivitySummaryService _dayActivitySummaryService;
+        private readonly IApplicationDateTimeService _applicationDateTimeService;
+        private readonly IUnityContainer _unityContainer;
+        private List<BreakReasonsModel> _allBreakReasons = new List<BreakReasonsModel>();
+        private ObservableCollection<BreakQuestion> _currentBreakQuestions = new ObservableCollection<BreakQuestion>();
+        private bool _isWorkDescriptionVisible;
+        private bool _isUserClickedYes;
+        private bool _isIdleSplitScreenEnabled;
+        private string _workDescription;
+        private string _completeWorkingValidationMessage;
+        private BreakReasonsModel _selecetdBreakReason;
+        private int _currentQuestionIndex;
+
+        public IdleTimeConfirmationViewModel(IInMemoryDb inMemoryDb, ILoggingManager loggingManager, IDayActivitySummaryService dayActivitySummaryService,
+            IApplicationDateTimeService applicationDateTimeService, IUnityContainer unityContainer)
+        {
+            InMemoryDb = inMemoryDb;
+            _loggingManager = loggingManager;
+            _dayActivitySummaryService = dayActivitySummaryService;
+            _applicationDateTimeService = applicationDateTimeService;
+            _unityContainer = unityContainer;
+            WorkingCommand = new RelayCommand(WorkingCommandHandler);
+            NotWorkingCommand = new RelayCommand(NotWorkingCommandHandler);
+            SubmitAwayTimeTimeCommand = new RelayCommand(SubmitAwayTimeCommandHandler);
+            EnableIdleSplitScreenCommand = new RelayCommand(() => IsIdleSplitScreenEnabled = true);
+            NextQuestionCommand = new RelayCommand(() => MoveToQuestion(CurrentQuestionIndex + 1));
+            PreviousQuestionCommand = new RelayCommand(() => MoveToQuestion(CurrentQuestionIndex - 1));
+            InMemoryDb.PropertyChanged += (_, args) =>
+            {
+                if (args.PropertyName == nameof(IInMemoryDb.TrackerConfigFromServer))
+                {
+                    LoadBreakReasons();
+                    OnPropertyChanged(nameof(AbilityToSelectBreakReasons));
+                }
+            };
+        }
+
+        public event EventHandler IdleConfirmationCompletedHandler;
+
+        public event EventHandler<IdleLogEventArgs> IdleConfirmationAsWorkingHandler;
+
+        public RelayCommand WorkingCommand { get; }
+
+        public RelayCommand NotWorkingCommand { get; }
+
+        public RelayCommand SubmitAwayTimeTimeCommand { get; }
+
+        public RelayCommand EnableIdleSplitScreenCommand { get; }
+
+        public RelayCommand NextQuestionCommand { get; }
+
+        public RelayCommand PreviousQuestionCommand { get; }
+
+        public IInMemoryDb InMemoryDb { get; }
+
+        public bool AbilityToSelectBreakReasons => InMemoryDb.TrackerConfigFromServer?.InteractiveModeSettings?.AbilityToSelectBreakReasons == true;
+
+        /// <summary>
+        /// True once the user has said whether the idle time was work: the description (or reason) form shows.
+        /// </summary>
+        public bool IsWorkDescriptionVisible
+        {
+            get => _isWorkDescriptionVisible;
+            private set
+            {
+                _isWorkDescriptionVisible = value;
+                OnPropertyChanged(nameof(IsWorkDescriptionVisible));
+                OnPropertyChanged(nameof(IsBreakSelected));
+                OnPropertyChanged(nameof(ShowWorkDescription));
+            }
+        }
+
+        /// <summary>
+        /// True when the user said the idle time was work, false when it was a break.
+        /// </summary>
+        public bool IsUserClickedYes
+        {
+            get => _isUserClickedYes;
+            private set
+            {
+                _isUserClickedYes = value;
+                OnPropertyChanged(nameof(IsUserClickedYes));
+                OnPropertyChanged(nameof(IsBreakSelected));
+            }
+        }
+
+        public bool IsBreakSelected => IsWorkDescriptionVisible && !IsUserClickedYes && AbilityToSelectBreakReasons;
+
+        public bool ShowWorkDescription => IsWorkDescriptionVisible && CurrentBreakQuestions.Count == 0;
+
+        public bool IsIdleSplitScreenEnabled
+        {
+            get => _isIdleSplitScreenEnabled;
+            private set
+            {
+                _isIdleSplitScreenEnabled = value;
+                OnPropertyChanged(nameof(IsIdleSplitScreenEnabled));
+            }
+        }
+
+        /// <summary>
+        /// Splitting one idle period into parts is offered when the idle detection marks the period as splittable.
+        /// </summary>
+        public bool CanSplitIdleTime { get; set; }
+
+        public bool HideSwitchOptions { get; set; }
+
+        public string WorkDescription
+        {
+            get => _workDescription;
+            set
+            {
+                _workDescription = value;
+                OnPropertyChanged(nameof(WorkDescription));
+            }
+        }
+
+        public string CompleteWorkingValidationMessage
+        {
+            get => _completeWorkingValidationMessage;
+            set
+            {
+                _completeWorkingValidationMessage = value;
+                OnPropertyChanged(nameof(CompleteWorkingValidationMessage));
+            }
+        }
+
+        public ObservableCollection<BreakReasonsModel> BreakReasonsCollection { get; } = new ObservableCollection<BreakReasonsModel>();
+
+        public ObservableCollection<BreakReasonsModel> WorkingTypeBreakReasonsCollection { get; } = new ObservableCollection<BreakReasonsModel>();
+
+        public BreakReasonsModel SelecetdBreakReason
+        {
+            get => _selecetdBreakReason;
+            set
+            {
+                _selecetdBreakReason = value;
+                OnPropertyChanged(nameof(SelecetdBreakReason));
+            }
+        }
+
+        public bool IsOtherOptionSelected { get; set; }
+
+        public Guid? OthersBreakReasonId => _allBreakReasons.FirstOrDefault(x => string.Equals(x.BreakReason, "Others", StringComparison.OrdinalIgnoreCase)
+                                                                            || string.Equals(x.BreakReason, "Other", StringComparison.OrdinalIgnoreCase))?.Id;
+
+        public List<BreakQuestion> LocalBreakOptionResponseModel { get; } = new List<BreakQuestion>();
+
+        public ObservableCollection<BreakQuestion> CurrentBreakQuestions
+        {
+            get => _currentBreakQuestions;
+            set
+            {
+                _currentBreakQuestions = value ?? new ObservableCollection<BreakQuestion>();
+                OnPropertyChanged(nameof(CurrentBreakQuestions));
+                RaiseQuestionProperties();
+            }
+        }
+
+        public int CurrentQuestionIndex
+        {
+            get => _currentQuestionIndex;
+            set
+            {
+                _currentQuestionIndex = value;
+                OnPropertyChanged(nameof(CurrentQuestionIndex));
+                RaiseQuestionProperties();
+            }
+        }
+
+        public BreakQuestion CurrentBreakQuestion => CurrentQuestionIndex >= 0 && CurrentQuestionIndex < CurrentBreakQuestions.Count
+            ? CurrentBreakQuestions[CurrentQuestionIndex]
+            : null;
+
+        public int CurrentQuestionNumber => CurrentQuestionIndex + 1;
+
+        public bool IsFirstQuestion => CurrentQuestionIndex <= 0;
+
+        public bool IsLastQuestion => CurrentQuestionIndex >= CurrentBreakQuestions.Count - 1;
+
+        public bool CanSubmit => CurrentBreakQuestions.All(x => x.IsDescriptive ? !string.IsNullOrWhiteSpace(x.Answer) : x.SelectedOption != null);
+
+        public void LoadBreakReasons()
+        {
+            Utilities.TryCatch("Loading the idle break reasons", () =>
+            {
+                _allBreakReasons = InMemoryDb.TrackerConfigFromServer?.BreakReasons?.ToList() ?? new List<BreakReasonsModel>();
+                WorkingTypeBreakReasonsCollection.Clear();
+                foreach (var breakReason in _allBreakReasons.Where(x => x.IsWorking == true))
+                {
+                    WorkingTypeBreakReasonsCollection.Add(breakReason);
+                }
+
+                ApplySearchForBreakOptions(null);
+            });
+        }
+
+        public void ApplySearchForBreakOptions(string searchText)
+        {
+            Utilities.TryCatch("Searching the idle break reasons", () =>
+            {
+                BreakReasonsCollection.Clear();
+                foreach (var breakReason in _allBreakReasons.Where(x => string.IsNullOrWhiteSpace(searchText)
+                                                                        || (x.BreakReason ?? string.Empty).IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0))
+                {
+                    BreakReasonsCollection.Add(breakReason);
+                }
+            });
+        }
+
+        private void WorkingCommandHandler()
+        {
+            Utilities.TryCatch("User says the idle time was work", () =>
+            {
+                IsUserClickedYes = true;
+                IsWorkDescriptionVisible = true;
+                CompleteWorkingValidationMessage = null;
+                IdleConfirmationAsWorkingHandler?.Invoke(this, new IdleLogEventArgs(InMemoryDb.IdleConstructionIdleLogEntity));
+            });
+        }
+
+        private void NotWorkingCommandHandler()
+        {
+            Utilities.TryCatch("User says the idle time was a break", () =>
+            {
+                IsUserClickedYes = false;
+                IsWorkDescriptionVisible = true;
+                CompleteWorkingValidationMessage = null;
+                if (BreakReasonsCollection.Count == 0)
+                {
+                    LoadBreakReasons();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Work needs a description; a break needs a reason (when the company asks for one) and the reason's
+        /// answers. Tracking then resumes with the answer as its reason and the alert closes.
+        /// </summary>
+        private void SubmitAwayTimeCommandHandler()
+        {
+            Utilities.TryCatch("Submitting the idle time answer", () =>
+            {
+                if (IsUserClickedYes && string.IsNullOrWhiteSpace(WorkDescription))
+                {
+                    CompleteWorkingValidationMessage = "Please describe your activity.";
+                    return;
+                }
+
+                if (!IsUserClickedYes && AbilityToSelectBreakReasons && SelecetdBreakReason == null)
+                {
+                    CompleteWorkingValidationMessage = "Please select a reason.";
+                    return;
+                }
+
+                if (!CanSubmit)
+                {
+                    CompleteWorkingValidationMessage = "Please answer all the questions.";
+                    return;
+                }
+
+                LocalBreakOptionResponseModel.Clear();
+                LocalBreakOptionResponseModel.AddRange(CurrentBreakQuestions);
+                var answer = IsUserClickedYes
+                    ? $"Idle time marked as working: {WorkDescription}"
+                    : $"Idle time marked as break: {SelecetdBreakReason?.BreakReason ?? WorkDescription}";
+                _loggingManager.Info(answer);
+                _dayActivitySummaryService.ResumeAsync(true, _applicationDateTimeService.GetCurrentUtcDateTime(), answer);
+
+                IsWorkDescriptionVisible = false;
+                IsIdleSplitScreenEnabled = false;
+                WorkDescription = null;
+                CompleteWorkingValidationMessage = null;
+                CurrentBreakQuestions = new ObservableCollection<BreakQuestion>();
+                if (_unityContainer.Resolve<ITrackerInteractiveViewModel>() is TrackerInteractiveViewModel trackerInteractiveViewModel)
+                {
+                    trackerInteractiveViewModel.IsIdleFullConfirmationVisible = false;
+                }
+
+                IdleConfirmationCompletedHandler?.Invoke(this, EventArgs.Empty);
+            });
+        }
+
+        private void MoveToQuestion(int index)
+        {
+            if (index >= 0 && index < CurrentBreakQuestions.Count)
+            {
+                CompleteWorkingValidationMessage = null;
+                CurrentQuestionIndex = index;
+            }
+        }
+
+        private void RaiseQuestionProperties()
+        {
+            OnPropertyChanged(nameof(CurrentBreakQuestion));
+            OnPropertyChanged(nameof(CurrentQuestionNumber));
+            OnPropertyChanged(nameof(IsFirstQuestion));
+            OnPropertyChanged(nameof(IsLastQuestion));
+            OnPropertyChanged(nameof(CanSubmit));
+            OnPropertyChanged(nameof(ShowWorkDescription));
+        }
+    }
+}
