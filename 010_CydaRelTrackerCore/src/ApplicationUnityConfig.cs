@@ -66,6 +66,8 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<ITaskEventBatchSyncService, TaskEventBatchSyncService>();
             container.RegisterSingleton<ITaskCacheService, TaskCacheService>();
             container.RegisterSingleton<ITaskPrefetchService, TaskPrefetchService>();
+            container.RegisterSingleton<ITimeSummaryCalculationEngine, TimeSummaryCalculationEngine>();
+            container.RegisterSingleton<ITaskTrackerService, TaskTrackerService>();
             container.RegisterSingleton<IStatusCounterProvider, StatusCounterProvider>();
             container.RegisterSingleton<IServerService, ServerService>();
             container.RegisterSingleton<IEttTimerHubClient, EttTimerHubClient>();
