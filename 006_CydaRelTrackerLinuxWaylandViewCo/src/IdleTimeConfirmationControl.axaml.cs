@@ -7,16 +7,15 @@ using Avalonia.Data.Converters;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
-using CydaRel.Tracker.Core.ViewComponent.Interfaces.Presenters;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 
-namespace CydaRel.Tracker.Linux.Wayland.ViewComponent.Views
+namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
 {
     public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirmationControl
     {
         /// <summary>
         /// Controls are built per item and bind by property name against the item as data context,
-        /// so any object exposing Name and IconUrl fits.
+        /// so any object exposing BreakReason and ImagePath (a break reason) fits.
         /// </summary>
         private FuncDataTemplate<object> CreateIconItemTemplate()
         {
@@ -27,8 +26,8 @@ namespace CydaRel.Tracker.Linux.Wayland.ViewComponent.Views
                 var image = new Image();
                 panel.Children.Add(image);
                 // The converter is looked up in this control's resources each time an item is
-                // built, turning the IconUrl text into the image source.
-                image.Bind(Image.SourceProperty, new Binding("IconUrl")
+                // built, turning the ImagePath text into the image source.
+                image.Bind(Image.SourceProperty, new Binding("ImagePath")
                 {
                     Converter = this.FindResource("StringToBitmapConverter") as IValueConverter
                 });
@@ -39,7 +38,7 @@ namespace CydaRel.Tracker.Linux.Wayland.ViewComponent.Views
 
                 var text = new TextBlock();
                 panel.Children.Add(text);
-                text.Bind(TextBlock.TextProperty, new Binding("Name"));
+                text.Bind(TextBlock.TextProperty, new Binding("BreakReason"));
 
                 return panel;
             });

@@ -65,7 +65,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
 
         var statusBorder = new Border();
         statusBorder.Classes.Add("StatusRepresentationBorderStyle");
-        statusBorder.Bind(Border.BorderBrushProperty, CreateBinding("IdleSession.StatusBrush"));
+        statusBorder.Bind(Border.BorderBrushProperty, CreateBinding("InMemoryDb.CurrentStatusCheckingColor"));
         loginPanel.Children.Add(statusBorder);
 
         var statusPanel = new StackPanel();
@@ -112,13 +112,13 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
         Grid.SetRow(idleTimeText, 0);
         Grid.SetColumnSpan(idleTimeText, 2);
         idleTimeText.Classes.Add("IdleTimeTextBlockStyle");
-        idleTimeText.Bind(TextBlock.TextProperty, CreateBinding("IdleSession.Duration.DisplayText", mode: BindingMode.OneWay));
+        idleTimeText.Bind(TextBlock.TextProperty, CreateBinding("InMemoryDb.IdleConstructionIdleLogEntity.IdleLogDescription", mode: BindingMode.OneWay));
         idleTimeGrid.Children.Add(idleTimeText);
 
         var optionsGrid = new Grid { RowDefinitions = new RowDefinitions("60,180") };
         Grid.SetRow(optionsGrid, 1);
         optionsGrid.Classes.Add("WorkingAndNonWorkingOptionsOverallGridStyle");
-        optionsGrid.Bind(Visual.IsVisibleProperty, CreateBinding("IsOptionSelected", InvertedConverterKey));
+        optionsGrid.Bind(Visual.IsVisibleProperty, CreateBinding("IsWorkDescriptionVisible", InvertedConverterKey));
         confirmationGrid.Children.Add(optionsGrid);
 
         var choiceGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,*") };
@@ -131,7 +131,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
 
         var detailsGrid = new Grid { RowDefinitions = new RowDefinitions("Auto,Auto,Auto,Auto,Auto,Auto") };
         Grid.SetRow(detailsGrid, 2);
-        detailsGrid.Bind(Visual.IsVisibleProperty, CreateBinding("IsOptionSelected"));
+        detailsGrid.Bind(Visual.IsVisibleProperty, CreateBinding("IsWorkDescriptionVisible"));
         detailsGrid.Classes.Add("WorkingAndNonWorkingOptionsOverallGridStyle");
         confirmationGrid.Children.Add(detailsGrid);
 
@@ -175,7 +175,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
             Width = 150,
             Cursor = new Cursor(StandardCursorType.Hand),
             IsTextSearchEnabled = false,
-            ItemTemplate = new FuncDataTemplate<BreakReasonsModel>((_, _) => BuildBreakReasonItemTemplate())
+            ItemTemplate = CreateIconItemTemplate()
         };
         nameScope.Register("BreakReason", BreakReason);
         Grid.SetColumn(BreakReason, 1);
@@ -184,7 +184,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
         BreakReason.DropDownOpened += OnComboBoxOpened;
         BreakReason.AddHandler(InputElement.GotFocusEvent, OnMouseCapturedComboBox);
         BreakReason.AddHandler(SelectingItemsControl.SelectionChangedEvent, OnBreakOptionsSelectionChanged);
-        BreakReason.Bind(ItemsControl.ItemsSourceProperty, CreateBinding("BreakReasons"));
+        BreakReason.Bind(ItemsControl.ItemsSourceProperty, CreateBinding("BreakReasonsCollection"));
         BreakReason.IsVisible = false;
         breakGrid.Children.Add(BreakReason);
 
@@ -209,7 +209,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
             RowDefinitions = new RowDefinitions("Auto,Auto")
         };
         Grid.SetRow(questionsGrid, 2);
-        questionsGrid.Bind(Visual.IsVisibleProperty, CreateBinding("BreakQuestions.Count", GreaterThanZeroConverterKey));
+        questionsGrid.Bind(Visual.IsVisibleProperty, CreateBinding("CurrentBreakQuestions.Count", GreaterThanZeroConverterKey));
         detailsGrid.Children.Add(questionsGrid);
 
         var optionQuestionGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("*,160") };
@@ -226,7 +226,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
             Cursor = new Cursor(StandardCursorType.Hand),
             FontSize = 12,
             VerticalAlignment = VerticalAlignment.Center,
-            ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildQuestionOptionItemTemplate())
+            ItemTemplate = CreateTextItemTemplate()
         };
         Grid.SetColumn(questionOptions, 1);
         questionOptions.Bind(SelectingItemsControl.SelectedItemProperty, CreateBinding("CurrentBreakQuestion.SelectedOption", mode: BindingMode.TwoWay));
@@ -258,7 +258,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
 
         var validationText = new TextBlock();
         Grid.SetRow(validationText, 3);
-        validationText.Bind(TextBlock.TextProperty, CreateBinding("ValidationMessage", mode: BindingMode.TwoWay));
+        validationText.Bind(TextBlock.TextProperty, CreateBinding("CompleteWorkingValidationMessage", mode: BindingMode.TwoWay));
         validationText.Bind(Visual.IsVisibleProperty, CreateBinding("ShowWorkDescription"));
         validationText.Classes.Add("IdleConfirmationValidationTextBlockStyle");
         detailsGrid.Children.Add(validationText);
@@ -295,7 +295,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
             Margin = new Thickness(5),
             RowDefinitions = new RowDefinitions("Auto,Auto,Auto")
         };
-        navigationGrid.Bind(Visual.IsVisibleProperty, CreateBinding("BreakQuestions.Count", GreaterThanZeroConverterKey));
+        navigationGrid.Bind(Visual.IsVisibleProperty, CreateBinding("CurrentBreakQuestions.Count", GreaterThanZeroConverterKey));
         navigationPanel.Children.Add(navigationGrid);
 
         var navigationButtonsGrid = new Grid
@@ -337,7 +337,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
         navigationGrid.Children.Add(questionValidationPanel);
 
         var questionValidationText = new TextBlock();
-        questionValidationText.Bind(TextBlock.TextProperty, CreateBinding("ValidationMessage", mode: BindingMode.TwoWay));
+        questionValidationText.Bind(TextBlock.TextProperty, CreateBinding("CompleteWorkingValidationMessage", mode: BindingMode.TwoWay));
         questionValidationText.Classes.Add("IdleConfirmationValidationTextBlockStyle");
         questionValidationPanel.Children.Add(questionValidationText);
 
@@ -488,7 +488,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
             Cursor = new Cursor(StandardCursorType.Hand),
             Text = "No, I was not working"
         };
-        notWorkingText.Bind(Visual.IsVisibleProperty, CreateBinding("IsWorkingSelected"));
+        notWorkingText.Bind(Visual.IsVisibleProperty, CreateBinding("IsUserClickedYes"));
         notWorkingText.Classes.Add("SyncNowTextBlockStyle");
         notWorkingText.AddHandler(InputElement.TappedEvent, NotWorkingCommandTapped);
         panel.Children.Add(notWorkingText);
@@ -498,7 +498,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
             Cursor = new Cursor(StandardCursorType.Hand),
             Text = "Yes, I was working"
         };
-        workingText.Bind(Visual.IsVisibleProperty, CreateBinding("IsWorkingSelected", InvertedConverterKey));
+        workingText.Bind(Visual.IsVisibleProperty, CreateBinding("IsUserClickedYes", InvertedConverterKey));
         workingText.Classes.Add("SyncNowTextBlockStyle");
         workingText.AddHandler(InputElement.TappedEvent, WorkingCommandTapped);
         panel.Children.Add(workingText);

@@ -1,9 +1,7 @@
 using CydaRel.Tracker.Core;
-using CydaRel.Tracker.Core.ApplicationSettings;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase;
-using CydaRel.Tracker.Core.Resources;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -21,7 +19,6 @@ using Avalonia.Platform;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
-using CydaRel.Tracker.Core.Resources;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 using Unity;
@@ -107,7 +104,7 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
             {
                 // A new model is built from the chosen entry, so the view model holds its own
                 // instance rather than the list item itself.
-                _idleTimeConfirmationViewModel.SelectedBreakReason = new BreakReasonsModel
+                _idleTimeConfirmationViewModel.SelecetdBreakReason = new BreakReasonsModel
                 {
                     Id = selectedItem.Id,
                     BreakReason = selectedItem.BreakReason,
@@ -121,13 +118,13 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
                 _idleTimeConfirmationViewModel.LocalBreakOptionResponseModel.Clear();
                 // Follow-up state for the previous reason is cleared, and "other" is detected by
                 // Id.
-                _idleTimeConfirmationViewModel!.IsOtherOptionSelected = _idleTimeConfirmationViewModel.SelectedBreakReason.Id == _idleTimeConfirmationViewModel.OthersBreakReasonId;
+                _idleTimeConfirmationViewModel!.IsOtherOptionSelected = _idleTimeConfirmationViewModel.SelecetdBreakReason.Id == _idleTimeConfirmationViewModel.OthersBreakReasonId;
 
                 // The view model and the text box are both set so the description matches the
                 // chosen reason. An empty description clears both.
-                if (!string.IsNullOrEmpty(_idleTimeConfirmationViewModel.SelectedBreakReason.Description))
+                if (!string.IsNullOrEmpty(_idleTimeConfirmationViewModel.SelecetdBreakReason.Description))
                 {
-                    _idleTimeConfirmationViewModel.WorkDescription = _idleTimeConfirmationViewModel.SelectedBreakReason.Description;
+                    _idleTimeConfirmationViewModel.WorkDescription = _idleTimeConfirmationViewModel.SelecetdBreakReason.Description;
                     CompleteWorkingTimeDescription.Text = _idleTimeConfirmationViewModel.WorkDescription;
                 }
                 else
@@ -137,11 +134,11 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
                 }
                 
                 // Parse the questions for the selected reason
-                if (!string.IsNullOrWhiteSpace(_idleTimeConfirmationViewModel.SelectedBreakReason.QuestionJson))
+                if (!string.IsNullOrWhiteSpace(_idleTimeConfirmationViewModel.SelecetdBreakReason.QuestionJson))
                 {
                     try
                     {
-                        var questions = JsonConvert.DeserializeObject<List<BreakQuestion>>(_idleTimeConfirmationViewModel.SelectedBreakReason.QuestionJson);
+                        var questions = JsonConvert.DeserializeObject<List<BreakQuestion>>(_idleTimeConfirmationViewModel.SelecetdBreakReason.QuestionJson);
                         // A JSON "null" deserializes to null and becomes an empty collection. The
                         // index is reset so questions start from the first.
                         _idleTimeConfirmationViewModel.CurrentBreakQuestions = new System.Collections.ObjectModel.ObservableCollection<BreakQuestion>(questions ?? new List<BreakQuestion>());
@@ -158,7 +155,7 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
 
                 // The search box shows the chosen reason's name and the list is hidden until the
                 // box is pressed again.
-                SearchTextBox.Text = _idleTimeConfirmationViewModel.SelectedBreakReason.BreakReason;
+                SearchTextBox.Text = _idleTimeConfirmationViewModel.SelecetdBreakReason.BreakReason;
                 SearchTextBox.IsVisible = false;
                 BreakReason.IsVisible = false;
                 SearchTextBox.IsVisible = true;
@@ -186,7 +183,7 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
         // the list again.
         if (BreakReason.SelectedItem == null || BreakReason.SelectedItem == "")
         {
-            SearchTextBox.Text = _idleTimeConfirmationViewModel.SelectedBreakReason.BreakReason;
+            SearchTextBox.Text = _idleTimeConfirmationViewModel.SelecetdBreakReason.BreakReason;
             SearchTextBox.IsVisible = false;
             SearchTextBox.IsVisible = true;
             BreakReason.IsVisible = false;

@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
-using CydaRel.Tracker.Avalonia.ViewComponent.ViewModels;
 using CydaRel.Tracker.Core;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;

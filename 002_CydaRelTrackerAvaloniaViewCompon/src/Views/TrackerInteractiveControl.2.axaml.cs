@@ -40,7 +40,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             // BorderOnly removes the title bar. The window can still be moved because the
             // pointer-pressed handler is attached to the whole window.
             window.SystemDecorations = SystemDecorations.BorderOnly;
-            window.Bind(TopmostProperty, new Binding("IsTopmost") { Mode = BindingMode.OneWay });
+            window.Bind(TopmostProperty, new Binding("IsWindowShouldBeDisplayedOnTop") { Mode = BindingMode.OneWay });
             // A transparent hint plus a fully transparent background lets only the styled borders
             // show. The brush value is alpha 0, so the white channels are never seen.
             window.TransparencyLevelHint = new[] { WindowTransparencyLevel.Transparent };
@@ -50,7 +50,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             window.AddHandler(PointerPressedEvent, window.TrackerInteractiveControl_OnMouseDown, HandlerRoutes);
             window.Background = new ImmutableSolidColorBrush(0x00FFFFFFu);
             window.Closing += window.OnWindowClosing;
-            window.Bind(IsVisibleProperty, new Binding("IsWindowVisible") { Mode = BindingMode.OneWay });
+            window.Bind(IsVisibleProperty, new Binding("IsAnyViewVisible") { Mode = BindingMode.OneWay });
             // The window has no fixed size. It resizes to whatever panels are currently visible,
             // so toggling a panel's visibility changes the window size.
             window.SizeToContent = SizeToContent.WidthAndHeight;
@@ -58,7 +58,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             var mainBorder = new Border { Name = "MainBorder" };
             // This binding uses the default mode, unlike the window-level one-way binding of the
             // same property.
-            mainBorder.Bind(IsVisibleProperty, new Binding("IsWindowVisible"));
+            mainBorder.Bind(IsVisibleProperty, new Binding("IsAnyViewVisible"));
             mainBorder.Classes.Add("WindowBorderStyle");
             // Names are registered on a NameScope that is only attached to the window at the end
             // of the method. Lookups by name before that point do not find these controls.
@@ -75,7 +75,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             nameScope.Register("InnerBorder", innerBorder);
             // The inner border hides when the settings flag is true, because the converter inverts
             // it. The outer border stays governed by window visibility alone.
-            innerBorder.Bind(IsVisibleProperty, new Binding("AppState.Settings.IsHidden") { Converter = invertedConverter });
+            innerBorder.Bind(IsVisibleProperty, new Binding("IsHidden") { Converter = invertedConverter });
             mainBorder.Child = innerBorder;
 
             var rootGrid = new Grid();
@@ -84,19 +84,19 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             // The pause and resume hosts hold separate instances of the same control, so each
             // keeps its own state. Which one shows depends only on its own flag; both can show at
             // once if both flags are true.
-            rootGrid.Children.Add(CreateHost(new PauseOrResumeControl(), new Binding("IsPauseVisible")));
-            rootGrid.Children.Add(CreateHost(new PauseOrResumeControl(), new Binding("IsResumeVisible")));
+            rootGrid.Children.Add(CreateHost(new PauseOrResumeControl(), new Binding("IsPauseOrResumeViewVisible")));
+            rootGrid.Children.Add(CreateHost(new PauseOrResumeControl(), new Binding("IsReadOnlyViewVisible")));
             rootGrid.Children.Add(CreateHost(new HalfIdleTimeControl(), new Binding("IsHalfIdleTimeVisible")));
-            rootGrid.Children.Add(CreateHost(new IdleTimeConfirmationControl(), new Binding("IsIdleTimeConfirmationVisible")));
-            rootGrid.Children.Add(CreateHost(new SplashControl(), new Binding("IsSplashVisible")));
+            rootGrid.Children.Add(CreateHost(new IdleTimeConfirmationControl(), new Binding("IsIdleFullConfirmationVisible")));
+            rootGrid.Children.Add(CreateHost(new SplashControl(), new Binding("IsSplashScreenVisible")));
 
             var trackerOptionsGrid = new Grid();
             trackerOptionsGrid.Classes.Add("TrackerOptionsGridStyle");
-            trackerOptionsGrid.Bind(IsVisibleProperty, new Binding("AppState.Options.TrackerOptions.IsOpen"));
+            trackerOptionsGrid.Bind(IsVisibleProperty, new Binding("IsTrackerOptionsVisible"));
             trackerOptionsGrid.Children.Add(new TrackerOptionsControl());
             rootGrid.Children.Add(trackerOptionsGrid);
 
-            rootGrid.Children.Add(CreateHost(new LoginView(), new Binding("IsLoginVisible")));
+            rootGrid.Children.Add(CreateHost(new LoginView(), new Binding("IsLoginViewVisible")));
             rootGrid.Children.Add(CreateHost(new BlockAutoUserCreationControl(), new Binding("IsBlockAutoUserCreationVisible")));
             rootGrid.Children.Add(CreateHost(new ForgotPasswordControl(), new Binding("IsForgotPasswordVisible")));
 
@@ -118,7 +118,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
                 VerticalAlignment = VerticalAlignment.Bottom,
                 Margin = new Thickness(10, 0, 0, 85)
             };
-            screenShotSettingsPanel.Bind(IsVisibleProperty, new Binding("IsScreenShotSettingsVisible"));
+            screenShotSettingsPanel.Bind(IsVisibleProperty, new Binding("IsSyncVisible"));
             screenShotSettingsPanel.Classes.Add("ScreenShotSettingsControlStackPanelStyle");
             rootGrid.Children.Add(screenShotSettingsPanel);
 
@@ -129,7 +129,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             minimizeGrid.Classes.Add("CloseOptionGridStyle");
             // The minimize button appears only when the window is not topmost, because the value
             // is inverted.
-            minimizeGrid.Bind(IsVisibleProperty, new Binding("IsTopmost") { Converter = invertedConverter });
+            minimizeGrid.Bind(IsVisibleProperty, new Binding("IsWindowShouldBeDisplayedOnTop") { Converter = invertedConverter });
             var minimizeTip = CreateToolTipTextBlock();
             minimizeTip.Text = "Minimize";
             ToolTip.SetTip(minimizeGrid, minimizeTip);
@@ -148,7 +148,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             var logoImage = new Image { Source = LoadImage("btrakicon.png"), Height = 80, Width = 300 };
             logoImage.Classes.Add("CydaRelLogoImageStyle");
             var logoTip = CreateToolTipTextBlock();
-            logoTip.Bind(TextBlock.TextProperty, new Binding("AppState.Settings.Version"));
+            logoTip.Bind(TextBlock.TextProperty, new Binding("AppVersion"));
             ToolTip.SetTip(logoImage, logoTip);
             logoPanel.Children.Add(logoImage);
             rootGrid.Children.Add(logoPanel);
@@ -171,17 +171,17 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
 
             var dashboardPanel = new StackPanel();
             // The dashboard links hide whenever the login panel is visible.
-            dashboardPanel.Bind(IsVisibleProperty, new Binding("IsLoginVisible") { Converter = invertedConverter });
+            dashboardPanel.Bind(IsVisibleProperty, new Binding("IsLoginViewVisible") { Converter = invertedConverter });
             dashboardPanel.Classes.Add("MyDashboardStackStyleOld");
 
             var myDashboardText = new TextBlock { Text = "My Dashboard", Cursor = new Cursor(StandardCursorType.Hand) };
-            myDashboardText.Bind(IsVisibleProperty, new Binding("IsMyDashboardVisible"));
+            myDashboardText.Bind(IsVisibleProperty, new Binding("AbilityToViewMyDashBoard"));
             myDashboardText.AddHandler(PointerPressedEvent, window.NavigateToMyDashBoard, HandlerRoutes);
             myDashboardText.Classes.Add("ScreenShotSettingsControlTextBlockStyleOld");
             dashboardPanel.Children.Add(myDashboardText);
 
             var separatorLabel = new Label();
-            separatorLabel.Bind(IsVisibleProperty, new Binding("IsSeparatorVisible"));
+            separatorLabel.Bind(IsVisibleProperty, new Binding("AbilityToViewEditTime"));
             // If the resource is neither a brush nor a Color, ToBrush returns null and the label
             // falls back to its inherited or styled foreground.
             separatorLabel.Foreground = ToBrush(window.FindResource("BlackColor"));
@@ -192,10 +192,10 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             var editTimeBorder = new Border();
             // The edit-time link is hidden while the resume panel is visible, in addition to its
             // own IsEditTimeVisible flag.
-            editTimeBorder.Bind(IsVisibleProperty, new Binding("IsResumeVisible") { Converter = invertedConverter });
+            editTimeBorder.Bind(IsVisibleProperty, new Binding("IsReadOnlyViewVisible") { Converter = invertedConverter });
             editTimeBorder.Classes.Add("ScreenShotSettingsControlBorderStyleOld");
             var editTimeText = new TextBlock { Text = "Go to edit time", Cursor = new Cursor(StandardCursorType.Hand) };
-            editTimeText.Bind(IsVisibleProperty, new Binding("IsEditTimeVisible"));
+            editTimeText.Bind(IsVisibleProperty, new Binding("AbilityToViewEditTime"));
             editTimeText.AddHandler(PointerPressedEvent, window.NavigateToEditTime, HandlerRoutes);
             editTimeText.Classes.Add("ScreenShotSettingsControlTextBlockStyleOld");
             editTimeBorder.Child = editTimeText;
@@ -295,7 +295,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             exitWithLogoutGrid.Bind(IsVisibleProperty, new Binding("IsExitVisible"));
             exitArea.Children.Add(exitWithLogoutGrid);
             var exitOnlyGrid = CreateExitGrid(window, false);
-            exitOnlyGrid.Bind(IsVisibleProperty, new Binding("IsLoginVisible"));
+            exitOnlyGrid.Bind(IsVisibleProperty, new Binding("IsLoginViewVisible"));
             exitArea.Children.Add(exitOnlyGrid);
             rootGrid.Children.Add(exitArea);
 
@@ -311,7 +311,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
                 HorizontalContentAlignment = HorizontalAlignment.Right
             };
             usageLabel.Classes.Add("UsageTimeHeadingStyle");
-            usageLabel.Bind(ContentProperty, new Binding("AppState.Usage.UsageTimeText"));
+            usageLabel.Bind(ContentProperty, new Binding("InMemoryDb.TimeSummaryAppEntity.DisplayTimeSheetDateDisplay"));
             rootGrid.Children.Add(CreateHost(usageLabel, new Binding("IsSubscriptionEnded") { Converter = invertedConverter }));
 
             var syncAlertBorder = new Border();
@@ -347,8 +347,8 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             // The action border is visible only while no fix is running. The sibling shows the
             // same text without a handler while the fix runs, which keeps the action from being
             // triggered twice.
-            syncProblemPanel.Children.Add(CreateActionBorder(popUpTextBlock, new Binding("AppState.IsFixingSyncProblem") { Converter = invertedConverter }));
-            syncProblemPanel.Children.Add(CreateActionBorder(CreateActionText("Fixing..."), new Binding("AppState.IsFixingSyncProblem")));
+            syncProblemPanel.Children.Add(CreateActionBorder(popUpTextBlock, new Binding("IsFixingSyncProblem") { Converter = invertedConverter }));
+            syncProblemPanel.Children.Add(CreateActionBorder(CreateActionText("Fixing..."), new Binding("IsFixingSyncProblem")));
             syncMessagePanel.Children.Add(syncProblemPanel);
 
             var trackingProblemPanel = new StackPanel { Orientation = Orientation.Horizontal };
@@ -361,8 +361,8 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             // Same pair pattern as the sync row: the clickable "Fix it" shows while
             // AppState.IsFixingTrackingProblem is false, and the passive "Fixing..." shows while
             // it is true.
-            trackingProblemPanel.Children.Add(CreateActionBorder(fixTrackingText, new Binding("AppState.IsFixingTrackingProblem") { Converter = invertedConverter }));
-            trackingProblemPanel.Children.Add(CreateActionBorder(CreateActionText("Fixing..."), new Binding("AppState.IsFixingTrackingProblem")));
+            trackingProblemPanel.Children.Add(CreateActionBorder(fixTrackingText, new Binding("IsFixingTrackingProblem") { Converter = invertedConverter }));
+            trackingProblemPanel.Children.Add(CreateActionBorder(CreateActionText("Fixing..."), new Binding("IsFixingTrackingProblem")));
             syncMessagePanel.Children.Add(trackingProblemPanel);
 
             rootGrid.Children.Add(syncAlertBorder);

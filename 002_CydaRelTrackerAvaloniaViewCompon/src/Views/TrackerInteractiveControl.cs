@@ -3,24 +3,8 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using CydaRel.Tracker.Avalonia.Helpers;
-using CydaRel.Tracker.Avalonia.ViewComponent.Models;
-using CydaRel.Tracker.Avalonia.ViewComponent.Views.Controls;
-using CydaRel.Tracker.Core.ApplicationService.Interfaces.Processes;
-using CydaRel.Tracker.Core.ApplicationService.Interfaces.Screenshot;
-using CydaRel.Tracker.Core.Extensions;
-using CydaRel.Tracker.Core.Infrastructures.Messenger;
-using CydaRel.Tracker.Core.KeyboardComponent.Services.Interfaces;
-using CydaRel.Tracker.Core.MouseComponent.ApplicationService;
-using CydaRel.Tracker.Core.Services.Screenshot;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
-using CydaRel.Tracker.MacOS.ActivityComponent.Helpers;
-using CydaRel.Tracker.MacOS.CoreBridges;
-using CydaRel.Tracker.Windows.ActivityComponent.ApplicationService;
-using CydaRel.Tracker.Windows.Infrastructure.CoreBridges;
 using Unity;
-using BinaryLogWriter = CydaRel.Tracker.Core.HelpersComponent.BinaryLogger.BinaryLogWriter;
-using NSEventSubtype = CydaRel.Tracker.Avalonia.ViewComponent.Models.NSEventSubtype;
-using NSEventType = CydaRel.Tracker.Avalonia.ViewComponent.Models.NSEventType;
 using Window = Avalonia.Controls.Window;
 
 using Avalonia;
@@ -39,7 +23,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
         /// the OS is macOS or Linux; every other case takes the restore branch, including when the
         /// flag is off on macOS or Linux.
         /// </summary>
-        private async void ShowInternalOverlay()
+        private async void ShowInternalOverlay(bool enableFullScreen)
         {
             if (enableFullScreen && OperatingSystem.IsMacOS())
             {

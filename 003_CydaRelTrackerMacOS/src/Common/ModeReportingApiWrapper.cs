@@ -7,6 +7,7 @@ using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
+using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 
@@ -65,7 +66,7 @@ namespace CydaRel.Tracker.MacOS.Common
 
             // Only a non-empty company id together with a non-blank device id replaces the stored
             // pair, so a partial registration keeps the earlier one.
-            if (deviceInfoDetails?.CompanyId is { } companyId and not Guid.Empty
+            if (deviceInfoDetails?.CompanyId is { } companyId && companyId != Guid.Empty
                 && !string.IsNullOrWhiteSpace(deviceInfoDetails.DeviceId))
             {
                 _pushedDevice = new PushedDevice(companyId, deviceInfoDetails.DeviceId);
@@ -242,11 +243,11 @@ namespace CydaRel.Tracker.MacOS.Common
         /// <summary>
         /// The remaining members pass through unchanged. Only UploadInfoToServer adds behaviour.
         /// </summary>
-        public Task<string> PostEntityToApi<T>(string apiUrl, T dto) => _inner.PostEntityToApi(apiUrl, dto);
+        public Task<string> PostEntityToApi<T>(string apiUrl, T dto, TimeSpan? requestTimeout = null) => _inner.PostEntityToApi(apiUrl, dto, requestTimeout);
         public Task<T> GetResultsFromApiWithAuthorizationUsingGet<T>(string serviceUrl) => _inner.GetResultsFromApiWithAuthorizationUsingGet<T>(serviceUrl);
         public Task<string> PostEntityToActivityTrackerApi<T>(string apiUrl, T dto) => _inner.PostEntityToActivityTrackerApi(apiUrl, dto);
-        public Task<string> GetUtcTime() => _inner.GetUtcTime();
-        public Task<TimeTrackerConfigModel> GetConfiguration(string deviceId, Guid? companyId) => _inner.GetConfiguration(deviceId, companyId);
+        public Task<string> GetUtcTime(DateTime? serverUtc = null, DateTime? localUtc = null) => _inner.GetUtcTime(serverUtc, localUtc);
+        public Task<TrackerConfigFromServerModel> GetConfiguration(string deviceId, Guid? companyId) => _inner.GetConfiguration(deviceId, companyId);
         public Task<string> PostFileToActivityTrackerApi(string apiUrl, string deviceId, Guid? companyId, StreamContent streamContent) => _inner.PostFileToActivityTrackerApi(apiUrl, deviceId, companyId, streamContent);
         public Task<bool> CheckBasePathUrlIfWorkingFine(string basePathUrl) => _inner.CheckBasePathUrlIfWorkingFine(basePathUrl);
         public Task<CorpBasePathsModel> GetBasePathsConfiguration(Guid? companyId) => _inner.GetBasePathsConfiguration(companyId);

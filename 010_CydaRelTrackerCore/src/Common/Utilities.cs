@@ -56,9 +56,26 @@ namespace CydaRel.Tracker.Core.Common
                 return;
             }
 
-            var loggingManager = ResolveLoggingManager();
-            loggingManager?.Warn($"Blocking IO called on the UI thread ({context.GetType().Name}):{Environment.NewLine}{new StackTrace(1, false)}");
+            // Writing the warning is blocking IO too: it would land here again and warn again without end.
+            if (_isWarningAboutUiThread)
+            {
+                return;
+            }
+
+            try
+            {
+                _isWarningAboutUiThread = true;
+                var loggingManager = ResolveLoggingManager();
+                loggingManager?.Warn($"Blocking IO called on the UI thread ({context.GetType().Name}):{Environment.NewLine}{new StackTrace(1, false)}");
+            }
+            finally
+            {
+                _isWarningAboutUiThread = false;
+            }
         }
+
+        [ThreadStatic]
+        private static bool _isWarningAboutUiThread;
 
         private static void LogError(string message, Exception exception)
         {

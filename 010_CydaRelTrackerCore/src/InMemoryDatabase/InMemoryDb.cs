@@ -31,6 +31,7 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         private bool _isExitInProgress;
         private bool _isUserLogout;
         private string _currentStatusCheckingColor;
+        private bool _isSyncToServerInProgress;
         private ActivityStreamsForSyncAppEntityModel _activityStreamsForSyncAppEntity = new ActivityStreamsForSyncAppEntityModel();
         private List<ApplicationTimeRestrictionViolatedAppModel> _applicationTimeRestrictionViolatedApplications = new List<ApplicationTimeRestrictionViolatedAppModel>();
         private List<TrackerEventModel> _trackerEventModels = new List<TrackerEventModel>();
@@ -119,6 +120,12 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         {
             get => _isUserLogout;
             set => SetAndRaise(ref _isUserLogout, value);
+        }
+
+        public bool IsSyncToServerInProgress
+        {
+            get => _isSyncToServerInProgress;
+            set => SetAndRaise(ref _isSyncToServerInProgress, value);
         }
 
         public string CurrentStatusCheckingColor

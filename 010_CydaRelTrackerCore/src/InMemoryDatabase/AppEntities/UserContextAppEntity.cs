@@ -96,6 +96,7 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
         private string _backendBasePath;
         private bool _isDirty;
         private bool? _isAutoStartTracker;
+        private int _breakReminderSelectedIndex;
 
         /// <summary>
         /// The base address of the user's site backend, as the server gave it.
@@ -132,6 +133,19 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
             set
             {
                 _isAutoStartTracker = value;
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// The option picked under "Remind me to resume break after" (15, 30, 45, 60 minutes, never).
+        /// </summary>
+        public int BreakReminderSelectedIndex
+        {
+            get => _breakReminderSelectedIndex;
+            set
+            {
+                _breakReminderSelectedIndex = value;
                 OnPropertyChanged();
             }
         }

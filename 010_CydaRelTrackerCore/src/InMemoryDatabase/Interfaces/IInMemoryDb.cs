@@ -45,6 +45,11 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.Interfaces
         /// </summary>
         string CurrentStatusCheckingColor { get; set; }
 
+        /// <summary>
+        /// True while a sync with the server runs.
+        /// </summary>
+        bool IsSyncToServerInProgress { get; set; }
+
         ConcurrentDictionary<Guid, DigitalOceanSpacesConnectionModel> DigitalOceanSpacesConnection { get; }
 
         ActivityStreamsForSyncAppEntityModel ActivityStreamsForSyncAppEntity { get; set; }

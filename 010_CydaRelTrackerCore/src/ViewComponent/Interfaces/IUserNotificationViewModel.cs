@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using CydaRel.Tracker.Core.ViewComponent.Common;
 
 namespace CydaRel.Tracker.Core.ViewComponent.Interfaces;
 
@@ -22,4 +23,13 @@ public interface IUserNotificationViewModel: INotifyPropertyChanged
     string NotificationActionName { get; set; }
 
     string NotificationText { get; set; }
+
+    RelayCommand NotificationCommand { get; }
+
+    RelayCommand CloseNotificationCommand { get; }
+
+    /// <summary>
+    /// True when the notification asks an idle user to click to start working again (one button, no "Not Now").
+    /// </summary>
+    bool IsIdleNotification { get; set; }
 }

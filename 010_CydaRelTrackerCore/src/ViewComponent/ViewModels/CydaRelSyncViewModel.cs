@@ -26,6 +26,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 taskEventBatchSync?.FlushAsync();
                 ettTimerHubClient?.BroadcastTimerSyncAsync();
             });
+            // A renewed subscription shows in the configuration, which the sync fetches again.
+            RefreshCommand = new RelayCommand(() => serverService.TrySyncToServerAsync("User refreshed the subscription", null));
             InMemoryDb.PropertyChanged += (_, args) =>
             {
                 // Both trial properties are read from TrackerConfigFromServer, so both are raised
@@ -39,6 +41,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         }
 
         public RelayCommand SyncCommand { get; set; }
+
+        public RelayCommand RefreshCommand { get; }
 
         public IInMemoryDb InMemoryDb { get; }
 

@@ -5,6 +5,7 @@ using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Common;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
@@ -22,6 +23,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private readonly ILoggingManager _loggingManager;
         private readonly IServerService _serverService;
         private readonly IDayActivitySummaryService _dayActivitySummaryService;
+        private readonly ISilentModeHelper _silentModeHelper;
         private bool _isAppStorePopupVisible;
         private bool _isPlayStorePopupVisible;
         private bool _isHalfIdleTimeVisible;
@@ -41,8 +43,10 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private bool _isFixingTrackingProblem;
 
         public TrackerInteractiveViewModel(IInMemoryDb inMemoryDb, ILoggingManager loggingManager, IInternetViewModel internetViewModel,
-            IServerService serverService, IDayActivitySummaryService dayActivitySummaryService)
+            IServerService serverService, IDayActivitySummaryService dayActivitySummaryService, IForgotPasswordViewModel forgotPasswordViewModel,
+            IPlayStoreViewModel playStoreViewModel, ISilentModeHelper silentModeHelper)
         {
+            _silentModeHelper = silentModeHelper;
             InMemoryDb = inMemoryDb;
             InternetAlert = internetViewModel;
             _loggingManager = loggingManager;
@@ -52,6 +56,14 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             ExitCommand = new RelayCommand(ExitCommandHandler);
             // Sign-in, sign-out, a new configuration and new work-time-matrix questions change the panel shown.
             InMemoryDb.PropertyChanged += OnInMemoryDbPropertyChanged;
+            // The password reset returns to the sign-in when the user asks for it or the reset went through.
+            forgotPasswordViewModel.UserRequestedToSignin += (_, _) => IsForgotPasswordVisible = false;
+            forgotPasswordViewModel.SuccessfulPasswordResetHandler += (_, _) => IsForgotPasswordVisible = false;
+            playStoreViewModel.ClosePlatStoreControlHandler += (_, _) =>
+            {
+                IsPlayStorePopupVisible = false;
+                IsAppStorePopupVisible = false;
+            };
             RefreshVisibilities();
         }
 
@@ -112,6 +124,11 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         }
 
         public bool IsAnyViewVisible => true;
+
+        /// <summary>
+        /// True while the tracker runs in silent mode: its views stay hidden.
+        /// </summary>
+        public bool IsHidden => _silentModeHelper.IsTheApplicationRunningInSilentMode(false);
 
         public bool IsPauseOrResumeViewVisible
         {

@@ -100,6 +100,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public Action NotificationAction { get; set; }
         public RelayCommand NotificationCommand { get; }
         public RelayCommand CloseNotificationCommand { get; }
+        public bool IsIdleNotification { get; set; }
 
         public void NotificationCommandHandler()
         {

@@ -14,4 +14,17 @@ public interface ICydaRelSyncViewModel
     IInMemoryDb InMemoryDb { get; }
 
     IStatusCounterProvider StatusCounterProvider { get; }
+
+    /// <summary>
+    /// True while the company is on its trial; the subscription check tells an ended trial from an ended
+    /// subscription by it.
+    /// </summary>
+    bool IsOnTrail { get; }
+
+    bool InvertedIsOnTrail { get; }
+
+    /// <summary>
+    /// Fetches the configuration again (after a renewal the subscription check goes away).
+    /// </summary>
+    RelayCommand RefreshCommand { get; }
 }

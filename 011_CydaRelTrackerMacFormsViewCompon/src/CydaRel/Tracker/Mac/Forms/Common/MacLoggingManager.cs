@@ -275,10 +275,11 @@ namespace CydaRel.Tracker.Mac.Forms.Common
         {
             if (ApplicationUnityConfig.UnityContainer.Resolve<Core.InMemoryDatabase.Interfaces.IInMemoryDb>() != null)
                 return ApplicationUnityConfig.UnityContainer.Resolve<Core.InMemoryDatabase.Interfaces.IInMemoryDb>()
-                           .TrackerConfigFromServer.TrackerSettings.LogLevelEnum ==
+                           .TrackerConfigFromServer?.TrackerSettings?.LogLevelEnum ==
                        Core.InMemoryDatabase.Enums.LogLevel.DEBUG;
 
-            // With no in-memory database resolved, every level counts as enabled.
+            // With no in-memory database resolved, every level counts as enabled; before the server's
+            // configuration (or after sign-out) the level counts as ALL, which logs all but debug.
             return true;
         }
 
@@ -287,7 +288,7 @@ namespace CydaRel.Tracker.Mac.Forms.Common
             if (ApplicationUnityConfig.UnityContainer.Resolve<Core.InMemoryDatabase.Interfaces.IInMemoryDb>() != null)
             {
                 var logLevel = ApplicationUnityConfig.UnityContainer.Resolve<Core.InMemoryDatabase.Interfaces.IInMemoryDb>()
-                    .TrackerConfigFromServer.TrackerSettings.LogLevelEnum;
+                    .TrackerConfigFromServer?.TrackerSettings?.LogLevelEnum ?? Core.InMemoryDatabase.Enums.LogLevel.ALL;
                 // Each level check lists the levels that include it; ALL and DEBUG enable
                 // everything.
                 return logLevel == Core.InMemoryDatabase.Enums.LogLevel.DEBUG ||
@@ -303,7 +304,7 @@ namespace CydaRel.Tracker.Mac.Forms.Common
             if (ApplicationUnityConfig.UnityContainer.Resolve<Core.InMemoryDatabase.Interfaces.IInMemoryDb>() != null)
             {
                 var logLevel = ApplicationUnityConfig.UnityContainer.Resolve<Core.InMemoryDatabase.Interfaces.IInMemoryDb>()
-                    .TrackerConfigFromServer.TrackerSettings.LogLevelEnum;
+                    .TrackerConfigFromServer?.TrackerSettings?.LogLevelEnum ?? Core.InMemoryDatabase.Enums.LogLevel.ALL;
                 return logLevel == Core.InMemoryDatabase.Enums.LogLevel.DEBUG ||
                                 logLevel == Core.InMemoryDatabase.Enums.LogLevel.INFO ||
                                 logLevel == Core.InMemoryDatabase.Enums.LogLevel.ALL ||
@@ -318,7 +319,7 @@ namespace CydaRel.Tracker.Mac.Forms.Common
             if (ApplicationUnityConfig.UnityContainer.Resolve<Core.InMemoryDatabase.Interfaces.IInMemoryDb>() != null)
             {
                 var logLevel = ApplicationUnityConfig.UnityContainer.Resolve<Core.InMemoryDatabase.Interfaces.IInMemoryDb>()
-                    .TrackerConfigFromServer.TrackerSettings.LogLevelEnum;
+                    .TrackerConfigFromServer?.TrackerSettings?.LogLevelEnum ?? Core.InMemoryDatabase.Enums.LogLevel.ALL;
                 return logLevel == Core.InMemoryDatabase.Enums.LogLevel.DEBUG ||
                                 logLevel == Core.InMemoryDatabase.Enums.LogLevel.INFO ||
                                 logLevel == Core.InMemoryDatabase.Enums.LogLevel.ALL ||

@@ -1,0 +1,29 @@
+using System;
+using System.Globalization;
+using Avalonia.Data.Converters;
+using CydaRel.Tracker.Core;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces;
+using Unity;
+
+namespace CydaRel.Tracker.Avalonia.ViewComponent.Formatters
+{
+    /// <summary>
+    /// When the last sync went through. Hands on to the core's converter registered by this name, as the Forms views' formatter of the
+    /// same name does.
+    /// </summary>
+    public class CydaRelSyncTimeFormatter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return ApplicationUnityConfig.UnityContainer.Resolve<ICoreValueConverter>("CydaRelSyncTimeFormatter").Convert(value, parameter);
+        }
+
+        /// <summary>
+        /// One-way only.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return null;
+        }
+    }
+}

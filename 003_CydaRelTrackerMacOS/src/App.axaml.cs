@@ -1,0 +1,121 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using CydaRel.Tracker.Avalonia.ViewComponent.Views;
+using CydaRel.Tracker.Core;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
+using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.Common.ConfigManager;
+using CydaRel.Tracker.Core.Common.Constants;
+using CydaRel.Tracker.Core.Common.Interfaces;
+using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Formatters;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.Services;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
+using CydaRel.Tracker.Core.ViewComponent.ViewModels;
+using CydaRel.Tracker.Mac.Forms.Common;
+using CydaRel.Tracker.MacOS.Common;
+using CydaRel.Tracker.MacOS.MaintenanceComponent;
+using Unity;
+
+namespace CydaRel.Tracker.MacOS;
+
+/// <summary>
+/// The Avalonia application. Once Avalonia is up it registers the core's and this host's classes, the view models and
+/// the main window in the container, then shows the tracker window (002's TrackerInteractiveControl) as the main window.
+/// </summary>
+public partial class App : Application
+{
+    public override void Initialize()
+    {
+        AvaloniaXamlLoader.Load(this);
+    }
+
+    public override void OnFrameworkInitializationCompleted()
+    {
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            desktop.MainWindow = StartTracker();
+            new TrayIconManager().GenerateTrayIcon();
+        }
+
+        base.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>
+    /// Registers the components, hooks the core's sign-in and returns the tracker window (one instance in the
+    /// container), initialized and ready to show.
+    /// </summary>
+    public static Window StartTracker()
+    {
+        RegisterComponents();
+
+        var unityContainer = ApplicationUnityConfig.UnityContainer;
+        var loggingManager = unityContainer.Resolve<ILoggingManager>();
+        loggingManager.Initialize(unityContainer.Resolve<IConfigManager>());
+        // Its constructor hooks sign-in: the clock, the configuration and the timed sync follow a login.
+        unityContainer.Resolve<IServerService>();
+
+        var trackerInteractiveControl = unityContainer.Resolve<ITrackerInteractiveControl>();
+        trackerInteractiveControl.Initialize();
+        return (Window)trackerInteractiveControl;
+    }
+
+    /// <summary>
+    /// Registers each class once in ApplicationUnityConfig.UnityContainer: the core's server components, this host's
+    /// services (its IApiWrapper wraps the core's ApiWrapper), the converters the views look up by name, the view
+    /// models and the main window. Registering again replaces every instance.
+    /// </summary>
+    public static void RegisterComponents()
+    {
+        var container = ApplicationUnityConfig.UnityContainer;
+        ApplicationUnityConfig.RegisterServerComponents();
+
+        container.RegisterSingleton<IIoWrapper, IoWrapper>();
+        container.RegisterSingleton<ILoggingManager, MacLoggingManager>();
+        container.RegisterSingleton<INativeEnvironmentWrapper, MacNativeEnvironmentWrapper>();
+        container.RegisterSingleton<IApiLogger, ApiLogger>();
+        container.RegisterSingleton<IKeyActionsLogger, KeyActionsLogger>();
+        container.RegisterSingleton<ILockScreenProvider, LockScreenProvider>();
+        container.RegisterSingleton<IApiWrapper, ModeReportingApiWrapper>();
+        container.RegisterSingleton<ISingleApplicationMutexService, SingleApplicationMutexService>();
+        container.RegisterSingleton<IStartUpManagerService, StartUpManagerService>();
+        container.RegisterSingleton<ISystemInfoService, SystemInfoService>();
+        container.RegisterSingleton<IUserContextRegistryService, UserContextRegistryService>();
+        container.RegisterSingleton<ICydaRelUninstallService, CydaRelUninstallService>();
+        container.RegisterSingleton<IOsPermissionsService, MacOsPermissionsService>();
+        container.RegisterSingleton<ICydaRelDerivedConstantsProvider, DerivedConstantsProvider>();
+
+        foreach (var converter in new[]
+                 {
+                     typeof(CydaRelSyncTimeFormatter), typeof(TrackerSyncPeriodFormatter), typeof(SummaryApplicationDateTimeEntityFormatter),
+                     typeof(SummaryMillisecondsFormatter), typeof(TimeTillNowTickerConverter), typeof(CurrentServerTimeDisplayConverter),
+                     typeof(TimeSecondsDisplayFormatter), typeof(TimeDurationFormatter)
+                 })
+        {
+            container.RegisterSingleton(typeof(ICoreValueConverter), converter, converter.Name);
+        }
+
+        container.RegisterSingleton<IInternetViewModel, InternetViewModel>();
+        container.RegisterSingleton<ITrackerInteractiveViewModel, TrackerInteractiveViewModel>();
+        container.RegisterSingleton<ITrackingRepresentationViewModel, TrackingRepresentationViewModel>();
+        container.RegisterSingleton<ILoginViewModel, LoginViewModel>();
+        container.RegisterSingleton<IForgotPasswordViewModel, ForgotPasswordViewModel>();
+        container.RegisterSingleton<IHalfIdleTimeViewModel, HalfIdleTimeViewModel>();
+        container.RegisterSingleton<IIdleTimeConfirmationViewModel, IdleTimeConfirmationViewModel>();
+        container.RegisterSingleton<ITrackerUsageViewModel, TrackerUsageViewModel>();
+        container.RegisterSingleton<ICydaRelSyncViewModel, CydaRelSyncViewModel>();
+        container.RegisterSingleton<IWorkingHoursViewModel, WorkingHoursViewModel>();
+        container.RegisterSingleton<IDayActivitySummaryViewModel, DayActivitySummaryViewModel>();
+        container.RegisterSingleton<IAppSummaryViewModel, AppSummaryViewModel>();
+        container.RegisterSingleton<ITimeEventsViewModel, TimeEventsViewModel>();
+        container.RegisterSingleton<IWorkTimeMatrixActionViewModel, WorkTimeMatrixActionViewModel>();
+        container.RegisterSingleton<IPlayStoreViewModel, PlayStoreViewModel>();
+        container.RegisterSingleton<IUserNotificationViewModel, UserNotificationViewModel>();
+        container.RegisterSingleton<ITrackerInteractiveControl, TrackerInteractiveControl>();
+    }
+}
