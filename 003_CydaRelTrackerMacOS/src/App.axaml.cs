@@ -41,6 +41,11 @@ public partial class App : Application
         {
             desktop.MainWindow = StartTracker();
             new TrayIconManager().GenerateTrayIcon();
+            // The host's own services: one running copy, the version in the log, the permission watch.
+            var unityContainer = ApplicationUnityConfig.UnityContainer;
+            unityContainer.Resolve<ISingleApplicationMutexService>().Initialize();
+            unityContainer.Resolve<ISystemInfoService>().LogFileVersion();
+            unityContainer.Resolve<IOsPermissionsService>().Start();
         }
 
         base.OnFrameworkInitializationCompleted();

@@ -123,7 +123,13 @@ namespace CydaRel.Tracker.Core.ServerComponent
         private void OnUserContextChanged()
         {
             var userContext = _inMemoryDb.UserContextAppEntity;
-            if (string.IsNullOrWhiteSpace(userContext?.BearerToken) || userContext.UserId == null || userContext.UserId == _signedInUserId)
+            if (userContext == null)
+            {
+                // Signed out: the next sign-in, of the same user too, syncs again.
+                _signedInUserId = null;
+                return;
+            }
+            if (string.IsNullOrWhiteSpace(userContext.BearerToken) || userContext.UserId == null || userContext.UserId == _signedInUserId)
             {
                 return;
             }

@@ -1,4 +1,8 @@
+using System;
+using CydaRel.Tracker.Core;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
+using Unity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -19,12 +23,20 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
         private Entry NewPasswordBox;
         private Frame ConfirmPasswordBorder;
         private Entry ConfirmPasswordBox;
+        private readonly IForgotPasswordViewModel _forgotPasswordViewModel;
 
         public ForgotPasswordControl()
         {
             // The whole tree is built in code here, so the constructor must finish before any
             // field above is usable.
             InitializeComponent();
+            _forgotPasswordViewModel = ApplicationUnityConfig.UnityContainer.Resolve<IForgotPasswordViewModel>();
+            BindingContext = _forgotPasswordViewModel;
+        }
+
+        private void OnRequestForSigninNavigation(object sender, EventArgs e)
+        {
+            _forgotPasswordViewModel.UserRequestedToSigninHandler();
         }
 
         private void InitializeComponent()

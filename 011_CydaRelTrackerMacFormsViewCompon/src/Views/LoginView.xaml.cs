@@ -5,7 +5,6 @@ using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 using CydaRel.Tracker.Core.ViewComponent.Models;
 using Unity;
-using Unity.Attributes;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

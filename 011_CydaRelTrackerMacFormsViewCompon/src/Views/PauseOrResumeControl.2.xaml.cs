@@ -1,5 +1,8 @@
+using CydaRel.Tracker.Core;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 using CydaRel.Tracker.Mac.Forms.ViewComponent.Views.Settings;
+using Unity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -8,9 +11,15 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PauseOrResumeControl: ContentView, IPauseOrResumeControl
 	{
+        private Grid UsageTimeGrid;
+        private Frame PauseTimeBorder;
+        private Grid PauseOptionsGrid;
+
 		public PauseOrResumeControl ()
 		{
 			InitializeComponent ();
+			// The bindings built below read the tracking view model, as the left-out PauseOrResumeControl.xaml.cs set it.
+			BindingContext = ApplicationUnityConfig.UnityContainer.Resolve<ITrackingRepresentationViewModel>();
 		}
 
         private void InitializeComponent()

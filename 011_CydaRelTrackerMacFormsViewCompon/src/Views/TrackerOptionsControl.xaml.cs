@@ -7,11 +7,8 @@ using CydaRel.Tracker.Core.Common;
 using Xamarin.Forms;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
-using CydaRel.Tracker.Core.BusinessComponent.Interfaces;
-using CydaRel.Tracker.Core.BusinessComponent.InternalOperations.Interfaces;
 
 namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views {
-	[XamlFilePath ("VIewComponent/Views/TrackerOptionsControl.xaml")]
 	[XamlCompilation (XamlCompilationOptions.Compile)]
 	public partial class TrackerOptionsControl : ContentView, ITrackerOptionsControl {
 		private readonly ITrackingRepresentationViewModel _trackingRepresentationViewModel;

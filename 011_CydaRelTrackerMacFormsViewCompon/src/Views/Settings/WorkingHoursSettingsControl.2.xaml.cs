@@ -1,7 +1,5 @@
 using Xamarin.Forms;
-using CydaRel.Tracker.Core.Model;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
-using CydaRel.Tracker.Core.ViewComponent.Interfaces.Presenters.Settings;
 using Unity;
 
 namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views.Settings
