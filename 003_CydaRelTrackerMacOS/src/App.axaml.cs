@@ -9,17 +9,16 @@ using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.Common.Constants;
 using CydaRel.Tracker.Core.Common.Interfaces;
+using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
-using CydaRel.Tracker.Core.ViewComponent.Formatters;
-using CydaRel.Tracker.Core.ViewComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Services;
-using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
-using CydaRel.Tracker.Core.ViewComponent.ViewModels;
 using CydaRel.Tracker.Mac.Forms.Common;
 using CydaRel.Tracker.MacOS.Common;
 using CydaRel.Tracker.MacOS.MaintenanceComponent;
+using Foundation;
 using Unity;
 
 namespace CydaRel.Tracker.MacOS;
@@ -67,6 +66,9 @@ public partial class App : Application
 
         var trackerInteractiveControl = unityContainer.Resolve<ITrackerInteractiveControl>();
         trackerInteractiveControl.Initialize();
+        var inMemoryDb = unityContainer.Resolve<IInMemoryDb>();
+        inMemoryDb.DeviceContextAppEntity ??= new DeviceContextAppEntity();
+        inMemoryDb.DeviceContextAppEntity.TrackerVersion = NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleShortVersionString")?.ToString();
         return (Window)trackerInteractiveControl;
     }
 
@@ -93,34 +95,10 @@ public partial class App : Application
         container.RegisterSingleton<IUserContextRegistryService, UserContextRegistryService>();
         container.RegisterSingleton<ICydaRelUninstallService, CydaRelUninstallService>();
         container.RegisterSingleton<IOsPermissionsService, MacOsPermissionsService>();
+        container.RegisterSingleton<IInactivityInputProvider, InactivityInputProvider>();
         container.RegisterSingleton<ICydaRelDerivedConstantsProvider, DerivedConstantsProvider>();
 
-        foreach (var converter in new[]
-                 {
-                     typeof(CydaRelSyncTimeFormatter), typeof(TrackerSyncPeriodFormatter), typeof(SummaryApplicationDateTimeEntityFormatter),
-                     typeof(SummaryMillisecondsFormatter), typeof(TimeTillNowTickerConverter), typeof(CurrentServerTimeDisplayConverter),
-                     typeof(TimeSecondsDisplayFormatter), typeof(TimeDurationFormatter)
-                 })
-        {
-            container.RegisterSingleton(typeof(ICoreValueConverter), converter, converter.Name);
-        }
-
-        container.RegisterSingleton<IInternetViewModel, InternetViewModel>();
-        container.RegisterSingleton<ITrackerInteractiveViewModel, TrackerInteractiveViewModel>();
-        container.RegisterSingleton<ITrackingRepresentationViewModel, TrackingRepresentationViewModel>();
-        container.RegisterSingleton<ILoginViewModel, LoginViewModel>();
-        container.RegisterSingleton<IForgotPasswordViewModel, ForgotPasswordViewModel>();
-        container.RegisterSingleton<IHalfIdleTimeViewModel, HalfIdleTimeViewModel>();
-        container.RegisterSingleton<IIdleTimeConfirmationViewModel, IdleTimeConfirmationViewModel>();
-        container.RegisterSingleton<ITrackerUsageViewModel, TrackerUsageViewModel>();
-        container.RegisterSingleton<ICydaRelSyncViewModel, CydaRelSyncViewModel>();
-        container.RegisterSingleton<IWorkingHoursViewModel, WorkingHoursViewModel>();
-        container.RegisterSingleton<IDayActivitySummaryViewModel, DayActivitySummaryViewModel>();
-        container.RegisterSingleton<IAppSummaryViewModel, AppSummaryViewModel>();
-        container.RegisterSingleton<ITimeEventsViewModel, TimeEventsViewModel>();
-        container.RegisterSingleton<IWorkTimeMatrixActionViewModel, WorkTimeMatrixActionViewModel>();
-        container.RegisterSingleton<IPlayStoreViewModel, PlayStoreViewModel>();
-        container.RegisterSingleton<IUserNotificationViewModel, UserNotificationViewModel>();
+        ApplicationUnityConfig.RegisterViewComponents();
         container.RegisterSingleton<ITrackerInteractiveControl, TrackerInteractiveControl>();
     }
 }

@@ -7,12 +7,8 @@ using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
-using CydaRel.Tracker.Core.ViewComponent.Formatters;
-using CydaRel.Tracker.Core.ViewComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Services;
-using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
-using CydaRel.Tracker.Core.ViewComponent.ViewModels;
 using CydaRel.Tracker.Mac.Forms;
 using CydaRel.Tracker.Mac.Forms.Common;
 using CydaRel.Tracker.Mac.Forms.ViewComponent.Views;
@@ -89,31 +85,7 @@ namespace CydaRel.Tracker.Mac
             container.RegisterSingleton<INativeEnvironmentWrapper, MacNativeEnvironmentWrapper>();
             container.RegisterSingleton<IBrowserService, BrowserService>();
 
-            foreach (var converter in new[]
-                     {
-                         typeof(CydaRelSyncTimeFormatter), typeof(TrackerSyncPeriodFormatter), typeof(SummaryApplicationDateTimeEntityFormatter),
-                         typeof(SummaryMillisecondsFormatter), typeof(TimeTillNowTickerConverter), typeof(CurrentServerTimeDisplayConverter),
-                         typeof(TimeSecondsDisplayFormatter), typeof(TimeDurationFormatter)
-                     })
-            {
-                container.RegisterSingleton(typeof(ICoreValueConverter), converter, converter.Name);
-            }
-
-            container.RegisterSingleton<IInternetViewModel, InternetViewModel>();
-            container.RegisterSingleton<ITrackerInteractiveViewModel, TrackerInteractiveViewModel>();
-            container.RegisterSingleton<ITrackingRepresentationViewModel, TrackingRepresentationViewModel>();
-            container.RegisterSingleton<ILoginViewModel, LoginViewModel>();
-            container.RegisterSingleton<IForgotPasswordViewModel, ForgotPasswordViewModel>();
-            container.RegisterSingleton<IHalfIdleTimeViewModel, HalfIdleTimeViewModel>();
-            container.RegisterSingleton<IIdleTimeConfirmationViewModel, IdleTimeConfirmationViewModel>();
-            container.RegisterSingleton<ITrackerUsageViewModel, TrackerUsageViewModel>();
-            container.RegisterSingleton<ICydaRelSyncViewModel, CydaRelSyncViewModel>();
-            container.RegisterSingleton<IWorkingHoursViewModel, WorkingHoursViewModel>();
-            container.RegisterSingleton<IDayActivitySummaryViewModel, DayActivitySummaryViewModel>();
-            container.RegisterSingleton<IAppSummaryViewModel, AppSummaryViewModel>();
-            container.RegisterSingleton<ITimeEventsViewModel, TimeEventsViewModel>();
-            container.RegisterSingleton<IPlayStoreViewModel, PlayStoreViewModel>();
-            container.RegisterSingleton<IUserNotificationViewModel, UserNotificationViewModel>();
+            ApplicationUnityConfig.RegisterViewComponents();
             container.RegisterSingleton<ITrackerInteractiveControl, TrackerInteractiveControl>();
         }
     }

@@ -18,6 +18,9 @@ using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent;
 using CydaRel.Tracker.Core.ServerComponent.Ett;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Formatters;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.Services;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels;
 using Unity;
@@ -78,6 +81,41 @@ namespace CydaRel.Tracker.Core
                 container.RegisterSingleton<ICydaRelCommandManager, CydaRelCommandManager>(queue,
                     new InjectionMethod(nameof(ICydaRelCommandManager.Initialize), queue, false));
             }
+        }
+
+        /// <summary>
+        /// Registers, one instance each, the converters the views look up by name and the view
+        /// models the views of every UI resolve. The host registers its own views afterwards.
+        /// </summary>
+        public static void RegisterViewComponents()
+        {
+            var container = UnityContainer;
+            foreach (var converter in new[]
+                     {
+                         typeof(CydaRelSyncTimeFormatter), typeof(TrackerSyncPeriodFormatter), typeof(SummaryApplicationDateTimeEntityFormatter),
+                         typeof(SummaryMillisecondsFormatter), typeof(TimeTillNowTickerConverter), typeof(CurrentServerTimeDisplayConverter),
+                         typeof(TimeSecondsDisplayFormatter), typeof(TimeDurationFormatter)
+                     })
+            {
+                container.RegisterSingleton(typeof(ICoreValueConverter), converter, converter.Name);
+            }
+
+            container.RegisterSingleton<IInternetViewModel, InternetViewModel>();
+            container.RegisterSingleton<ITrackerInteractiveViewModel, TrackerInteractiveViewModel>();
+            container.RegisterSingleton<ITrackingRepresentationViewModel, TrackingRepresentationViewModel>();
+            container.RegisterSingleton<ILoginViewModel, LoginViewModel>();
+            container.RegisterSingleton<IForgotPasswordViewModel, ForgotPasswordViewModel>();
+            container.RegisterSingleton<IHalfIdleTimeViewModel, HalfIdleTimeViewModel>();
+            container.RegisterSingleton<IIdleTimeConfirmationViewModel, IdleTimeConfirmationViewModel>();
+            container.RegisterSingleton<ITrackerUsageViewModel, TrackerUsageViewModel>();
+            container.RegisterSingleton<ICydaRelSyncViewModel, CydaRelSyncViewModel>();
+            container.RegisterSingleton<IWorkingHoursViewModel, WorkingHoursViewModel>();
+            container.RegisterSingleton<IDayActivitySummaryViewModel, DayActivitySummaryViewModel>();
+            container.RegisterSingleton<IAppSummaryViewModel, AppSummaryViewModel>();
+            container.RegisterSingleton<ITimeEventsViewModel, TimeEventsViewModel>();
+            container.RegisterSingleton<IWorkTimeMatrixActionViewModel, WorkTimeMatrixActionViewModel>();
+            container.RegisterSingleton<IPlayStoreViewModel, PlayStoreViewModel>();
+            container.RegisterSingleton<IUserNotificationViewModel, UserNotificationViewModel>();
         }
     }
 }

@@ -239,6 +239,7 @@ namespace Stubs.TrackerServer
             return Ok(new JsonObject
             {
                 ["backendBasePath"] = Url + "/site",
+                ["siteUrl"] = Url + "/site",
                 ["userId"] = user.UserId,
                 ["companyId"] = user.CompanyId,
                 ["userName"] = user.UserName,

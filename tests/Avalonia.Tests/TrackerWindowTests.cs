@@ -37,6 +37,9 @@ namespace Avalonia.Tests
                 Directory.Delete(dataPath, true);
             }
             Environment.SetEnvironmentVariable(ConfigManager.DataPathVariable, dataPath);
+            // No X display: the tracker's idle source (the X server's idle time) reports "unknown" instead of the idle
+            // time of whatever display the test runner has; idle tests register their own IInactivityInputProvider.
+            Environment.SetEnvironmentVariable("DISPLAY", null);
             return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
         }
     }
@@ -142,9 +145,9 @@ namespace Avalonia.Tests
         /// <summary>
         /// Starts a stand-in on a free loopback port; the tracker reads its address from the CYDAREL_API_URL setting.
         /// </summary>
-        private static async Task<TrackerServer> StartServerAsync()
+        internal static async Task<TrackerServer> StartServerAsync(string settingsPath = null)
         {
-            var server = await TrackerServer.StartAsync();
+            var server = await TrackerServer.StartAsync(settingsPath);
             Environment.SetEnvironmentVariable(ConfigManager.ApiUrlVariable, server.Url);
             return server;
         }
@@ -152,7 +155,7 @@ namespace Avalonia.Tests
         /// <summary>
         /// The window 003's start shows, built anew with fresh instances of every registered class.
         /// </summary>
-        private static Window OpenTrackerWindow()
+        internal static Window OpenTrackerWindow()
         {
             var window = App.StartTracker();
             window.Show();
@@ -160,7 +163,7 @@ namespace Avalonia.Tests
             return window;
         }
 
-        private static async Task LoginAsync(Window window, string userName, string password)
+        internal static async Task LoginAsync(Window window, string userName, string password)
         {
             var loginView = window.GetLogicalDescendants().OfType<LoginView>().Single();
             await WaitForAsync(() => loginView.IsEffectivelyVisible);
@@ -172,13 +175,13 @@ namespace Avalonia.Tests
         private static string ValidationMessage(Window window) =>
             window.GetLogicalDescendants().OfType<LoginView>().Single().FindControl<TextBlock>("ExceptionMessage")!.Text;
 
-        private static bool Visible<T>(Window window) where T : Control =>
+        internal static bool Visible<T>(Window window) where T : Control =>
             window.GetLogicalDescendants().OfType<T>().Any(c => c.IsEffectivelyVisible);
 
         /// <summary>
         /// A left click at the middle of the control, as a user gives it.
         /// </summary>
-        private static void Click(Window window, Control control)
+        internal static void Click(Window window, Control control)
         {
             Dispatcher.UIThread.RunJobs();
             var point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
@@ -187,7 +190,7 @@ namespace Avalonia.Tests
             Dispatcher.UIThread.RunJobs();
         }
 
-        private static async Task WaitForAsync(Func<bool> condition)
+        internal static async Task WaitForAsync(Func<bool> condition)
         {
             var deadline = DateTime.UtcNow.AddSeconds(20);
             while (!condition())

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using Avalonia.Data;
 using Avalonia.Data.Converters;
 using CydaRel.Tracker.Core;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces;
@@ -19,11 +20,11 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Formatters
         }
 
         /// <summary>
-        /// One-way only.
+        /// One-way only: nothing is written back (the summary grid's columns bind two-way).
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return null;
+            return BindingOperations.DoNothing;
         }
     }
 }

@@ -99,6 +99,7 @@ public partial class TrackerOptionsControl : UserControl, ITrackerOptionsControl
             // Update TextBlock styles to default
             if (border.Child is TextBlock textBlock)
             {
+                textBlock.Classes.Remove("SelectedOptionStyle");
                 if (textBlock.Text == "More")
                     textBlock.Classes.Add("TrackerOptionsHelpTextBlockStyle");
                 else

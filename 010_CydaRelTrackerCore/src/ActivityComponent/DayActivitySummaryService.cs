@@ -14,9 +14,11 @@ using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
+using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Entities;
+using CydaRel.Tracker.Core.ServerComponent.Ett;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using Unity;
 
@@ -27,11 +29,12 @@ namespace CydaRel.Tracker.Core.ActivityComponent
     /// IInMemoryDb.DayActivitySummaryModels and moves the tracker between them. Pause and resume
     /// mark the break in TimeBreakDetailsAppEntity and mail the manager through the server. While
     /// tracking runs, a tracking tick each minute queues the behaviour rule check of the running
-    /// application.
+    /// application, and an idle tick each second watches for the user going idle.
     /// </summary>
     public class DayActivitySummaryService : IDayActivitySummaryService, IActivityController
     {
         private static readonly TimeSpan TrackingTickPeriod = TimeSpan.FromMinutes(1);
+        private static readonly TimeSpan IdleTickPeriod = TimeSpan.FromSeconds(1);
 
         private readonly ILoggingManager _loggingManager;
         private readonly IInMemoryDb _inMemoryDb;
@@ -42,14 +45,16 @@ namespace CydaRel.Tracker.Core.ActivityComponent
         private readonly ITaskEventBatchSyncService _taskEventBatchSyncService;
         private readonly ITaskWrapper _taskWrapper;
         private readonly IUnityContainer _unityContainer;
+        private readonly IStatusCounterProvider _statusCounterProvider;
         private readonly object _stretchLock = new object();
         private Timer _trackingTickTimer;
+        private Timer _idleTickTimer;
         private DateTime? _plannedBreakEndUtc;
 
         public DayActivitySummaryService(ILoggingManager loggingManager, IInMemoryDb inMemoryDb,
             IApplicationDateTimeService applicationDateTimeService, IDateCalendarService dateCalendarService,
             IUserService userService, IServerService serverService, ITaskEventBatchSyncService taskEventBatchSyncService,
-            ITaskWrapper taskWrapper, IUnityContainer unityContainer)
+            ITaskWrapper taskWrapper, IUnityContainer unityContainer, IStatusCounterProvider statusCounterProvider)
         {
             _loggingManager = loggingManager;
             _inMemoryDb = inMemoryDb;
@@ -60,6 +65,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
             _taskEventBatchSyncService = taskEventBatchSyncService;
             _taskWrapper = taskWrapper;
             _unityContainer = unityContainer;
+            _statusCounterProvider = statusCounterProvider;
         }
 
         public DayActivitySummaryModel GetTheMostRecentActivity()
@@ -95,6 +101,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 }
                 _inMemoryDb.TrackingInProgress = true;
                 _trackingTickTimer ??= new Timer(_ => OnTrackingTick(), null, TimeSpan.Zero, TrackingTickPeriod);
+                _idleTickTimer ??= new Timer(_ => OnIdleTick(), null, IdleTickPeriod, IdleTickPeriod);
             });
         }
 
@@ -197,6 +204,8 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 _inMemoryDb.TrackingInProgress = false;
                 _trackingTickTimer?.Dispose();
                 _trackingTickTimer = null;
+                _idleTickTimer?.Dispose();
+                _idleTickTimer = null;
             });
             await CrashSync(reason).ConfigureAwait(false);
         }
@@ -241,6 +250,59 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 }
                 _inMemoryDb.DayActivitySummaryModels = stretches;
             }
+        }
+
+        /// <summary>
+        /// The idle detection. The user was last active at the later of the last keyboard or mouse
+        /// input the system reports (IInactivityInputProvider) and the last click proving work
+        /// (UserLastActiveOn). From half the configured idle time on, the idle span is being built
+        /// and counts down to full idle; at the full idle time the day turns idle from that moment
+        /// and the idle span is complete: the idle-time alert waits for the user's answer. An
+        /// unknown last input detects nothing.
+        /// </summary>
+        private void OnIdleTick()
+        {
+            Utilities.TryCatch("Idle tick", () =>
+            {
+                var idleLimit = TimeSpan.FromMinutes(_inMemoryDb.TrackerConfigFromServer?.TrackerSettings?.IdleTimeFrequency ?? 0);
+                var working = GetTheMostRecentActivity();
+                var lastInputTick = _unityContainer.IsRegistered<IInactivityInputProvider>() ? _unityContainer.Resolve<IInactivityInputProvider>().GetLastInputTick() : null;
+                if (!_inMemoryDb.TrackingInProgress || idleLimit <= TimeSpan.Zero || lastInputTick == null
+                    || working?.TrackerStatus != TrackerStatusEnum.Working || working.EndApplicationDateTimeEntity != null)
+                {
+                    return;
+                }
+
+                var now = DateTime.UtcNow;
+                var lastActive = now.AddMilliseconds(-unchecked((uint)Environment.TickCount - lastInputTick.Value));
+                if (_statusCounterProvider.UserLastActiveOn > lastActive)
+                {
+                    lastActive = _statusCounterProvider.UserLastActiveOn.Value;
+                }
+                var idleFor = now - lastActive;
+                if (idleFor < idleLimit / 2)
+                {
+                    if (_inMemoryDb.IdleConstructionIdleLogEntity != null)
+                    {
+                        _inMemoryDb.IdleConstructionIdleLogEntity = null;
+                    }
+                    return;
+                }
+                if (idleFor < idleLimit)
+                {
+                    _inMemoryDb.IdleConstructionIdleLogEntity = new IdleConstructionIdleLogEntityModel { SecondsToFullIdle = (int)(idleLimit - idleFor).TotalSeconds };
+                    return;
+                }
+
+                _loggingManager.Info($"No activity since {lastActive:O}: the day turns idle.");
+                var idleStart = _applicationDateTimeService.GetCurrentUtcDateTime().AddTimeSpan(-idleFor);
+                StartStretch(TrackerStatusEnum.Idle, idleStart.CompareTo(working.StartApplicationDateTimeEntity) < 0 ? working.StartApplicationDateTimeEntity : idleStart, null);
+                _inMemoryDb.IdleConstructionIdleLogEntity = new IdleConstructionIdleLogEntityModel
+                {
+                    CompletedIdleCycle = true,
+                    IdleLogDescription = $"You have been idle since {lastActive.ToLocalTime():hh:mm tt} ({(int)idleFor.TotalMinutes} minutes)."
+                };
+            });
         }
 
         private void OnTrackingTick()

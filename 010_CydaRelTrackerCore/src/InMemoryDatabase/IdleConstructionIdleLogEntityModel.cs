@@ -14,5 +14,10 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         /// How long the user has been idle, as the idle-time alert shows it.
         /// </summary>
         public string IdleLogDescription { get; set; }
+
+        /// <summary>
+        /// Seconds left before the idle span becomes a full idle cycle, as the half-idle countdown shows them.
+        /// </summary>
+        public int SecondsToFullIdle { get; set; }
     }
 }

@@ -35,5 +35,11 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         /// check instead of its views.
         /// </summary>
         public bool IsSubscriptionEnded { get; set; }
+
+        /// <summary>
+        /// Minutes without keyboard or mouse input after which the user counts as idle (the idle-time alert opens; at half
+        /// of it the half-idle countdown shows). 0 turns the idle detection off.
+        /// </summary>
+        public int IdleTimeFrequency { get; set; }
     }
 }

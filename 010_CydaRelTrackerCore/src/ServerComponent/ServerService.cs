@@ -90,6 +90,7 @@ namespace CydaRel.Tracker.Core.ServerComponent
                     _loggingManager.Info("Not signed in, nothing to sync.");
                     return;
                 }
+                _inMemoryDb.IsSyncToServerInProgress = true;
 
                 var configuration = await _apiWrapper.GetConfiguration(Environment.MachineName, _inMemoryDb.UserContextAppEntity.CompanyId).ConfigureAwait(false);
                 if (configuration == null)
@@ -115,6 +116,7 @@ namespace CydaRel.Tracker.Core.ServerComponent
             }
             finally
             {
+                _inMemoryDb.IsSyncToServerInProgress = false;
                 Interlocked.Exchange(ref _syncRunning, 0);
                 _loggingManager.Exit(nameof(TrySyncToServerAsync), nameof(ServerService));
             }

@@ -21,6 +21,14 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             InMemoryDb = inMemoryDb;
             _statusCounterProvider = statusCounterProvider;
             _loggingManager = loggingManager;
+            // The idle detection gives the seconds left before full idle with the idle span it builds.
+            InMemoryDb.PropertyChanged += (_, args) =>
+            {
+                if (args.PropertyName == nameof(IInMemoryDb.IdleConstructionIdleLogEntity))
+                {
+                    FullIdleTimeCountDown = InMemoryDb.IdleConstructionIdleLogEntity?.SecondsToFullIdle ?? 0;
+                }
+            };
         }
 
         public IInMemoryDb InMemoryDb { get; }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
+using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
@@ -10,6 +11,7 @@ using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Common;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+using Newtonsoft.Json;
 using Unity;
 
 namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
@@ -54,6 +56,10 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 {
                     LoadBreakReasons();
                     OnPropertyChanged(nameof(AbilityToSelectBreakReasons));
+                }
+                else if (args.PropertyName == nameof(IInMemoryDb.IdleConstructionIdleLogEntity))
+                {
+                    OnPropertyChanged(nameof(CanSplitIdleTime));
                 }
             };
         }
@@ -122,9 +128,10 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         }
 
         /// <summary>
-        /// Splitting one idle period into parts is offered when the idle detection marks the period as splittable.
+        /// Splitting one idle period into parts is offered when the idle detection marks the period as splittable: a
+        /// completed idle cycle is.
         /// </summary>
-        public bool CanSplitIdleTime { get; set; }
+        public bool CanSplitIdleTime => InMemoryDb.IdleConstructionIdleLogEntity?.CompletedIdleCycle == true;
 
         public bool HideSwitchOptions { get; set; }
 
@@ -175,6 +182,10 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             set
             {
                 _currentBreakQuestions = value ?? new ObservableCollection<BreakQuestion>();
+                foreach (var question in _currentBreakQuestions)
+                {
+                    question.PropertyChanged += (_, _) => OnPropertyChanged(nameof(CanSubmit));
+                }
                 OnPropertyChanged(nameof(CurrentBreakQuestions));
                 RaiseQuestionProperties();
             }
@@ -288,13 +299,25 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                     ? $"Idle time marked as working: {WorkDescription}"
                     : $"Idle time marked as break: {SelecetdBreakReason?.BreakReason ?? WorkDescription}";
                 _loggingManager.Info(answer);
+                // The idle stretch takes the answer: work with its description, or a break with its reason and answers.
+                var idleStretch = _dayActivitySummaryService.GetTheMostRecentActivity();
+                if (idleStretch?.TrackerStatus == TrackerStatusEnum.Idle && idleStretch.EndApplicationDateTimeEntity == null)
+                {
+                    idleStretch.TrackerStatus = IsUserClickedYes ? TrackerStatusEnum.Working : TrackerStatusEnum.Break;
+                    idleStretch.UserComments = WorkDescription;
+                    idleStretch.BreakReasonId = IsUserClickedYes ? null : SelecetdBreakReason?.Id;
+                    idleStretch.BreakReason = IsUserClickedYes ? null : SelecetdBreakReason?.BreakReason;
+                    idleStretch.BreakQuestionAndAnswerJson = LocalBreakOptionResponseModel.Count > 0 ? JsonConvert.SerializeObject(LocalBreakOptionResponseModel) : null;
+                }
                 _dayActivitySummaryService.ResumeAsync(true, _applicationDateTimeService.GetCurrentUtcDateTime(), answer);
+                _dayActivitySummaryService.RefreshViewsAsync();
 
                 IsWorkDescriptionVisible = false;
                 IsIdleSplitScreenEnabled = false;
                 WorkDescription = null;
                 CompleteWorkingValidationMessage = null;
                 CurrentBreakQuestions = new ObservableCollection<BreakQuestion>();
+                InMemoryDb.IdleConstructionIdleLogEntity = null;
                 if (_unityContainer.Resolve<ITrackerInteractiveViewModel>() is TrackerInteractiveViewModel trackerInteractiveViewModel)
                 {
                     trackerInteractiveViewModel.IsIdleFullConfirmationVisible = false;

@@ -247,6 +247,11 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             {
                 var signedIn = InMemoryDb.UserContextAppEntity != null && !InMemoryDb.IsUserLogout;
                 var configuration = InMemoryDb.TrackerConfigFromServer;
+                if (signedIn)
+                {
+                    // "Refresh If Activated" went through: the blocked-account screen gives way.
+                    SetValue(ref _isBlockAutoUserCreationVisible, false, nameof(IsBlockAutoUserCreationVisible));
+                }
 
                 IsExitVisible = signedIn;
                 IsLoginViewVisible = !signedIn && !IsForgotPasswordVisible && !IsBlockAutoUserCreationVisible;
@@ -364,6 +369,13 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 || e.PropertyName == nameof(IInMemoryDb.WorkTimeMatrixResponseModel))
             {
                 RefreshVisibilities();
+            }
+            else if (e.PropertyName == nameof(IInMemoryDb.IdleConstructionIdleLogEntity))
+            {
+                // The idle detection's idle span: its countdown shows while it is built, the idle-time alert once it is complete.
+                var idleLog = InMemoryDb.IdleConstructionIdleLogEntity;
+                IsHalfIdleTimeVisible = idleLog != null && !idleLog.CompletedIdleCycle;
+                IsIdleFullConfirmationVisible = idleLog?.CompletedIdleCycle == true;
             }
         }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Interfaces;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
@@ -13,6 +14,7 @@ using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Common;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+using Newtonsoft.Json;
 using Unity;
 
 namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
@@ -431,7 +433,17 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 FinishCommandActive = false;
                 _finishAtUtc = null;
                 AreBreakOptionsVisible = false;
-                _dayActivitySummaryService.ResumeAsync(true, _applicationDateTimeService.GetCurrentUtcDateTime(), "User resumed");
+                // With no break running there is nothing to resume: the tracking starts.
+                if (_dayActivitySummaryService.GetTheCurrentStatus() == TrackerStatusEnum.Break)
+                {
+                    _dayActivitySummaryService.ResumeAsync(true, _applicationDateTimeService.GetCurrentUtcDateTime(), "User resumed");
+                }
+                else
+                {
+                    // As the task tracker's start does: the activity controller tracks, the engine totals the day.
+                    _unityContainer.Resolve<IActivityController>().StartTracking(true, _applicationDateTimeService.GetCurrentUtcDateTime(), "User started");
+                    _unityContainer.Resolve<ITimeSummaryCalculationEngine>().StartTrackingTimeCalculation();
+                }
                 RefreshView();
                 // The tabs go back to Home (their handler loads the home view).
                 SwitchToHomeViewEventHandler?.Invoke(this, EventArgs.Empty);
@@ -442,6 +454,16 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         {
             Utilities.TryCatch("Pause CydaRel Handler", () =>
             {
+                // Where the company asks for break reasons the break options open first (as WelcomeControlViewModel's pause
+                // does): the break starts from them with its reason.
+                if (AbilityToSelectBreakReasons)
+                {
+                    LoadBreakReasons();
+                    BreakOptionsResetHandler?.Invoke(this, EventArgs.Empty);
+                    AreBreakOptionsVisible = true;
+                    return;
+                }
+
                 Pause(TimeSpan.FromMinutes(_configManager.DefaultPausePeriod), null, "User paused");
             });
         }
@@ -521,9 +543,17 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 LocalBreakOptionResponseModel.Clear();
                 LocalBreakOptionResponseModel.AddRange(CurrentBreakQuestions);
                 BreakOptionValidationMessage = null;
-                var reason = SelecetdBreakReason?.Description ?? SelecetdBreakReason?.BreakReason ?? UserTypedReason;
+                // A reason without a description (the description box left empty) goes by its name.
+                var reason = string.IsNullOrWhiteSpace(SelecetdBreakReason?.Description) ? SelecetdBreakReason?.BreakReason ?? UserTypedReason : SelecetdBreakReason.Description;
                 AreBreakOptionsVisible = false;
                 Pause(TimeSpan.FromMinutes(_configManager.DefaultPausePeriod), reason, "User took a break");
+                // The break keeps the picked reason and the answers to its questions.
+                var breakStretch = _dayActivitySummaryService.GetTheMostRecentActivity();
+                if (breakStretch?.TrackerStatus == TrackerStatusEnum.Break && breakStretch.EndApplicationDateTimeEntity == null && breakStretch.BreakReason == reason)
+                {
+                    breakStretch.BreakReasonId = SelecetdBreakReason?.Id;
+                    breakStretch.BreakQuestionAndAnswerJson = LocalBreakOptionResponseModel.Count > 0 ? JsonConvert.SerializeObject(LocalBreakOptionResponseModel) : null;
+                }
                 SwitchToHomeViewEventHandler?.Invoke(this, EventArgs.Empty);
             });
         }

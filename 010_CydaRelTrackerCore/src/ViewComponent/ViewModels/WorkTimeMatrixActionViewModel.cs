@@ -66,12 +66,16 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             // a new collection and re-adds the placeholder only on Mac and Linux.
             BreakReasonsCollection.Add(new WorkMatrixViolationReasons { Reason = "Select Reason", Description = null }); // Blank row
             // Rebuilds the reason list whenever the in-memory reasons are replaced, so the combo
-            // box follows server updates.
+            // box follows server updates, and takes new questions into the form.
             _inMemoryDb.PropertyChanged += (_, args) =>
             {
                 if (args.PropertyName == nameof(IInMemoryDb.WorkMatrixViolationReasons))
                 {
                     LoadBreakReasons();
+                }
+                else if (args.PropertyName == nameof(IInMemoryDb.WorkTimeMatrixResponseModel))
+                {
+                    SetWorkTimeMatrixActionForView();
                 }
             }; _trackerInteractiveViewModel = trackerInteractiveViewModel;
         }
@@ -322,6 +326,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                     {
                         _loggingManager.Info($"stored the Reposne in the Local db and updated in inmemory and user submitted the work matrix reasons");
                         _trackerInteractiveViewModel.RefreshVisibilities();
+                        _serverService.TrySyncToServerAsync("Work time matrix answers submitted", null);
                     }
                     SubmitButtonVisible = index + 1 == _workTimeMatrixAppModels.Count;
                     // Clears the reason choice so it does not carry over to the next entry.
