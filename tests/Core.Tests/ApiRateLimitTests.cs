@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using CydaRel.Tracker.Core.Common;
 using Xunit;
+using Tests.Shared;
 
 namespace Core.Tests
 {
@@ -35,7 +36,7 @@ namespace Core.Tests
         {
             var inner = new CountingHandler();
             var apiLog = new RecordingApiLogger();
-            var limiter = new ApiRateLimiter(NoOp.Of<ILoggingManager>(), apiLog);
+            var limiter = new ApiRateLimiter(Fake.Of<ILoggingManager>(), apiLog);
             using var client = new HttpClient(new RateLimitingHandler(limiter, inner));
 
             var first = await client.GetAsync("http://127.0.0.1:9/api/sync");

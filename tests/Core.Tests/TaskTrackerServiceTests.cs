@@ -20,6 +20,7 @@ using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using Xunit;
+using Tests.Shared;
 
 namespace Core.Tests
 {
@@ -52,7 +53,7 @@ namespace Core.Tests
                     TrackerSettings = new TrackerSettingsModel { TaskTrackerMode = TaskTrackerMode.Manual }
                 }
             };
-            _localDb = new LocalDatabaseService(NoOp.Of<ILoggingManager>(), new TestConfig { DataPath = _folder });
+            _localDb = new LocalDatabaseService(Fake.Of<ILoggingManager>(), new TestConfig { DataPath = _folder });
         }
 
         [Fact]
@@ -141,9 +142,9 @@ namespace Core.Tests
 
         private async Task<TaskTrackerService> CreateServiceAsync()
         {
-            var service = new TaskTrackerService(NoOp.Of<ILoggingManager>(), _db, _localDb, _clock,
-                NoOp.Of<ITaskCacheService>(), _sync, NoOp.Of<IDayActivitySummaryService>(),
-                NoOp.Of<IActivityController>(), NoOp.Of<ITimeSummaryCalculationEngine>());
+            var service = new TaskTrackerService(Fake.Of<ILoggingManager>(), _db, _localDb, _clock,
+                Fake.Of<ITaskCacheService>(), _sync, Fake.Of<IDayActivitySummaryService>(),
+                Fake.Of<IActivityController>(), Fake.Of<ITimeSummaryCalculationEngine>());
             var recovery = (TaskCompletionSource<bool>)typeof(TaskTrackerService)
                 .GetField("_recoveryCompletedTcs", BindingFlags.NonPublic | BindingFlags.Instance)
                 .GetValue(service);

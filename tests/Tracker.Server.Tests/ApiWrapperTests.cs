@@ -14,6 +14,7 @@ using CydaRel.Tracker.Core.ServerComponent.Entities;
 using CydaRel.Tracker.Core.ViewComponent.Models;
 using Stubs.TrackerServer;
 using Xunit;
+using Tests.Shared;
 
 namespace Tracker.Server.Tests
 {
@@ -64,7 +65,7 @@ namespace Tracker.Server.Tests
 
         private static ApiWrapper NewApiWrapper(string url, InMemoryDb inMemoryDb, IApiLogger apiLogger)
         {
-            var configManager = Fake.Of<IConfigManager>(new Dictionary<string, object> { [nameof(IConfigManager.CydaRelApiUrl)] = url });
+            var configManager = Fake.Of<IConfigManager>((nameof(IConfigManager.CydaRelApiUrl), _ => url));
             return new ApiWrapper(configManager, inMemoryDb, Fake.Of<ILoggingManager>(), apiLogger, new ApiRateLimiter(Fake.Of<ILoggingManager>(), apiLogger));
         }
 

@@ -15,6 +15,7 @@ using CydaRel.Tracker.Core.ViewComponent.Models;
 using Stubs.TrackerServer;
 using Unity;
 using Xunit;
+using Tests.Shared;
 
 namespace Tracker.Server.Tests
 {

@@ -27,6 +27,7 @@ using CydaRel.Tracker.Core.ViewComponent.Models;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels;
 using Unity;
 using Xunit;
+using Tests.Shared;
 
 namespace Tracker.Server.Tests
 {

@@ -22,6 +22,7 @@ using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels.TaskTracker;
 using Unity;
 using Xunit;
+using Tests.Shared;
 
 namespace Windows.Tests
 {

@@ -10,6 +10,7 @@ using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels;
 using Xunit;
+using Tests.Shared;
 
 namespace Windows.Tests
 {

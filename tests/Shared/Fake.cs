@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 
-namespace Windows.Tests
+namespace Tests.Shared
 {
     /// <summary>
     /// Test helper: an implementation of any interface that answers the members named in Of (by
