@@ -110,6 +110,7 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<ITrackerUsageViewModel, TrackerUsageViewModel>();
             container.RegisterSingleton<ICydaRelSyncViewModel, CydaRelSyncViewModel>();
             container.RegisterSingleton<IWorkingHoursViewModel, WorkingHoursViewModel>();
+            container.RegisterSingleton<IUserBreaksViewModel, UserBreaksViewModel>();
             container.RegisterSingleton<IDayActivitySummaryViewModel, DayActivitySummaryViewModel>();
             container.RegisterSingleton<IAppSummaryViewModel, AppSummaryViewModel>();
             container.RegisterSingleton<ITimeEventsViewModel, TimeEventsViewModel>();

@@ -49,9 +49,9 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public IStatusCounterProvider StatusCounterProvider { get; }
 
         /// <summary>
-        /// Throws if TrackerConfigFromServer or its TrackerSettings is null.
+        /// False while no configuration is held.
         /// </summary>
-        public bool IsOnTrail => InMemoryDb.TrackerConfigFromServer.TrackerSettings.IsOnTrail;
+        public bool IsOnTrail => InMemoryDb.TrackerConfigFromServer?.TrackerSettings?.IsOnTrail == true;
 
         public bool InvertedIsOnTrail => !IsOnTrail;
     }
