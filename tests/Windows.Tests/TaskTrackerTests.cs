@@ -26,6 +26,7 @@ using Tests.Shared;
 
 namespace Windows.Tests
 {
+    [Collection(nameof(ApplicationUnityConfig))]
     public class TaskTrackerTests : IDisposable
     {
         private static readonly DateTime T0 = new DateTime(2024, 5, 6, 9, 0, 0, DateTimeKind.Utc);
