@@ -1,6 +1,7 @@
 using System;
 using AppKit;
 using CydaRel.Tracker.Core;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
@@ -84,6 +85,7 @@ namespace CydaRel.Tracker.Mac
             container.RegisterSingleton<IApiLogger, ApiLogger>();
             container.RegisterSingleton<INativeEnvironmentWrapper, MacNativeEnvironmentWrapper>();
             container.RegisterSingleton<IBrowserService, BrowserService>();
+            container.RegisterSingleton<IInactivityInputProvider, InactivityInputProvider>();
 
             ApplicationUnityConfig.RegisterViewComponents();
             container.RegisterSingleton<ITrackerInteractiveControl, TrackerInteractiveControl>();

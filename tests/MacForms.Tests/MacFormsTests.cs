@@ -155,7 +155,7 @@ namespace MacForms.Tests
 
             Assert.Equal(_fixture.InMemoryDb.DeviceContextAppEntity.TrackerVersion, spans[1].Text);
             Assert.False(string.IsNullOrEmpty(spans[1].Text));
-            Assert.NotEqual("-", spans[7].Text);
+            Assert.Matches(@"\d\d:\d\d:\d\d", spans[7].Text);
             control.FindByName<CheckBox>("ScreenshotsToggleButton").IsChecked = true;
             Assert.True(_fixture.InMemoryDb.UserContextAppEntity.IsAutoStartTracker);
             Descendants(control).OfType<Picker>().Single().SelectedIndex = 2;

@@ -13,7 +13,7 @@ using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 namespace CydaRel.Tracker.Core.ActivityComponent
 {
     /// <summary>
-    /// Totals the signed-in user's working stretches of the timesheet day into
+    /// Totals the signed-in user's working and idle stretches of the timesheet day into
     /// IInMemoryDb.TimeSummaryAppEntity, once a minute while tracking time is calculated. An open
     /// stretch counts up to now.
     /// </summary>
@@ -68,6 +68,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
 
                 current.StartDateTimeEntity ??= calculated.StartDateTimeEntity;
                 current.WorkingTimeInMilliseconds = calculated.WorkingTimeInMilliseconds;
+                current.IdleTimeInMilliseconds = calculated.IdleTimeInMilliseconds;
             });
         }
 
@@ -79,8 +80,8 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 .Where(x => x.UserId == userId && x.TimeSheetDate.Date == timeSheetDate.Date && x.StartApplicationDateTimeEntity != null)
                 .OrderBy(x => x.StartApplicationDateTimeEntity)
                 .ToList();
-            var workingMilliseconds = stretches
-                .Where(x => x.TrackerStatus == TrackerStatusEnum.Working)
+            long Milliseconds(TrackerStatusEnum status) => stretches
+                .Where(x => x.TrackerStatus == status)
                 .Sum(x => (long)Math.Max(0, ((x.EndApplicationDateTimeEntity?.RunningDateTime ?? now) - x.StartApplicationDateTimeEntity.RunningDateTime).TotalMilliseconds));
 
             return new TimeSummaryAppEntity
@@ -88,7 +89,8 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 TimeSheetDate = new ApplicationDateTimeEntity(timeSheetDate.Date, timeSheetDate.Date, false),
                 DisplayTimeSheetDate = timeSheetDate.Date,
                 StartDateTimeEntity = stretches.FirstOrDefault()?.StartApplicationDateTimeEntity,
-                WorkingTimeInMilliseconds = workingMilliseconds
+                WorkingTimeInMilliseconds = Milliseconds(TrackerStatusEnum.Working),
+                IdleTimeInMilliseconds = Milliseconds(TrackerStatusEnum.Idle)
             };
         }
     }

@@ -8,6 +8,7 @@ using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Models;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Ett;
 
 namespace CydaRel.Tracker.Core.InMemoryDatabase
 {
@@ -113,8 +114,17 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         public bool IsExitInProgress
         {
             get => _isExitInProgress;
-            set => SetAndRaise(ref _isExitInProgress, value);
+            set
+            {
+                SetAndRaise(ref _isExitInProgress, value);
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsTrackerTransitionInProgress)));
+            }
         }
+
+        public bool IsTrackerTransitionInProgress => IsExitInProgress;
+
+        [Unity.Dependency]
+        public IStatusCounterProvider StatusCounterProvider { get; set; }
 
         public bool IsUserLogout
         {

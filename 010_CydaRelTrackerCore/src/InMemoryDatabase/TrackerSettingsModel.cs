@@ -31,6 +31,11 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         public bool BlockScreensOnIdle { get; set; }
 
         /// <summary>
+        /// True when the user may choose whether tracking starts by itself after sign-in.
+        /// </summary>
+        public bool IsFlexibleTrackingEnabled { get; set; }
+
+        /// <summary>
         /// True when neither a subscription nor a trial lets the company track: the tracker shows the subscription
         /// check instead of its views.
         /// </summary>

@@ -19,8 +19,14 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
             {
                 _breakInTime = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(BreakInDisplayTimeWithoutLabel));
             }
         }
+
+        /// <summary>
+        /// When the break started, in local time.
+        /// </summary>
+        public string BreakInDisplayTimeWithoutLabel => BreakInTime?.ToLocalTime().ToString("hh:mm tt");
 
         public DateTime? BreakOutTime
         {

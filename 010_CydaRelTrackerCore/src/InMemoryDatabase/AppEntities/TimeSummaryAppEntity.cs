@@ -15,6 +15,7 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
         private ApplicationDateTimeEntity _finishDateTimeEntity;
         private DateTime _displayTimeSheetDate;
         private long _workingTimeInMilliseconds;
+        private long _idleTimeInMilliseconds;
 
         public ApplicationDateTimeEntity TimeSheetDate
         {
@@ -33,6 +34,7 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
             {
                 _startDateTimeEntity = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(PrStartTime));
             }
         }
 
@@ -43,6 +45,7 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
             {
                 _finishDateTimeEntity = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(FinishTimeWithoutLabel));
             }
         }
 
@@ -73,10 +76,42 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
             {
                 _workingTimeInMilliseconds = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(WorkingTimeDisplay));
             }
         }
 
+        public long IdleTimeInMilliseconds
+        {
+            get => _idleTimeInMilliseconds;
+            set
+            {
+                _idleTimeInMilliseconds = value;
+                OnPropertyChanged();
+                OnPropertyChanged(nameof(IdleTimeDisplay));
+            }
+        }
+
+        public string WorkingTimeDisplay => HoursAndMinutes(WorkingTimeInMilliseconds);
+
+        public string IdleTimeDisplay => HoursAndMinutes(IdleTimeInMilliseconds);
+
+        /// <summary>
+        /// When the day's first stretch started, in local time.
+        /// </summary>
+        public string PrStartTime => StartDateTimeEntity?.RunningDateTime.ToLocalTime().ToString("hh:mm tt");
+
+        /// <summary>
+        /// When the day was finished, in local time; empty while it is not.
+        /// </summary>
+        public string FinishTimeWithoutLabel => FinishDateTimeEntity?.RunningDateTime.ToLocalTime().ToString("hh:mm tt");
+
         public event PropertyChangedEventHandler PropertyChanged;
+
+        private static string HoursAndMinutes(long milliseconds)
+        {
+            var duration = TimeSpan.FromMilliseconds(milliseconds);
+            return $"{(int)duration.TotalHours:00}h {duration.Minutes:00}m";
+        }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {

@@ -70,6 +70,8 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.AppEntities
             }
         }
 
+        public string WelcomeUser => $"Welcome, {FirstName ?? UserName}";
+
         public string SiteUrl
         {
             get => _siteUrl;

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
+using CydaRel.Tracker.Core.ServerComponent.Ett;
 
 namespace CydaRel.Tracker.Core.InMemoryDatabase.Interfaces
 {
@@ -49,6 +50,16 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.Interfaces
         /// True while a sync with the server runs.
         /// </summary>
         bool IsSyncToServerInProgress { get; set; }
+
+        /// <summary>
+        /// The container's status counters (status text, server time, last activity, sync), as the Mac views read them.
+        /// </summary>
+        IStatusCounterProvider StatusCounterProvider { get; }
+
+        /// <summary>
+        /// True while the tracker is leaving (exit in progress): the pause and resume choices give way to a spinner.
+        /// </summary>
+        bool IsTrackerTransitionInProgress { get; }
 
         ConcurrentDictionary<Guid, DigitalOceanSpacesConnectionModel> DigitalOceanSpacesConnection { get; }
 

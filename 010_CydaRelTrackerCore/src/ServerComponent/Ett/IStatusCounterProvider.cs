@@ -26,4 +26,9 @@ public interface IStatusCounterProvider
     /// The server's time (UTC) as last read from the server.
     /// </summary>
     DateTime? ServerTime { get; set; }
+
+    /// <summary>
+    /// The tracker's status as shown (Working, Idle, On Break, Offline).
+    /// </summary>
+    string CurrentStatusDisplay { get; set; }
 }

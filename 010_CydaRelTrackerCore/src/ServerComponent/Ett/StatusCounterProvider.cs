@@ -6,7 +6,7 @@ namespace CydaRel.Tracker.Core.ServerComponent.Ett
 {
     /// <summary>
     /// The sync status shown beside the sync button: when the last sync went through and how often
-    /// the timed sync runs. ServerService sets both.
+    /// the timed sync runs. ServerService sets both; the tracking view model sets the status text.
     /// </summary>
     public class StatusCounterProvider : IStatusCounterProvider, INotifyPropertyChanged
     {
@@ -14,6 +14,7 @@ namespace CydaRel.Tracker.Core.ServerComponent.Ett
         private TimeSpan? _trackerSyncPeriod;
         private DateTime? _userLastActiveOn;
         private DateTime? _serverTime;
+        private string _currentStatusDisplay;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -53,6 +54,16 @@ namespace CydaRel.Tracker.Core.ServerComponent.Ett
             set
             {
                 _serverTime = value;
+                OnPropertyChanged();
+            }
+        }
+
+        public string CurrentStatusDisplay
+        {
+            get => _currentStatusDisplay;
+            set
+            {
+                _currentStatusDisplay = value;
                 OnPropertyChanged();
             }
         }

@@ -153,7 +153,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             }
         }
 
-        public bool EligibleForAutoResume => !InMemoryDb.TrackingInProgress && ResumeAfterAPeriodCommandActive;
+        public bool EligibleForAutoResume => AreResumeOptionsVisible;
 
         public bool ResumeAfterAPeriodCommandActive => _resumeChipMinutes > 0;
 
@@ -196,6 +196,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             private set
             {
                 _currentStatusDisplay = value;
+                InMemoryDb.StatusCounterProvider.CurrentStatusDisplay = value;
                 OnPropertyChanged(nameof(CurrentStatusDisplay));
                 OnPropertyChanged(nameof(HideStatusHeader));
             }
@@ -206,6 +207,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public string FinishCountdown => Countdown(_finishAtUtc);
 
         public bool IsAppSummaryEnabled => InMemoryDb.TrackerConfigFromServer?.TrackerFeatures?.ViewDetailedActivity == true;
+
+        public bool ViewLevel1ActivityData => IsAppSummaryEnabled;
 
         public bool IsHomeVisible => _selectedView == HomeView && !AreBreakOptionsVisible;
 
@@ -365,6 +368,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 OnPropertyChanged(nameof(AbilityToResume));
                 OnPropertyChanged(nameof(AbilityToSelectBreakReasons));
                 OnPropertyChanged(nameof(IsAppSummaryEnabled));
+                OnPropertyChanged(nameof(ViewLevel1ActivityData));
                 OnPropertyChanged(nameof(EligibleForAutoResume));
                 OnPropertyChanged(nameof(IsBreakEnabled));
             });
