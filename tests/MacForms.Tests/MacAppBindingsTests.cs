@@ -75,6 +75,24 @@ namespace MacForms.Tests
             Assert.IsType<InactivityInputProvider>(_fixture.Resolve<IInactivityInputProvider>());
         }
 
+        [Fact]
+        public void TheInternetAlertShowsOverTheWindowWhileTheServerCannotBeReached()
+        {
+            var internet = _fixture.Resolve<IInternetViewModel>();
+            var alert = _fixture.Find<InternetAlertControl>();
+            Assert.Same(internet, alert.BindingContext);
+            Assert.False(((View)alert.Parent).IsVisible);
+            try
+            {
+                internet.IsInternetAvailable = false;
+                Assert.True(((View)alert.Parent).IsVisible);
+            }
+            finally
+            {
+                internet.IsInternetAvailable = true;
+            }
+        }
+
         private async Task SignIn()
         {
             var window = _fixture.Resolve<ITrackerInteractiveViewModel>();
