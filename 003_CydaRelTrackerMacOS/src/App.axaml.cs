@@ -13,11 +13,13 @@ using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Services;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 using CydaRel.Tracker.Mac.Forms.Common;
 using CydaRel.Tracker.MacOS.Common;
 using CydaRel.Tracker.MacOS.MaintenanceComponent;
+using CydaRel.Tracker.MacOS.ViewComponent;
 using Foundation;
 using Unity;
 
@@ -69,7 +71,52 @@ public partial class App : Application
         var inMemoryDb = unityContainer.Resolve<IInMemoryDb>();
         inMemoryDb.DeviceContextAppEntity ??= new DeviceContextAppEntity();
         inMemoryDb.DeviceContextAppEntity.TrackerVersion = NSBundle.MainBundle.ObjectForInfoDictionary("CFBundleShortVersionString")?.ToString();
+        // The device id the device-info push sends (ServerService); the permission reports name the device by it.
+        inMemoryDb.DeviceContextAppEntity.DeviceId = Environment.MachineName;
+        RememberSignedInUser(unityContainer, inMemoryDb);
         return (Window)trackerInteractiveControl;
+    }
+
+    /// <summary>
+    /// Keeps the signed-in user between runs: saved at sign-in and at each change of it, emptied at sign-out. The user
+    /// saved at the last run is signed in again unless the server's health check turns the token down.
+    /// </summary>
+    private static void RememberSignedInUser(IUnityContainer unityContainer, IInMemoryDb inMemoryDb)
+    {
+        var userContextRegistryService = unityContainer.Resolve<IUserContextRegistryService>();
+        inMemoryDb.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName != nameof(IInMemoryDb.UserContextAppEntity))
+            {
+                return;
+            }
+            var userContext = inMemoryDb.UserContextAppEntity;
+            userContextRegistryService.SaveUserContextToRegistry(userContext ?? new UserContextAppEntity(), null);
+            if (userContext != null)
+            {
+                // The save itself clears IsDirty.
+                userContext.PropertyChanged += (_, change) =>
+                {
+                    if (change.PropertyName != nameof(UserContextAppEntity.IsDirty))
+                    {
+                        userContextRegistryService.SaveUserContextToRegistry(userContext, change.PropertyName);
+                    }
+                };
+            }
+        };
+
+        var savedUserContext = userContextRegistryService.GetUserContextFromRegistry();
+        if (!string.IsNullOrWhiteSpace(savedUserContext?.BearerToken))
+        {
+            inMemoryDb.UserContextAppEntity = savedUserContext;
+            Task.Run(async () =>
+            {
+                if (!await unityContainer.Resolve<IUserService>().CheckTrackerBearerTokenHealth())
+                {
+                    inMemoryDb.UserContextAppEntity = null;
+                }
+            });
+        }
     }
 
     /// <summary>
@@ -95,6 +142,7 @@ public partial class App : Application
         container.RegisterSingleton<IUserContextRegistryService, UserContextRegistryService>();
         container.RegisterSingleton<ICydaRelUninstallService, CydaRelUninstallService>();
         container.RegisterSingleton<IOsPermissionsService, MacOsPermissionsService>();
+        container.RegisterSingleton<IOsSpecificOperationService, OsSpecificOperationService>();
         container.RegisterSingleton<IInactivityInputProvider, InactivityInputProvider>();
         container.RegisterSingleton<ICydaRelDerivedConstantsProvider, DerivedConstantsProvider>();
 

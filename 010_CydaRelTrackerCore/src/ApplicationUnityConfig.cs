@@ -52,6 +52,8 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<ILocalDatabaseService, LocalDatabaseService>();
             container.RegisterSingleton<IApiRateLimiter, ApiRateLimiter>();
             container.RegisterSingleton<ApiWrapper>();
+            // ApiWrapper tells it whether the server could be reached.
+            container.RegisterSingleton<IInternetViewModel, InternetViewModel>();
             container.RegisterType<IApiWrapper, ApiWrapper>();
             container.RegisterSingleton<INetworkCheckingService, NetworkCheckingService>();
             container.RegisterSingleton<TaskWrapper>();
@@ -100,7 +102,6 @@ namespace CydaRel.Tracker.Core
                 container.RegisterSingleton(typeof(ICoreValueConverter), converter, converter.Name);
             }
 
-            container.RegisterSingleton<IInternetViewModel, InternetViewModel>();
             container.RegisterSingleton<ITrackerInteractiveViewModel, TrackerInteractiveViewModel>();
             container.RegisterSingleton<ITrackingRepresentationViewModel, TrackingRepresentationViewModel>();
             container.RegisterSingleton<ILoginViewModel, LoginViewModel>();

@@ -157,6 +157,9 @@ namespace Avalonia.Tests
         /// </summary>
         internal static Window OpenTrackerWindow()
         {
+            // Signed out at each start: no user is remembered from an earlier test.
+            var configManager = new ConfigManager();
+            File.Delete(Path.Combine(Directory.CreateDirectory(Path.Combine(configManager.CydaRelDBPathNew, configManager.ProductModuleName)).FullName, "LoggedInUserContext.json"));
             var window = App.StartTracker();
             window.Show();
             Dispatcher.UIThread.RunJobs();

@@ -176,7 +176,7 @@ namespace MacForms.Tests
             await Until(() => _fixture.InMemoryDb.TrackerConfigFromServer != null);
 
             Tap(WithText<Label>(control, "Logout"));
-            Assert.Null(_fixture.InMemoryDb.UserContextAppEntity);
+            await Until(() => _fixture.InMemoryDb.UserContextAppEntity == null);
             Assert.True(Window.IsLoginViewVisible);
             try
             {

@@ -1,7 +1,11 @@
+using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
+using CydaRel.Tracker.Core;
+using CydaRel.Tracker.Core.Common.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
+using Unity;
 
 namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
 {
@@ -17,13 +21,14 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
         }
 
         /// <summary>
-        /// Hides the alert: the next failed call to the server shows it again.
+        /// Asks again whether the server can be reached: the alert hides only if it can.
         /// </summary>
-        private void RefreshInternetClick(object sender, RoutedEventArgs e)
+        private async void RefreshInternetClick(object sender, RoutedEventArgs e)
         {
             if (DataContext is IInternetViewModel internetViewModel)
             {
-                internetViewModel.IsInternetAvailable = true;
+                var networkCheckingService = ApplicationUnityConfig.UnityContainer.Resolve<INetworkCheckingService>();
+                internetViewModel.IsInternetAvailable = await Task.Run(networkCheckingService.CheckForInternetConnection);
             }
         }
     }

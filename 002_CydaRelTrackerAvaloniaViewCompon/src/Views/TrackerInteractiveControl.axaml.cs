@@ -716,6 +716,7 @@ public partial class TrackerInteractiveControl : Window, ITrackerInteractiveCont
             // This is the same sequence as closing from the taskbar, but it uses ExitSync and does
             // not clean up handlers.
             await _dayActivitySummaryService.ExitSync("User Closed from Exit Link",null).ConfigureAwait(false);
+            ApplicationUnityConfig.UnityContainer.Resolve<IOsSpecificOperationService>().Shutdown();
         }
         catch (Exception ex)
         {

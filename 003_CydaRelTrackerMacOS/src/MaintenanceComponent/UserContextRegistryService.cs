@@ -32,7 +32,7 @@ public class UserContextRegistryService : IUserContextRegistryService
 		// stored token. This changes the caller's object.
 		if (string.IsNullOrWhiteSpace(userContextAppEntity.BearerToken))
 		{
-			userContextAppEntity.BearerToken = _inMemoryDb.UserContextAppEntity.BearerToken;
+			userContextAppEntity.BearerToken = _inMemoryDb.UserContextAppEntity?.BearerToken;
 		}	
 
 		Utilities.TryCatch("Saving User context to registry key", () =>
@@ -61,8 +61,8 @@ public class UserContextRegistryService : IUserContextRegistryService
 				UserContextAppEntity userContextAppEntity = JsonConvert.DeserializeObject<UserContextAppEntity>(userAppContextJson);
 				var inMemoryDb = _unityContainer.Resolve<IInMemoryDb>();
 				// Unattended tracking, or no ability to finish, always forces auto-start, whatever
-				// was saved.
-				if (inMemoryDb.TrackerConfigFromServer.TypeOfTracking == Core.ConfigComponent.Models.TypeOfTrackingEnum.Unattended || !inMemoryDb.TrackerConfigFromServer.InteractiveModeSettings.AbilityToFinish)
+				// was saved. At start no configuration is known yet.
+				if (inMemoryDb.TrackerConfigFromServer?.TypeOfTracking == Core.ConfigComponent.Models.TypeOfTrackingEnum.Unattended || inMemoryDb.TrackerConfigFromServer?.InteractiveModeSettings.AbilityToFinish == false)
 				{
 					userContextAppEntity.IsAutoStartTracker = true;
 				}

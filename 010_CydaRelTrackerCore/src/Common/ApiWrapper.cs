@@ -12,6 +12,7 @@ using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Entities;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 
 namespace CydaRel.Tracker.Core.Common
 {
@@ -20,7 +21,8 @@ namespace CydaRel.Tracker.Core.Common
     /// Every request goes through the agent's rate limiter (RateLimitingHandler) and carries the
     /// signed-in user's bearer token. Replies come back as text: the body of a successful answer,
     /// "Unauthorized" or "Forbidden" for those statuses, null for any other failure status, and
-    /// "NetworkNotAvailable" when the server could not be reached.
+    /// "NetworkNotAvailable" when the server could not be reached. Each call tells the internet alert
+    /// whether the server could be reached.
     /// </summary>
     public class ApiWrapper : IApiWrapper
     {
@@ -33,9 +35,12 @@ namespace CydaRel.Tracker.Core.Common
         private readonly ILoggingManager _loggingManager;
         private readonly IApiLogger _apiLogger;
         private readonly HttpClient _httpClient;
+        private readonly IInternetViewModel _internetViewModel;
 
-        public ApiWrapper(IConfigManager configManager, IInMemoryDb inMemoryDb, ILoggingManager loggingManager, IApiLogger apiLogger, IApiRateLimiter apiRateLimiter)
+        public ApiWrapper(IConfigManager configManager, IInMemoryDb inMemoryDb, ILoggingManager loggingManager, IApiLogger apiLogger, IApiRateLimiter apiRateLimiter,
+            IInternetViewModel internetViewModel)
         {
+            _internetViewModel = internetViewModel;
             _configManager = configManager;
             _inMemoryDb = inMemoryDb;
             _loggingManager = loggingManager;
@@ -211,6 +216,7 @@ namespace CydaRel.Tracker.Core.Common
                 using var timeoutSource = new CancellationTokenSource(timeout);
                 using var response = await _httpClient.SendAsync(request, timeoutSource.Token).ConfigureAwait(false);
                 var body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                _internetViewModel.IsInternetAvailable = true;
                 _apiLogger.Log($"{method} {relativeUrl} => {(int)response.StatusCode} {response.ReasonPhrase}");
                 if (response.IsSuccessStatusCode)
                 {
@@ -227,6 +233,7 @@ namespace CydaRel.Tracker.Core.Common
             {
                 _loggingManager.Error($"{method} {relativeUrl}: the server could not be reached", exception);
                 _apiLogger.Log($"{method} {relativeUrl} => {NetworkNotAvailable}");
+                _internetViewModel.IsInternetAvailable = false;
                 return NetworkNotAvailable;
             }
         }

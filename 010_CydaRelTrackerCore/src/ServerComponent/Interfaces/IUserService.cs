@@ -42,4 +42,9 @@ public interface IUserService
     /// Signs in to the company the user picked.
     /// </summary>
     Task<PrivoNorJsonResult> LoginWithSelectedCompany(CompanyLoginCredentialsUiEntity loginCredentialsUiEntity);
+
+    /// <summary>
+    /// False when the server turns the signed-in user's bearer token down.
+    /// </summary>
+    Task<bool> CheckTrackerBearerTokenHealth();
 }

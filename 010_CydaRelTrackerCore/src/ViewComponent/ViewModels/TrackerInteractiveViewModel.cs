@@ -8,7 +8,9 @@ using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Common;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+using Unity;
 
 namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 {
@@ -276,18 +278,24 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         }
 
         /// <summary>
-        /// Signs the user out: the user context goes, and the window shows the sign-in.
+        /// Signs the user out: as on exit the open stretch ends and the day goes to the server while the user's token
+        /// still holds; then the user context goes, and the window shows the sign-in.
         /// </summary>
-        public void LogoutCommandHandler()
+        public async void LogoutCommandHandler()
         {
-            Utilities.TryCatch("User requested logout", () =>
+            try
             {
                 _loggingManager.Info("User logged out from the tracker.");
+                await _dayActivitySummaryService.ExitSync("User logged out", null);
                 InMemoryDb.IsUserLogout = true;
                 InMemoryDb.UserContextAppEntity = null;
                 InMemoryDb.TrackerConfigFromServer = null;
                 RefreshVisibilities();
-            });
+            }
+            catch (Exception exception)
+            {
+                _loggingManager.Error(exception);
+            }
         }
 
         public string SetDashboardUrl()
@@ -353,13 +361,21 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             }
         }
 
-        private void ExitCommandHandler()
+        /// <summary>
+        /// Once the exit sync is done the host ends the program.
+        /// </summary>
+        private async void ExitCommandHandler()
         {
-            Utilities.TryCatch("User requested exit", () =>
+            try
             {
                 InMemoryDb.IsExitInProgress = true;
-                _dayActivitySummaryService.ExitSync("User Requested", null);
-            });
+                await _dayActivitySummaryService.ExitSync("User Requested", null);
+                ApplicationUnityConfig.UnityContainer.Resolve<IOsSpecificOperationService>().Shutdown();
+            }
+            catch (Exception exception)
+            {
+                _loggingManager.Error(exception);
+            }
         }
 
         private void OnInMemoryDbPropertyChanged(object sender, PropertyChangedEventArgs e)
