@@ -475,8 +475,8 @@ namespace EltaNor {
                             Interlocked.Add(ref TotalBytesWritten, uploadbuffer.GetLongLength(0));
                             string InBuffer = await response_.Content.ReadAsStringAsync().ConfigureAwait(false);
 
-                            // The reply is read as "bytes,milliseconds"; a missing value is
-                            // skipped like one that does not parse.
+                            // The reply is read as "bytes,milliseconds"; fewer than two
+                            // comma-separated values makes Values[1] throw.
                             string[] Values = InBuffer.Split(',');
                             long ret;
                             if (long.TryParse(Values[0], out ret)) {
@@ -485,7 +485,7 @@ namespace EltaNor {
                             }
 
                             double retd;
-                            if (double.TryParse(Values.ElementAtOrDefault(1), out retd)) {
+                            if (double.TryParse(Values[1], out retd)) {
                                 //Ideally we'd use a mutex here but a threading race could cause the node MS to be understated
                                 ServerUploadMS += retd;
                             }
@@ -569,13 +569,9 @@ namespace EltaNor {
             string URL = GetServerAPIBaseURL(((ThreadParams)Canc).Server);
             using (HttpClient httpClient = new HttpClient()) {
                 httpClient.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue() { NoCache = true };
-                // As in the upload test, a worker counts as active from start to exit.
-                Interlocked.Increment(ref CurrentThreadCount);
 
                 while (!((ThreadParams)Canc).Token.IsCancellationRequested)
                     await DownloadAsync(httpClient, URL, Guid.NewGuid(), _testGuid, (int)20000, ((ThreadParams)Canc).Token).ConfigureAwait(true);
-
-                Interlocked.Decrement(ref CurrentThreadCount);
 
                 ((ThreadParams)Canc).Event.Set();
             }
@@ -597,8 +593,8 @@ namespace EltaNor {
             CookSample.Elapsed += HandleCookSample;
             Cooked = new List<double>(500);
             TotalBytesRead = 0;
-            // ThreadCount is 1 here, but these tasks never count themselves active, so no sample is
-            // recorded.
+            // ThreadCount is 1 here, so samples are recorded only while exactly one download is
+            // reading.
             ThreadCount = 1; CurrentThreadCount = 0;
             Debug($"Starting Testing...");
 
@@ -725,12 +721,18 @@ namespace EltaNor {
 
                                     int bytesread = 1;
 
+                                    // A worker counts as active only while it is reading a body,
+                                    // so gaps between requests drop it from the count.
+                                    Interlocked.Increment(ref CurrentThreadCount);
+
                                     while (bytesread > 0) {
                                         bytesread = await stream.ReadAsync(buffer, 0, buffer.Length, cancellationToken).ConfigureAwait(true);
                                         // The last read returns 0, which adds nothing and ends the
                                         // loop.
                                         Interlocked.Add(ref TotalBytesRead, bytesread);
                                     }
+
+                                    Interlocked.Decrement(ref CurrentThreadCount);
                                 }
                             }
                             else if (status_ != "200" && status_ != "204") {

@@ -1,6 +1,7 @@
 // Stands in for the Speedtest API host and its test servers that 007 EltaNor calls (they cannot be had):
 // GET /apiv1/GetServerList lists this stand-in itself, GET /apiv1/Ping answers PONG, GET /apiv1/Download sends
-// SizeInBytes bytes, POST /apiv1/Upload reads the body and answers "bytes,ms" as measured here.
+// SizeInBytes bytes as a server over a network would (in 4 KiB chunks, one every 10 ms), POST /apiv1/Upload reads
+// the body and answers "bytes,ms" as measured here.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -17,7 +18,9 @@ namespace SpeedTest
 {
     public class SpeedTestStandIn : IAsyncDisposable
     {
-        readonly byte[] _payload = new byte[65536];
+        const int ChunkSize = 4096;
+
+        readonly byte[] _payload = new byte[ChunkSize];
 
         public WebApplication App { get; }
 
@@ -68,9 +71,14 @@ namespace SpeedTest
         {
             context.Response.ContentType = "application/octet-stream";
             context.Response.ContentLength = sizeInBytes;
-            for (long left = sizeInBytes; left > 0; left -= _payload.Length)
+            for (long left = sizeInBytes; left > 0; left -= ChunkSize)
             {
-                await context.Response.Body.WriteAsync(_payload, 0, (int)Math.Min(left, _payload.Length), context.RequestAborted);
+                if (left < sizeInBytes)
+                {
+                    await Task.Delay(10, context.RequestAborted);
+                }
+                await context.Response.Body.WriteAsync(_payload, 0, (int)Math.Min(left, ChunkSize), context.RequestAborted);
+                await context.Response.Body.FlushAsync(context.RequestAborted);
             }
         }
 

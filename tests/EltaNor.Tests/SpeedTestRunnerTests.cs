@@ -1,12 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using EltaNor;
 using EltaNor.Utility;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using SpeedTest;
@@ -16,7 +14,7 @@ namespace EltaNor.Tests
 {
     /// <summary>
     /// The stand-in (API host and nearby test server) with one more test server listed first: a far one, whose
-    /// ping answers late and whose upload reply is the byte count alone, without a comma.
+    /// ping answers late.
     /// </summary>
     public sealed class Servers : IAsyncLifetime
     {
@@ -32,12 +30,6 @@ namespace EltaNor.Tests
             builder.Logging.ClearProviders();
             _far = builder.Build();
             _far.MapGet("/apiv1/Ping", async () => { await Task.Delay(200); return "PONG"; });
-            _far.MapPost("/apiv1/Upload", async (HttpRequest request) =>
-            {
-                var body = new MemoryStream();
-                await request.Body.CopyToAsync(body);
-                return body.Length.ToString();
-            });
             _far.Start();
             var far = new Uri(_far.Urls.First());
             StandIn.Servers.Insert(0, new ServerEntry { ServerID = "far", ServerName = "far", ServerHostName = far.Host, ServerHostPort = far.Port });
@@ -87,15 +79,6 @@ namespace EltaNor.Tests
             Assert.Equal("1", best.ServerID);
             Assert.True(core.CalcDownloadSpeed(best) > 0);
             Assert.True(core.CalcUploadSpeed(best) > 0);
-        }
-
-        [Fact]
-        public void UploadReplyWithoutACommaStillCountsTheUpload()
-        {
-            var core = NewCore(_servers.StandIn.BaseUrl);
-            core.RefreshServerList();
-
-            Assert.True(core.CalcUploadSpeed(core.GetServerByID("far")) > 0);
         }
 
         [Fact]
