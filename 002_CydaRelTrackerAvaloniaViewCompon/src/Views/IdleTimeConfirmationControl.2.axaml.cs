@@ -475,7 +475,7 @@ public partial class IdleTimeConfirmationControl : UserControl,IIdleTimeConfirma
 
     /// <summary>
     /// It is built twice for the same reason. Only one link shows at a time, the opposite of the
-    /// current IsWorkingSelected choice.
+    /// current IsUserClickedYes choice.
     /// </summary>
     private StackPanel CreateSwitchOptionsPanel()
     {

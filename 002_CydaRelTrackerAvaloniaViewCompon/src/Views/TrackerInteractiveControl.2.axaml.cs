@@ -81,8 +81,8 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             var rootGrid = new Grid();
             innerBorder.Child = rootGrid;
 
-            // The pause and resume hosts hold separate instances of the same control, so each
-            // keeps its own state. Which one shows depends only on its own flag; both can show at
+            // The pause-or-resume and read-only hosts hold separate instances of the same control,
+            // so each keeps its own state. Which one shows depends only on its own flag; both can show at
             // once if both flags are true.
             rootGrid.Children.Add(CreateHost(new PauseOrResumeControl(), new Binding("IsPauseOrResumeViewVisible")));
             rootGrid.Children.Add(CreateHost(new PauseOrResumeControl(), new Binding("IsReadOnlyViewVisible")));
@@ -190,8 +190,8 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             dashboardPanel.Children.Add(separatorLabel);
 
             var editTimeBorder = new Border();
-            // The edit-time link is hidden while the resume panel is visible, in addition to its
-            // own IsEditTimeVisible flag.
+            // The edit-time link is hidden while the read-only view is visible, in addition to its
+            // own AbilityToViewEditTime flag.
             editTimeBorder.Bind(IsVisibleProperty, new Binding("IsReadOnlyViewVisible") { Converter = invertedConverter });
             editTimeBorder.Classes.Add("ScreenShotSettingsControlBorderStyleOld");
             var editTimeText = new TextBlock { Text = "Go to edit time", Cursor = new Cursor(StandardCursorType.Hand) };
@@ -286,7 +286,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             rootGrid.Children.Add(CreateHost(new UserNotificationControl(), new Binding("IsSubscriptionEnded") { Converter = invertedConverter }));
 
             // Both exit grids share one auto-width column and overlap. The logout variant is keyed
-            // to IsExitVisible and the exit-only variant to IsLoginVisible, so the flags decide
+            // to IsExitVisible and the exit-only variant to IsLoginViewVisible, so the flags decide
             // which menu is reachable.
             var exitArea = new Grid { VerticalAlignment = VerticalAlignment.Bottom };
             exitArea.Bind(IsVisibleProperty, new Binding("IsExitVisible"));
@@ -338,7 +338,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             syncProblemPanel.Children.Add(syncProblemText);
             // The clickable text reads "Fixing...", the same text as the non-clickable twin below
             // it. The two are told apart only by the inverted and direct
-            // AppState.IsFixingSyncProblem bindings, so exactly one is visible at a time.
+            // IsFixingSyncProblem bindings, so exactly one is visible at a time.
             var popUpTextBlock = CreateActionText("Fixing...");
             popUpTextBlock.Name = "popUpTextBlock";
             // This is registered by name so it can be looked up after the name scope is attached.
@@ -359,8 +359,8 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             var fixTrackingText = CreateActionText("Fix it");
             fixTrackingText.AddHandler(PointerPressedEvent, window.TryToTroubleShootNotStartedProblem, HandlerRoutes);
             // Same pair pattern as the sync row: the clickable "Fix it" shows while
-            // AppState.IsFixingTrackingProblem is false, and the passive "Fixing..." shows while
-            // it is true.
+            // IsFixingTrackingProblem is false, and the passive "Fixing..." shows while it is
+            // true.
             trackingProblemPanel.Children.Add(CreateActionBorder(fixTrackingText, new Binding("IsFixingTrackingProblem") { Converter = invertedConverter }));
             trackingProblemPanel.Children.Add(CreateActionBorder(CreateActionText("Fixing..."), new Binding("IsFixingTrackingProblem")));
             syncMessagePanel.Children.Add(trackingProblemPanel);
