@@ -11,6 +11,8 @@ using CydaRel.Tracker.Core;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels;
 using Stubs.TrackerServer;
 using Unity;
@@ -246,6 +248,9 @@ namespace Avalonia.Tests
                 Click(window, ButtonShowing(form, "Submit"));
 
                 await WaitForAsync(() => Visible<PauseOrResumeControl>(window));
+                // The answer goes with the next sync, as the five-minute timer runs it (once the sign-in sync is done).
+                await WaitForAsync(() => !ApplicationUnityConfig.UnityContainer.Resolve<IInMemoryDb>().IsSyncToServerInProgress);
+                await ApplicationUnityConfig.UnityContainer.Resolve<IServerService>().TrySyncToServerAsync("Timer", null);
                 await WaitForAsync(() => server.WorkTimeMatrixAnswers.Any());
                 var answer = server.WorkTimeMatrixAnswers.Single().Body!.AsArray().Single()!;
                 Assert.Equal(questionId, (string)answer["id"]!);

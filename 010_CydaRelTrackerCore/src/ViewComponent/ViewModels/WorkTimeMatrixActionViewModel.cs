@@ -326,7 +326,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                     {
                         _loggingManager.Info($"stored the Reposne in the Local db and updated in inmemory and user submitted the work matrix reasons");
                         _trackerInteractiveViewModel.RefreshVisibilities();
-                        _serverService.TrySyncToServerAsync("Work time matrix answers submitted", null);
                     }
                     SubmitButtonVisible = index + 1 == _workTimeMatrixAppModels.Count;
                     // Clears the reason choice so it does not carry over to the next entry.

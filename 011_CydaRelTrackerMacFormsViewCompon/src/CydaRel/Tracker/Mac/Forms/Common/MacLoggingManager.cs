@@ -275,11 +275,10 @@ namespace CydaRel.Tracker.Mac.Forms.Common
         {
             if (ApplicationUnityConfig.UnityContainer.Resolve<Core.InMemoryDatabase.Interfaces.IInMemoryDb>() != null)
                 return ApplicationUnityConfig.UnityContainer.Resolve<Core.InMemoryDatabase.Interfaces.IInMemoryDb>()
-                           .TrackerConfigFromServer?.TrackerSettings?.LogLevelEnum ==
+                           .TrackerConfigFromServer.TrackerSettings.LogLevelEnum ==
                        Core.InMemoryDatabase.Enums.LogLevel.DEBUG;
 
-            // With no in-memory database resolved, every level counts as enabled; before the server's
-            // configuration (or after sign-out) the level counts as ALL, which logs all but debug.
+            // With no in-memory database resolved, every level counts as enabled.
             return true;
         }
 
