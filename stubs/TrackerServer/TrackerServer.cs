@@ -34,7 +34,6 @@ namespace Stubs.TrackerServer
         private readonly List<Received> _storageTokens = new List<Received>();
         private readonly List<Received> _timerSyncs = new List<Received>();
         private readonly List<Received> _workModes = new List<Received>();
-        private readonly List<Received> _siteReports = new List<Received>();
         private volatile bool _subscriptionActive;
         private volatile bool _trialActive;
 
@@ -64,8 +63,6 @@ namespace Stubs.TrackerServer
         public IReadOnlyList<Received> StorageTokens => Snapshot(_storageTokens);
         public IReadOnlyList<Received> TimerSyncs => Snapshot(_timerSyncs);
         public IReadOnlyList<Received> WorkModes => Snapshot(_workModes);
-        /// <summary>What the company site backend (under /site) received: device agent modes and OS permissions.</summary>
-        public IReadOnlyList<Received> SiteReports => Snapshot(_siteReports);
         public IReadOnlyList<TrackerUser> Users => Snapshot(_users);
 
         public static async Task Main(string[] args)
@@ -287,7 +284,7 @@ namespace Stubs.TrackerServer
         private bool KnownCompany(Guid companyId) => _users.Any(u => u.CompanyId == companyId);
 
         /// <summary>
-        /// The company site keeps a device report when it names a known company and a device;
+        /// The company site takes a device report when it names a known company and a device;
         /// it answers "Stored", or "InvalidRequest" for a report it turns down.
         /// </summary>
         private object SiteReport(string kind, JsonObject body, string deviceId)
@@ -297,7 +294,6 @@ namespace Stubs.TrackerServer
             {
                 return Ok("InvalidRequest");
             }
-            Add(_siteReports, new Received(Guid.NewGuid(), kind, null, body.DeepClone(), DateTime.UtcNow, null));
             return Ok("Stored");
         }
 
@@ -307,8 +303,6 @@ namespace Stubs.TrackerServer
             configuration["userContext"] = new JsonObject { ["userId"] = user.UserId, ["companyId"] = user.CompanyId };
             var trackerSettings = configuration["trackerSettings"] as JsonObject ?? new JsonObject();
             trackerSettings["isOnTrail"] = _trialActive;
-            trackerSettings["isTrialExpired"] = !_trialActive;
-            trackerSettings["isSubscriptionExpired"] = !_subscriptionActive;
             trackerSettings["isSubscriptionEnded"] = !_subscriptionActive && !_trialActive;
             configuration["trackerSettings"] = trackerSettings;
             return configuration;

@@ -33,8 +33,6 @@ public class NSApplication : NSObject
 
     public bool AccessibilityFrontmost { get; set; }
 
-    public bool Terminated => _terminated.IsSet;
-
     public static void Init()
     {
         lock (InitLock)
