@@ -55,6 +55,9 @@ namespace Stubs.TrackerServer
         /// <summary>Requests one user may make in a sliding minute; beyond it the answer is 429 with Retry-After.</summary>
         public int RequestsPerMinute { get; set; }
 
+        /// <summary>How far the server's clock (GetUtcTime) stands from this machine's; zero unless a test sets it.</summary>
+        public TimeSpan ClockOffset { get; set; }
+
         public IReadOnlyList<Received> Mails => Snapshot(_mails);
         public IReadOnlyList<Received> Events => Snapshot(_events);
         public IReadOnlyList<Received> TimeLogs => Snapshot(_timeLogs);
@@ -113,7 +116,7 @@ namespace Stubs.TrackerServer
             App.MapGet("api/LoginApi/ForgotPassword", (string emailId) => Results.Json(SendResetCode(emailId, "ForgotPassword")));
             App.MapGet("api/LoginApi/ForgotPasswordForMobile", (string emailId) => Results.Json(SendResetCode(emailId, "ForgotPasswordForMobile")));
             MapOpen("api/LoginApi/UpdatePassword", (body, _) => UpdatePassword(body));
-            App.MapGet("ActTracker/ActTrackerApi/GetUtcTime", () => Results.Json(Ok(DateTime.UtcNow)));
+            App.MapGet("ActTracker/ActTrackerApi/GetUtcTime", () => Results.Json(Ok(DateTime.UtcNow + ClockOffset)));
             App.MapGet("/", () => "Tracker server stand-in");
             App.MapGet("site", () => "Tracker server stand-in: company site backend");
             App.MapGet("CompanyApiController/GetMasterDataConfiguration", (Guid companyId) => Results.Json(KnownCompany(companyId)

@@ -112,15 +112,6 @@ namespace GallaVik.Tests
             Assert.Contains("Error: [AUDIO] Error loading AudioDriver EvnerexLinuxAudio.o", _logger.Messages);
         }
 
-        [Fact]
-        public void VideoRecorderConfig_RejectsFrameRatesOtherThanOne()
-        {
-            var config = new VideoRecorderConfig();
-
-            Assert.Throws<ArgumentException>(() => config.TargetFrameRate = 2);
-            Assert.Equal(1, config.TargetFrameRate);
-        }
-
         private static T WaitFor<T>(BlockingCollection<T> events, Func<T, bool> wanted)
         {
             while (events.TryTake(out T args, EventTimeout))

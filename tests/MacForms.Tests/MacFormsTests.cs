@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.ServerComponent.Ett;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Mac.Forms.ViewComponent.Views;
@@ -44,8 +42,9 @@ namespace MacForms.Tests
                 Assert.Contains(view, views);
             }
             Assert.Equal(3, views.Count(v => v == typeof(PauseOrResumeControl)));
-            var log = File.ReadAllText(new ConfigManager().LogFileFullPath);
-            Assert.Contains("TrackerInteractiveControl and its pages are built", log);
+            // The status bar holds the tray icon, whose menu opens the window.
+            var trayIcon = Assert.Single(AppKit.NSStatusBar.SystemStatusBar.Items);
+            Assert.StartsWith("Open ", Assert.Single(trayIcon.Menu.Items).Title);
         }
 
         [Fact]

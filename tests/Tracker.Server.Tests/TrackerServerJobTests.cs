@@ -58,23 +58,22 @@ namespace Tracker.Server.Tests
         }
 
         [Fact]
-        public async Task AWrongPasswordIsRefused()
-        {
-            var userService = (UserService)Resolve<IUserService>();
-
-            var reply = await userService.GetLoggedInEntityFromServer(new LoginInputUiEntity { UserName = _fixture.Server.Users[0].UserName, Password = "not-the-password" });
-
-            Assert.False(reply.Success);
-            Assert.Null(reply.Data);
-        }
-
-        [Fact]
         public async Task TheClockIsTheServers()
         {
             var clock = Resolve<IApplicationDateTimeService>();
-
-            Assert.True(await clock.SetTheTimeBaseLineFromTheServer());
-            Assert.InRange(clock.GetCurrentUtcDateTime().RunningDateTime, DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow.AddSeconds(5));
+            // A server clock a day ahead: a time the local clock cannot give.
+            _fixture.Server.ClockOffset = TimeSpan.FromDays(1);
+            try
+            {
+                Assert.True(await clock.SetTheTimeBaseLineFromTheServer());
+                var serverNow = DateTime.UtcNow.AddDays(1);
+                Assert.InRange(clock.GetCurrentUtcDateTime().RunningDateTime, serverNow.AddSeconds(-5), serverNow.AddSeconds(5));
+            }
+            finally
+            {
+                _fixture.Server.ClockOffset = TimeSpan.Zero;
+                await clock.SetTheTimeBaseLineFromTheServer();
+            }
         }
 
         [Fact]

@@ -25,6 +25,7 @@ namespace Windows.Tests
             Assert.Equal(keys[0], keys[2]);
             Assert.NotEqual(keys[0], keys[1]);
             Assert.Equal(AiChatHashing.Sha1Hex("user|hello|2024-05-06T09:00:00.1234567+02:00"), keys[0]);
+            // Stored keys match only while the encoding stays lowercase hex SHA-1 (the standard "abc" vector).
             Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", AiChatHashing.Sha1Hex("abc"));
             Assert.Equal(AiChatHashing.Sha1Hex(""), AiChatHashing.PathHash(null));
             Assert.Equal(40, AiChatHashing.PathHash((string)chat["path"]).Length);
