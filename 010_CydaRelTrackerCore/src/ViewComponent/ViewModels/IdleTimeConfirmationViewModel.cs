@@ -20,13 +20,12 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
     /// The idle-time alert. "I was working" asks for a description of the work, "I took a break" for a reason (and
     /// the reason's questions). Submitting resumes tracking with the answer as the reason and closes the alert.
     /// </summary>
-    public class IdleTimeConfirmationViewModel : ViewModelBase, IIdleTimeConfirmationViewModel
+    public class IdleTimeConfirmationViewModel : BreakQuestionsViewModelBase, IIdleTimeConfirmationViewModel
     {
         private readonly ILoggingManager _loggingManager;
         private readonly IDayActivitySummaryService _dayActivitySummaryService;
         private readonly IApplicationDateTimeService _applicationDateTimeService;
         private readonly IUnityContainer _unityContainer;
-        private List<BreakReasonsModel> _allBreakReasons = new List<BreakReasonsModel>();
         private ObservableCollection<BreakQuestion> _currentBreakQuestions = new ObservableCollection<BreakQuestion>();
         private bool _isWorkDescriptionVisible;
         private bool _isUserClickedYes;
@@ -34,7 +33,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private string _workDescription;
         private string _completeWorkingValidationMessage;
         private BreakReasonsModel _selecetdBreakReason;
-        private int _currentQuestionIndex;
 
         public IdleTimeConfirmationViewModel(IInMemoryDb inMemoryDb, ILoggingManager loggingManager, IDayActivitySummaryService dayActivitySummaryService,
             IApplicationDateTimeService applicationDateTimeService, IUnityContainer unityContainer)
@@ -48,8 +46,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             NotWorkingCommand = new RelayCommand(NotWorkingCommandHandler);
             SubmitAwayTimeTimeCommand = new RelayCommand(SubmitAwayTimeCommandHandler);
             EnableIdleSplitScreenCommand = new RelayCommand(() => IsIdleSplitScreenEnabled = true);
-            NextQuestionCommand = new RelayCommand(() => MoveToQuestion(CurrentQuestionIndex + 1));
-            PreviousQuestionCommand = new RelayCommand(() => MoveToQuestion(CurrentQuestionIndex - 1));
             InMemoryDb.PropertyChanged += (_, args) =>
             {
                 if (args.PropertyName == nameof(IInMemoryDb.TrackerConfigFromServer))
@@ -75,10 +71,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public RelayCommand SubmitAwayTimeTimeCommand { get; }
 
         public RelayCommand EnableIdleSplitScreenCommand { get; }
-
-        public RelayCommand NextQuestionCommand { get; }
-
-        public RelayCommand PreviousQuestionCommand { get; }
 
         public IInMemoryDb InMemoryDb { get; }
 
@@ -155,8 +147,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             }
         }
 
-        public ObservableCollection<BreakReasonsModel> BreakReasonsCollection { get; } = new ObservableCollection<BreakReasonsModel>();
-
         public ObservableCollection<BreakReasonsModel> WorkingTypeBreakReasonsCollection { get; } = new ObservableCollection<BreakReasonsModel>();
 
         public BreakReasonsModel SelecetdBreakReason
@@ -171,12 +161,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         public bool IsOtherOptionSelected { get; set; }
 
-        public Guid? OthersBreakReasonId => _allBreakReasons.FirstOrDefault(x => string.Equals(x.BreakReason, "Others", StringComparison.OrdinalIgnoreCase)
-                                                                            || string.Equals(x.BreakReason, "Other", StringComparison.OrdinalIgnoreCase))?.Id;
-
-        public List<BreakQuestion> LocalBreakOptionResponseModel { get; } = new List<BreakQuestion>();
-
-        public ObservableCollection<BreakQuestion> CurrentBreakQuestions
+        public override ObservableCollection<BreakQuestion> CurrentBreakQuestions
         {
             get => _currentBreakQuestions;
             set
@@ -191,54 +176,20 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             }
         }
 
-        public int CurrentQuestionIndex
-        {
-            get => _currentQuestionIndex;
-            set
-            {
-                _currentQuestionIndex = value;
-                OnPropertyChanged(nameof(CurrentQuestionIndex));
-                RaiseQuestionProperties();
-            }
-        }
-
-        public BreakQuestion CurrentBreakQuestion => CurrentQuestionIndex >= 0 && CurrentQuestionIndex < CurrentBreakQuestions.Count
-            ? CurrentBreakQuestions[CurrentQuestionIndex]
-            : null;
-
-        public int CurrentQuestionNumber => CurrentQuestionIndex + 1;
-
-        public bool IsFirstQuestion => CurrentQuestionIndex <= 0;
-
-        public bool IsLastQuestion => CurrentQuestionIndex >= CurrentBreakQuestions.Count - 1;
-
         public bool CanSubmit => CurrentBreakQuestions.All(x => x.IsDescriptive ? !string.IsNullOrWhiteSpace(x.Answer) : x.SelectedOption != null);
 
         public void LoadBreakReasons()
         {
             Utilities.TryCatch("Loading the idle break reasons", () =>
             {
-                _allBreakReasons = InMemoryDb.TrackerConfigFromServer?.BreakReasons?.ToList() ?? new List<BreakReasonsModel>();
+                AllBreakReasons = InMemoryDb.TrackerConfigFromServer?.BreakReasons?.ToList() ?? new List<BreakReasonsModel>();
                 WorkingTypeBreakReasonsCollection.Clear();
-                foreach (var breakReason in _allBreakReasons.Where(x => x.IsWorking == true))
+                foreach (var breakReason in AllBreakReasons.Where(x => x.IsWorking == true))
                 {
                     WorkingTypeBreakReasonsCollection.Add(breakReason);
                 }
 
                 ApplySearchForBreakOptions(null);
-            });
-        }
-
-        public void ApplySearchForBreakOptions(string searchText)
-        {
-            Utilities.TryCatch("Searching the idle break reasons", () =>
-            {
-                BreakReasonsCollection.Clear();
-                foreach (var breakReason in _allBreakReasons.Where(x => string.IsNullOrWhiteSpace(searchText)
-                                                                        || (x.BreakReason ?? string.Empty).IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0))
-                {
-                    BreakReasonsCollection.Add(breakReason);
-                }
             });
         }
 
@@ -327,21 +278,14 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             });
         }
 
-        private void MoveToQuestion(int index)
+        protected override void ClearValidationMessage()
         {
-            if (index >= 0 && index < CurrentBreakQuestions.Count)
-            {
-                CompleteWorkingValidationMessage = null;
-                CurrentQuestionIndex = index;
-            }
+            CompleteWorkingValidationMessage = null;
         }
 
-        private void RaiseQuestionProperties()
+        protected override void RaiseQuestionProperties()
         {
-            OnPropertyChanged(nameof(CurrentBreakQuestion));
-            OnPropertyChanged(nameof(CurrentQuestionNumber));
-            OnPropertyChanged(nameof(IsFirstQuestion));
-            OnPropertyChanged(nameof(IsLastQuestion));
+            base.RaiseQuestionProperties();
             OnPropertyChanged(nameof(CanSubmit));
             OnPropertyChanged(nameof(ShowWorkDescription));
         }

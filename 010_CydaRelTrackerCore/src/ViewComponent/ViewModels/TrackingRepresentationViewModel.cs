@@ -24,7 +24,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
     /// with a reason and its questions, finishing the day) and the tabs below them. Pausing and resuming go to the
     /// day's activity summary service; the tabs load their own view models when opened.
     /// </summary>
-    public class TrackingRepresentationViewModel : ViewModelBase, ITrackingRepresentationViewModel
+    public class TrackingRepresentationViewModel : BreakQuestionsViewModelBase, ITrackingRepresentationViewModel
     {
         private const string HomeView = "Home";
         private const string SummaryView = "Summary";
@@ -40,7 +40,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private readonly IConfigManager _configManager;
         private readonly IUnityContainer _unityContainer;
         private readonly Timer _countdownTimer;
-        private List<BreakReasonsModel> _allBreakReasons = new List<BreakReasonsModel>();
         private ObservableCollection<BreakQuestion> _currentBreakQuestions = new ObservableCollection<BreakQuestion>();
         private string _selectedView = HomeView;
         private bool _areBreakOptionsVisible;
@@ -52,7 +51,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private DateTime? _finishAtUtc;
         private BreakReasonsModel _selecetdBreakReason;
         private string _breakOptionValidationMessage;
-        private int _currentQuestionIndex;
         private string _currentStatusDisplay;
 
         public TrackingRepresentationViewModel(IInMemoryDb inMemoryDb, ILoggingManager loggingManager, IDayActivitySummaryService dayActivitySummaryService,
@@ -73,8 +71,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             TakeBreakCommand = new RelayCommand(TakeBreakCommandHandler);
             FinishCommand = new RelayCommand(FinishCommandHandler);
             BreakReasonSelectionCommand = new RelayCommand(BreakReasonSelectionCommandHandler);
-            NextQuestionCommand = new RelayCommand(() => MoveToQuestion(CurrentQuestionIndex + 1));
-            PreviousQuestionCommand = new RelayCommand(() => MoveToQuestion(CurrentQuestionIndex - 1));
 
             // The countdowns of a timed pause and of the finished day are redrawn every second while one runs.
             _countdownTimer = new Timer(_ => OnCountdownTick(), null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
@@ -109,10 +105,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public RelayCommand FinishCommand { get; }
 
         public RelayCommand BreakReasonSelectionCommand { get; }
-
-        public RelayCommand NextQuestionCommand { get; }
-
-        public RelayCommand PreviousQuestionCommand { get; }
 
         #endregion
 
@@ -223,8 +215,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         public bool IsReadOnlyViewVisible => false;
 
-        public ObservableCollection<BreakReasonsModel> BreakReasonsCollection { get; } = new ObservableCollection<BreakReasonsModel>();
-
         public BreakReasonsModel SelecetdBreakReason
         {
             get => _selecetdBreakReason;
@@ -250,15 +240,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         public bool IsOtherOptionSelected { get; set; }
 
-        /// <summary>
-        /// The reason standing for "other": its description is what the user types.
-        /// </summary>
-        public Guid? OthersBreakReasonId => _allBreakReasons.FirstOrDefault(x => string.Equals(x.BreakReason, "Others", StringComparison.OrdinalIgnoreCase)
-                                                                            || string.Equals(x.BreakReason, "Other", StringComparison.OrdinalIgnoreCase))?.Id;
-
-        public List<BreakQuestion> LocalBreakOptionResponseModel { get; } = new List<BreakQuestion>();
-
-        public ObservableCollection<BreakQuestion> CurrentBreakQuestions
+        public override ObservableCollection<BreakQuestion> CurrentBreakQuestions
         {
             get => _currentBreakQuestions;
             set
@@ -274,27 +256,6 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 RaiseQuestionProperties();
             }
         }
-
-        public int CurrentQuestionIndex
-        {
-            get => _currentQuestionIndex;
-            set
-            {
-                _currentQuestionIndex = value;
-                OnPropertyChanged(nameof(CurrentQuestionIndex));
-                RaiseQuestionProperties();
-            }
-        }
-
-        public BreakQuestion CurrentBreakQuestion => CurrentQuestionIndex >= 0 && CurrentQuestionIndex < CurrentBreakQuestions.Count
-            ? CurrentBreakQuestions[CurrentQuestionIndex]
-            : null;
-
-        public int CurrentQuestionNumber => CurrentQuestionIndex + 1;
-
-        public bool IsFirstQuestion => CurrentQuestionIndex <= 0;
-
-        public bool IsLastQuestion => CurrentQuestionIndex >= CurrentBreakQuestions.Count - 1;
 
         public bool IsQuestionnaireActive => CurrentBreakQuestions.Count > 0;
 
@@ -319,21 +280,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         {
             Utilities.TryCatch("Loading the break reasons", () =>
             {
-                _allBreakReasons = InMemoryDb.TrackerConfigFromServer?.BreakReasons?.ToList() ?? new List<BreakReasonsModel>();
+                AllBreakReasons = InMemoryDb.TrackerConfigFromServer?.BreakReasons?.ToList() ?? new List<BreakReasonsModel>();
                 ApplySearchForBreakOptions(null);
-            });
-        }
-
-        public void ApplySearchForBreakOptions(string searchText)
-        {
-            Utilities.TryCatch("Searching the break reasons", () =>
-            {
-                BreakReasonsCollection.Clear();
-                foreach (var breakReason in _allBreakReasons.Where(x => string.IsNullOrWhiteSpace(searchText)
-                                                                        || (x.BreakReason ?? string.Empty).IndexOf(searchText, StringComparison.OrdinalIgnoreCase) >= 0))
-                {
-                    BreakReasonsCollection.Add(breakReason);
-                }
             });
         }
 
@@ -564,26 +512,19 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             RefreshView();
         }
 
-        private void MoveToQuestion(int index)
-        {
-            if (index >= 0 && index < CurrentBreakQuestions.Count)
-            {
-                BreakOptionValidationMessage = null;
-                CurrentQuestionIndex = index;
-            }
-        }
-
         private void OnCurrentBreakQuestionsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             RaiseQuestionProperties();
         }
 
-        private void RaiseQuestionProperties()
+        protected override void ClearValidationMessage()
         {
-            OnPropertyChanged(nameof(CurrentBreakQuestion));
-            OnPropertyChanged(nameof(CurrentQuestionNumber));
-            OnPropertyChanged(nameof(IsFirstQuestion));
-            OnPropertyChanged(nameof(IsLastQuestion));
+            BreakOptionValidationMessage = null;
+        }
+
+        protected override void RaiseQuestionProperties()
+        {
+            base.RaiseQuestionProperties();
             OnPropertyChanged(nameof(IsQuestionnaireActive));
         }
 
