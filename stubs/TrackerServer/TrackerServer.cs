@@ -34,7 +34,6 @@ namespace Stubs.TrackerServer
         private readonly List<Received> _storageTokens = new List<Received>();
         private readonly List<Received> _timerSyncs = new List<Received>();
         private readonly List<Received> _workModes = new List<Received>();
-        private readonly List<Received> _siteReports = new List<Received>();
         private volatile bool _subscriptionActive;
         private volatile bool _trialActive;
 
@@ -56,6 +55,9 @@ namespace Stubs.TrackerServer
         /// <summary>Requests one user may make in a sliding minute; beyond it the answer is 429 with Retry-After.</summary>
         public int RequestsPerMinute { get; set; }
 
+        /// <summary>How far the server's clock (GetUtcTime) stands from this machine's; zero unless a test sets it.</summary>
+        public TimeSpan ClockOffset { get; set; }
+
         public IReadOnlyList<Received> Mails => Snapshot(_mails);
         public IReadOnlyList<Received> Events => Snapshot(_events);
         public IReadOnlyList<Received> TimeLogs => Snapshot(_timeLogs);
@@ -64,8 +66,6 @@ namespace Stubs.TrackerServer
         public IReadOnlyList<Received> StorageTokens => Snapshot(_storageTokens);
         public IReadOnlyList<Received> TimerSyncs => Snapshot(_timerSyncs);
         public IReadOnlyList<Received> WorkModes => Snapshot(_workModes);
-        /// <summary>What the company site backend (under /site) received: device agent modes and OS permissions.</summary>
-        public IReadOnlyList<Received> SiteReports => Snapshot(_siteReports);
         public IReadOnlyList<TrackerUser> Users => Snapshot(_users);
 
         public static async Task Main(string[] args)
@@ -116,7 +116,7 @@ namespace Stubs.TrackerServer
             App.MapGet("api/LoginApi/ForgotPassword", (string emailId) => Results.Json(SendResetCode(emailId, "ForgotPassword")));
             App.MapGet("api/LoginApi/ForgotPasswordForMobile", (string emailId) => Results.Json(SendResetCode(emailId, "ForgotPasswordForMobile")));
             MapOpen("api/LoginApi/UpdatePassword", (body, _) => UpdatePassword(body));
-            App.MapGet("ActTracker/ActTrackerApi/GetUtcTime", () => Results.Json(Ok(DateTime.UtcNow)));
+            App.MapGet("ActTracker/ActTrackerApi/GetUtcTime", () => Results.Json(Ok(DateTime.UtcNow + ClockOffset)));
             App.MapGet("/", () => "Tracker server stand-in");
             App.MapGet("site", () => "Tracker server stand-in: company site backend");
             App.MapGet("CompanyApiController/GetMasterDataConfiguration", (Guid companyId) => Results.Json(KnownCompany(companyId)
@@ -287,7 +287,7 @@ namespace Stubs.TrackerServer
         private bool KnownCompany(Guid companyId) => _users.Any(u => u.CompanyId == companyId);
 
         /// <summary>
-        /// The company site keeps a device report when it names a known company and a device;
+        /// The company site takes a device report when it names a known company and a device;
         /// it answers "Stored", or "InvalidRequest" for a report it turns down.
         /// </summary>
         private object SiteReport(string kind, JsonObject body, string deviceId)
@@ -297,7 +297,6 @@ namespace Stubs.TrackerServer
             {
                 return Ok("InvalidRequest");
             }
-            Add(_siteReports, new Received(Guid.NewGuid(), kind, null, body.DeepClone(), DateTime.UtcNow, null));
             return Ok("Stored");
         }
 
@@ -307,8 +306,6 @@ namespace Stubs.TrackerServer
             configuration["userContext"] = new JsonObject { ["userId"] = user.UserId, ["companyId"] = user.CompanyId };
             var trackerSettings = configuration["trackerSettings"] as JsonObject ?? new JsonObject();
             trackerSettings["isOnTrail"] = _trialActive;
-            trackerSettings["isTrialExpired"] = !_trialActive;
-            trackerSettings["isSubscriptionExpired"] = !_subscriptionActive;
             trackerSettings["isSubscriptionEnded"] = !_subscriptionActive && !_trialActive;
             configuration["trackerSettings"] = trackerSettings;
             return configuration;
