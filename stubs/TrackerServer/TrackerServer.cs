@@ -34,6 +34,7 @@ namespace Stubs.TrackerServer
         private readonly List<Received> _storageTokens = new List<Received>();
         private readonly List<Received> _timerSyncs = new List<Received>();
         private readonly List<Received> _workModes = new List<Received>();
+        private readonly List<Received> _siteReports = new List<Received>();
         private volatile bool _subscriptionActive;
         private volatile bool _trialActive;
 
@@ -66,6 +67,8 @@ namespace Stubs.TrackerServer
         public IReadOnlyList<Received> StorageTokens => Snapshot(_storageTokens);
         public IReadOnlyList<Received> TimerSyncs => Snapshot(_timerSyncs);
         public IReadOnlyList<Received> WorkModes => Snapshot(_workModes);
+        /// <summary>What the company site backend (under /site) received: device agent modes and OS permissions.</summary>
+        public IReadOnlyList<Received> SiteReports => Snapshot(_siteReports);
         public IReadOnlyList<TrackerUser> Users => Snapshot(_users);
 
         public static async Task Main(string[] args)
@@ -287,7 +290,7 @@ namespace Stubs.TrackerServer
         private bool KnownCompany(Guid companyId) => _users.Any(u => u.CompanyId == companyId);
 
         /// <summary>
-        /// The company site takes a device report when it names a known company and a device;
+        /// The company site keeps a device report when it names a known company and a device;
         /// it answers "Stored", or "InvalidRequest" for a report it turns down.
         /// </summary>
         private object SiteReport(string kind, JsonObject body, string deviceId)
@@ -297,6 +300,7 @@ namespace Stubs.TrackerServer
             {
                 return Ok("InvalidRequest");
             }
+            Add(_siteReports, new Received(Guid.NewGuid(), kind, null, body.DeepClone(), DateTime.UtcNow, null));
             return Ok("Stored");
         }
 
