@@ -275,7 +275,7 @@ namespace Avalonia.Tests
             }
         }
 
-        private static T Resolve<T>() => ApplicationUnityConfig.UnityContainer.Resolve<T>();
+        internal static T Resolve<T>() => ApplicationUnityConfig.UnityContainer.Resolve<T>();
 
         /// <summary>
         /// The window of 003's start, signed in as the stand-in's user once the test has set the subscription active.
@@ -292,7 +292,7 @@ namespace Avalonia.Tests
         /// <summary>
         /// The stand-in's own settings with working hours round the clock, every day: the reminders only show in a shift.
         /// </summary>
-        private static string RoundTheClockSettings()
+        internal static string RoundTheClockSettings()
         {
             var settings = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "tracker-server.json")))!;
             settings["configuration"]!["workHours"] = new JsonArray(Enumerable.Range(0, 7).Select(day => (JsonNode)new JsonObject
@@ -318,7 +318,7 @@ namespace Avalonia.Tests
             Threading.Dispatcher.UIThread.RunJobs();
         }
 
-        private static void Tab(Window window, string borderName) =>
+        internal static void Tab(Window window, string borderName) =>
             Click(window, window.GetLogicalDescendants().OfType<TrackerOptionsControl>().Single().FindControl<Border>(borderName)!);
 
         /// <summary>
@@ -341,7 +341,7 @@ namespace Avalonia.Tests
                 .Where(t => t != null).ToArray();
         }
 
-        private static Button NotificationButton(Window window, string content) =>
+        internal static Button NotificationButton(Window window, string content) =>
             window.GetLogicalDescendants().OfType<UserNotificationControl>().Single().GetLogicalDescendants().OfType<Button>()
                 .Single(b => b.IsEffectivelyVisible && (b.Content as string ?? (b.Content as TextBlock)?.Text) == content);
 

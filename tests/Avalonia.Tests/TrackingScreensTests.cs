@@ -287,7 +287,7 @@ namespace Avalonia.Tests
         /// <summary>
         /// Signs in with the subscription active on the stand-in: the tracker's home shows.
         /// </summary>
-        private static async Task<Window> OpenTrackingScreenAsync(TrackerServer server)
+        internal static async Task<Window> OpenTrackingScreenAsync(TrackerServer server)
         {
             server.SetSubscriptionActive(true);
             var window = OpenTrackerWindow();
@@ -296,7 +296,7 @@ namespace Avalonia.Tests
             return window;
         }
 
-        private static async Task StartTrackingAsync(Window window)
+        internal static async Task StartTrackingAsync(Window window)
         {
             var home = Home(window);
             Click(window, PauseOrResumeImage(home));
@@ -307,7 +307,7 @@ namespace Avalonia.Tests
         /// Tracks with no keyboard or mouse input for longer than the configured idle time (5 minutes): the idle-time
         /// alert opens.
         /// </summary>
-        private static async Task<IdleTimeConfirmationControl> GoFullyIdleAsync(Window window)
+        internal static async Task<IdleTimeConfirmationControl> GoFullyIdleAsync(Window window)
         {
             await StartTrackingAsync(window);
             IdleFor(TimeSpan.FromMinutes(6));
@@ -328,32 +328,32 @@ namespace Avalonia.Tests
         /// <summary>
         /// Picks the break reason from the search's results, as a click in the drop-down does.
         /// </summary>
-        private static async Task PickAsync(ComboBox reasons, string reason)
+        internal static async Task PickAsync(ComboBox reasons, string reason)
         {
             await WaitForAsync(() => reasons.Items.OfType<BreakReasonsModel>().Any(r => r.BreakReason == reason));
             reasons.SelectedItem = reasons.Items.OfType<BreakReasonsModel>().First(r => r.BreakReason == reason);
         }
 
-        private static T Single<T>(Window window) where T : Control => window.GetLogicalDescendants().OfType<T>().Single();
+        internal static T Single<T>(Window window) where T : Control => window.GetLogicalDescendants().OfType<T>().Single();
 
         /// <summary>
         /// The tracker's home (the window holds a second one for the read-only display).
         /// </summary>
-        private static PauseOrResumeControl Home(Window window) => window.GetLogicalDescendants().OfType<PauseOrResumeControl>().First();
+        internal static PauseOrResumeControl Home(Window window) => window.GetLogicalDescendants().OfType<PauseOrResumeControl>().First();
 
-        private static bool Shows(Control control, string text) =>
+        internal static bool Shows(Control control, string text) =>
             control.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.IsEffectivelyVisible && t.Text == text);
 
-        private static Image PauseOrResumeImage(PauseOrResumeControl home) =>
+        internal static Image PauseOrResumeImage(PauseOrResumeControl home) =>
             home.GetLogicalDescendants().OfType<Image>().Single(i => i.Classes.Contains("PauseOrResumeOptionImageStyle") && i.IsEffectivelyVisible);
 
-        private static Button ButtonShowing(Control control, string content) =>
+        internal static Button ButtonShowing(Control control, string content) =>
             control.GetLogicalDescendants().OfType<Button>().Single(b => b.IsEffectivelyVisible && b.Content as string == content);
 
         /// <summary>
         /// The innermost border holding the text: the views' clickable tiles.
         /// </summary>
-        private static Border Tile(Control control, string text) =>
+        internal static Border Tile(Control control, string text) =>
             control.GetLogicalDescendants().OfType<Border>().Last(b => b.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text == text));
 
         private sealed class LastInput : IInactivityInputProvider

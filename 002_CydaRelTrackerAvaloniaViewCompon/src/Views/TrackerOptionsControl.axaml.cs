@@ -30,14 +30,13 @@ public partial class TrackerOptionsControl : UserControl, ITrackerOptionsControl
         DataContext = _trackingRepresentationViewModel;
         _trackerInteractiveViewModel.SwitchViewHandler += OnSwitchViewHandler;
         _trackingRepresentationViewModel.SwitchToHomeViewEventHandler += OnSwitchViewHandler;
-        // A settings change can show or hide tabs. The list is rebuilt and the selection goes back
-        // to Home.
+        // A settings change can show or hide tabs: the tab of the page shown stays highlighted.
         _trackingRepresentationViewModel.BreakOptionsEnableHandler += OnRefreshViews;
     }
 
     private void OnRefreshViews(object? sender, EventArgs e)
     {
-        InitializeRadioBorders();
+        Dispatcher.UIThread.Post(() => SelectBorder(_selectedBorder ?? this.FindControl<Border>("HomeBorder")!));
     }
 
     private void OnSwitchViewHandler(object? sender, EventArgs e)

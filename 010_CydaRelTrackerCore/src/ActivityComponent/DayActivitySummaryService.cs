@@ -20,6 +20,7 @@ using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Entities;
 using CydaRel.Tracker.Core.ServerComponent.Ett;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces;
 using Unity;
 
 namespace CydaRel.Tracker.Core.ActivityComponent
@@ -29,12 +30,15 @@ namespace CydaRel.Tracker.Core.ActivityComponent
     /// IInMemoryDb.DayActivitySummaryModels and moves the tracker between them. Pause and resume
     /// mark the break in TimeBreakDetailsAppEntity and mail the manager through the server. While
     /// tracking runs, a tracking tick each minute queues the behaviour rule check of the running
-    /// application, and an idle tick each second watches for the user going idle.
+    /// application, and an idle tick each second watches for the user going idle. A reminder tick
+    /// each second asks the user to resume once a break passes its planned end, and to start work
+    /// when the working hours begin.
     /// </summary>
     public class DayActivitySummaryService : IDayActivitySummaryService, IActivityController
     {
         private static readonly TimeSpan TrackingTickPeriod = TimeSpan.FromMinutes(1);
         private static readonly TimeSpan IdleTickPeriod = TimeSpan.FromSeconds(1);
+        private static readonly TimeSpan ReminderPeriod = TimeSpan.FromMinutes(5);
 
         private readonly ILoggingManager _loggingManager;
         private readonly IInMemoryDb _inMemoryDb;
@@ -50,6 +54,11 @@ namespace CydaRel.Tracker.Core.ActivityComponent
         private Timer _trackingTickTimer;
         private Timer _idleTickTimer;
         private DateTime? _plannedBreakEndUtc;
+        private readonly Timer _reminderTimer;
+        private int _breakReminderNumber;
+        private DateTime? _lastReminderTickUtc;
+        private DateTime? _startWorkReminderDueUtc;
+        private int _startWorkReminderNumber;
 
         public DayActivitySummaryService(ILoggingManager loggingManager, IInMemoryDb inMemoryDb,
             IApplicationDateTimeService applicationDateTimeService, IDateCalendarService dateCalendarService,
@@ -66,6 +75,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
             _taskWrapper = taskWrapper;
             _unityContainer = unityContainer;
             _statusCounterProvider = statusCounterProvider;
+            _reminderTimer = new Timer(_ => OnReminderTick(), null, IdleTickPeriod, IdleTickPeriod);
         }
 
         public DayActivitySummaryModel GetTheMostRecentActivity()
@@ -109,13 +119,15 @@ namespace CydaRel.Tracker.Core.ActivityComponent
         {
             Utilities.TryCatch($"Pause ({reason})", () =>
             {
+                var pauseTime = pauseCommandEventArgs.PauseTime ?? _applicationDateTimeService.GetCurrentUtcDateTime();
+                _breakReminderNumber = 0;
                 if (GetTheCurrentStatus() == TrackerStatusEnum.Break)
                 {
-                    _loggingManager.Info($"Pause ignored, a break is already running: {reason}");
+                    _plannedBreakEndUtc = pauseTime.RunningDateTime + pauseCommandEventArgs.PauseAmount;
+                    _loggingManager.Info($"A break is already running, it now ends at {_plannedBreakEndUtc:O}: {reason}");
                     return;
                 }
 
-                var pauseTime = pauseCommandEventArgs.PauseTime ?? _applicationDateTimeService.GetCurrentUtcDateTime();
                 _loggingManager.Info($"Pausing at {pauseTime} for {pauseCommandEventArgs.PauseAmount} ({pauseCommandEventArgs.BreakReason}): {reason}");
                 StartStretch(TrackerStatusEnum.Break, pauseTime, pauseCommandEventArgs.BreakReason);
                 _plannedBreakEndUtc = pauseTime.RunningDateTime + pauseCommandEventArgs.PauseAmount;
@@ -302,6 +314,41 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                     CompletedIdleCycle = true,
                     IdleLogDescription = $"You have been idle since {lastActive.ToLocalTime():hh:mm tt} ({(int)idleFor.TotalMinutes} minutes)."
                 };
+            });
+        }
+
+        /// <summary>
+        /// Once a break passes its planned end the user is asked to resume, and asked again each
+        /// ReminderPeriod while it runs on. When the working hours begin and the user has not
+        /// started, the user is asked to start; Not now asks again after ReminderPeriod.
+        /// </summary>
+        private void OnReminderTick()
+        {
+            Utilities.TryCatch("Reminder tick", () =>
+            {
+                var now = DateTime.UtcNow;
+                var breakReminder = _plannedBreakEndUtc == null || now < _plannedBreakEndUtc ? 0 : 1 + (int)((now - _plannedBreakEndUtc.Value) / ReminderPeriod);
+                if (breakReminder > _breakReminderNumber && GetTheCurrentStatus() == TrackerStatusEnum.Break)
+                {
+                    _breakReminderNumber = breakReminder;
+                    _unityContainer.Resolve<IUserNotificationViewModel>().RemindBreak(breakReminder);
+                }
+
+                if (_lastReminderTickUtc != null && _inMemoryDb.IsThereAnActiveShiftNow(new ApplicationDateTimeEntity(now))
+                    && !_inMemoryDb.IsThereAnActiveShiftNow(new ApplicationDateTimeEntity(_lastReminderTickUtc.Value)))
+                {
+                    _startWorkReminderNumber = 0;
+                    _startWorkReminderDueUtc = now;
+                }
+                _lastReminderTickUtc = now;
+                if (_startWorkReminderDueUtc <= now)
+                {
+                    _startWorkReminderDueUtc = null;
+                    if (_inMemoryDb.UserContextAppEntity != null && GetTheCurrentStatus() == TrackerStatusEnum.Offline && _inMemoryDb.IsThereAnActiveShiftNow())
+                    {
+                        _unityContainer.Resolve<IUserNotificationViewModel>().RemindToStartWork(++_startWorkReminderNumber, () => _startWorkReminderDueUtc = DateTime.UtcNow + ReminderPeriod);
+                    }
+                }
             });
         }
 

@@ -120,7 +120,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public bool IsIdleSplitScreenEnabled
         {
             get => _isIdleSplitScreenEnabled;
-            private set
+            set
             {
                 _isIdleSplitScreenEnabled = value;
                 OnPropertyChanged(nameof(IsIdleSplitScreenEnabled));
@@ -134,6 +134,11 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public bool CanSplitIdleTime => InMemoryDb.IdleConstructionIdleLogEntity?.CompletedIdleCycle == true;
 
         public bool HideSwitchOptions { get; set; }
+
+        /// <summary>
+        /// The times the idle span is split at, earliest first: the alert asks about the part up to the first of them.
+        /// </summary>
+        public List<DateTime> IdleSplitTimesUtc { get; } = new List<DateTime>();
 
         public string WorkDescription
         {
@@ -242,6 +247,31 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             });
         }
 
+        /// <summary>
+        /// Splits the idle span at a local time of day the user gives, within the part the alert asks about; the
+        /// alert then asks about the part before it.
+        /// </summary>
+        public void SplitIdleTime(string localTime)
+        {
+            Utilities.TryCatch("Splitting the idle time", () =>
+            {
+                var idleStretch = _dayActivitySummaryService.GetTheMostRecentActivity();
+                var partStartUtc = idleStretch?.TrackerStatus == TrackerStatusEnum.Idle ? idleStretch.StartApplicationDateTimeEntity.RunningDateTime : (DateTime?)null;
+                var splitUtc = partStartUtc != null && DateTime.TryParse(localTime, out var time) ? partStartUtc.Value.ToLocalTime().Date.Add(time.TimeOfDay).ToUniversalTime() : (DateTime?)null;
+                if (splitUtc == null || splitUtc <= partStartUtc || splitUtc >= _applicationDateTimeService.GetCurrentUtcDateTime().RunningDateTime || IdleSplitTimesUtc.Contains(splitUtc.Value))
+                {
+                    CompleteWorkingValidationMessage = "Please give a time within the idle time.";
+                    return;
+                }
+
+                IdleSplitTimesUtc.Add(splitUtc.Value);
+                IdleSplitTimesUtc.Sort();
+                CompleteWorkingValidationMessage = null;
+                IsIdleSplitScreenEnabled = false;
+                ShowIdlePart(idleStretch);
+            });
+        }
+
         private void WorkingCommandHandler()
         {
             Utilities.TryCatch("User says the idle time was work", () =>
@@ -309,7 +339,21 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                     idleStretch.BreakReason = IsUserClickedYes ? null : SelecetdBreakReason?.BreakReason;
                     idleStretch.BreakQuestionAndAnswerJson = LocalBreakOptionResponseModel.Count > 0 ? JsonConvert.SerializeObject(LocalBreakOptionResponseModel) : null;
                 }
-                _dayActivitySummaryService.ResumeAsync(true, _applicationDateTimeService.GetCurrentUtcDateTime(), answer);
+                // With the idle span split, the part answered ends at the first split time and the rest is the next
+                // part the alert asks about; the last part resumes tracking.
+                DayActivitySummaryModel nextPart = null;
+                if (IdleSplitTimesUtc.Count > 0 && idleStretch is { EndApplicationDateTimeEntity: null })
+                {
+                    var splitAt = idleStretch.StartApplicationDateTimeEntity.AddTimeSpan(IdleSplitTimesUtc[0] - idleStretch.StartApplicationDateTimeEntity.RunningDateTime);
+                    IdleSplitTimesUtc.RemoveAt(0);
+                    idleStretch.EndApplicationDateTimeEntity = splitAt;
+                    nextPart = new DayActivitySummaryModel { UserId = idleStretch.UserId, TimeSheetDate = idleStretch.TimeSheetDate, TrackerStatus = TrackerStatusEnum.Idle, StartApplicationDateTimeEntity = splitAt };
+                    InMemoryDb.DayActivitySummaryModels = InMemoryDb.DayActivitySummaryModels.Append(nextPart).ToList();
+                }
+                else
+                {
+                    _dayActivitySummaryService.ResumeAsync(true, _applicationDateTimeService.GetCurrentUtcDateTime(), answer);
+                }
                 _dayActivitySummaryService.RefreshViewsAsync();
 
                 IsWorkDescriptionVisible = false;
@@ -317,14 +361,34 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 WorkDescription = null;
                 CompleteWorkingValidationMessage = null;
                 CurrentBreakQuestions = new ObservableCollection<BreakQuestion>();
-                InMemoryDb.IdleConstructionIdleLogEntity = null;
-                if (_unityContainer.Resolve<ITrackerInteractiveViewModel>() is TrackerInteractiveViewModel trackerInteractiveViewModel)
+                if (nextPart != null)
                 {
-                    trackerInteractiveViewModel.IsIdleFullConfirmationVisible = false;
+                    ShowIdlePart(nextPart);
+                }
+                else
+                {
+                    InMemoryDb.IdleConstructionIdleLogEntity = null;
+                    if (_unityContainer.Resolve<ITrackerInteractiveViewModel>() is TrackerInteractiveViewModel trackerInteractiveViewModel)
+                    {
+                        trackerInteractiveViewModel.IsIdleFullConfirmationVisible = false;
+                    }
                 }
 
                 IdleConfirmationCompletedHandler?.Invoke(this, EventArgs.Empty);
             });
+        }
+
+        /// <summary>
+        /// The alert's text names the part of the idle span it asks about.
+        /// </summary>
+        private void ShowIdlePart(DayActivitySummaryModel idlePart)
+        {
+            var end = IdleSplitTimesUtc.Count > 0 ? IdleSplitTimesUtc[0].ToLocalTime().ToString("hh:mm tt") : "now";
+            InMemoryDb.IdleConstructionIdleLogEntity = new IdleConstructionIdleLogEntityModel
+            {
+                CompletedIdleCycle = true,
+                IdleLogDescription = $"You were idle from {idlePart.StartApplicationDateTimeEntity.RunningDateTime.ToLocalTime():hh:mm tt} to {end}."
+            };
         }
 
         private void MoveToQuestion(int index)

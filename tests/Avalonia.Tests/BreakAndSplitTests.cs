@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using CydaRel.Tracker.Avalonia.ViewComponent.Views;
+using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
+using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ConfigComponent.Models;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
+using CydaRel.Tracker.Core.ServerComponent.Ett;
+using CydaRel.Tracker.Core.ServerComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.ViewModels;
+using Xunit;
+using static Avalonia.Tests.OptionsScreensTests;
+using static Avalonia.Tests.TrackerWindowTests;
+using static Avalonia.Tests.TrackingScreensTests;
+
+namespace Avalonia.Tests
+{
+    /// <summary>
+    /// The end of a timed break and the start of the working hours remind the user, the idle alert's split, and the
+    /// tab highlight across a configuration fetch: each through the window of 003's start on its own stand-in.
+    /// </summary>
+    public class BreakAndSplitTests
+    {
+        [AvaloniaFact]
+        public async Task TimedResumeChosenDuringABreak_AtItsEnd_AsksToResume()
+        {
+            var server = await StartServerAsync(RoundTheClockSettings());
+            try
+            {
+                var window = await OpenTrackingScreenAsync(server);
+                var home = Home(window);
+                await StartTrackingAsync(window);
+                Click(window, PauseOrResumeImage(home));
+                await PickAsync(home.GetLogicalDescendants().OfType<BreakOptionsControl>().Single().FindControl<ComboBox>("BreakReason")!, "Lunch");
+                Click(window, Tile(home.GetLogicalDescendants().OfType<BreakOptionsControl>().Single(), "Take Break"));
+                await WaitForAsync(() => Shows(home, "On Break"));
+
+                // The 15-minute choice during the running break, with a short period as the test's own call.
+                Resolve<IDayActivitySummaryService>().PauseAsync(new PauseCommandEventArgs(null, TimeSpan.FromSeconds(1), null), "Resume after a short period");
+                var notification = Resolve<IUserNotificationViewModel>();
+                await WaitForAsync(() => notification.IsVisible && notification.NotificationText == "Would you like to continue working?");
+                Assert.True(NotificationButton(window, "Resume Working").IsEffectivelyVisible);
+                window.Close();
+            }
+            finally
+            {
+                await server.StopAsync();
+            }
+        }
+
+        [AvaloniaFact]
+        public async Task WorkingHoursBegin_UserNotStarted_AsksToStart()
+        {
+            var server = await StartServerAsync();
+            try
+            {
+                var window = await OpenTrackingScreenAsync(server);
+                // The working hours the configuration holds now begin in two seconds.
+                var start = DateTime.UtcNow.AddSeconds(2);
+                Resolve<IInMemoryDb>().TrackerConfigFromServer.WorkHours = new List<WorkingHoursModel>
+                {
+                    new WorkingHoursModel { DayOfWeekEnum = (int)start.DayOfWeek, WorkStartTime = start.TimeOfDay, WorkEndTime = start.AddHours(1).TimeOfDay }
+                };
+                var notification = Resolve<IUserNotificationViewModel>();
+                await WaitForAsync(() => notification.IsVisible && notification.NotificationText == "Would you like to start working?");
+                Assert.True(DateTime.UtcNow >= start);
+                Click(window, NotificationButton(window, "Start Working"));
+                await WaitForAsync(() => Shows(Home(window), "Working"));
+                window.Close();
+            }
+            finally
+            {
+                await server.StopAsync();
+            }
+        }
+
+        [AvaloniaFact]
+        public async Task IdleAlert_SplitInTwo_EachPartRecordedAsAnswered()
+        {
+            var server = await StartServerAsync(RoundTheClockSettings());
+            try
+            {
+                var window = await OpenTrackingScreenAsync(server);
+                var alert = await GoFullyIdleAsync(window);
+                var viewModel = (IdleTimeConfirmationViewModel)alert.DataContext!;
+                var splitting = Single<IdleTimeSplittingControl>(window);
+                var idleStart = Resolve<IDayActivitySummaryService>().GetTheMostRecentActivity().StartApplicationDateTimeEntity.RunningDateTime;
+                Click(window, Tile(alert, "I was working"));
+
+                // The link is a bare TextBlock, which has no hit area on the headless platform: its tap runs this command.
+                viewModel.EnableIdleSplitScreenCommand.Execute(null);
+                await WaitForAsync(() => splitting.IsEffectivelyVisible);
+                Click(window, ButtonShowing(splitting, "< Back"));
+                await WaitForAsync(() => !splitting.IsEffectivelyVisible && Shows(alert, "Describe your activity in detail:"));
+
+                // The idle span opens where tracking started: it is split a second in, once it has run two.
+                await Task.Delay(2000);
+                viewModel.EnableIdleSplitScreenCommand.Execute(null);
+                var split = idleStart.AddSeconds(1).ToLocalTime().ToString("HH:mm:ss");
+                splitting.GetLogicalDescendants().OfType<TextBox>().Single().Text = split;
+                Click(window, ButtonShowing(splitting, "Split"));
+                await WaitForAsync(() => !splitting.IsEffectivelyVisible && Shows(alert, $"You were idle from {idleStart.ToLocalTime():hh:mm tt} to {DateTime.Parse(split):hh:mm tt}."));
+
+                var description = alert.FindControl<TextBox>("CompleteWorkingTimeDescription")!;
+                description.Text = "Reading the design paper";
+                Click(window, alert.FindControl<Button>("AddCompleteTimeAsWorking")!);
+                await WaitForAsync(() => Shows(alert, $"You were idle from {DateTime.Parse(split):hh:mm tt} to now."));
+                Click(window, Tile(alert, "I took a break"));
+                await PickAsync(alert.FindControl<ComboBox>("BreakReason")!, "Lunch");
+                Click(window, alert.FindControl<Button>("AddCompleteTimeAsWorking")!);
+
+                await WaitForAsync(() => Visible<PauseOrResumeControl>(window) && Shows(Home(window), "Working"));
+                var parts = Resolve<IInMemoryDb>().DayActivitySummaryModels.TakeLast(3).ToList();
+                Assert.Equal(new[] { TrackerStatusEnum.Working, TrackerStatusEnum.Break, TrackerStatusEnum.Working }, parts.Select(x => x.TrackerStatus));
+                Assert.Equal("Reading the design paper", parts[0].UserComments);
+                Assert.Equal(split, parts[0].EndApplicationDateTimeEntity.RunningDateTime.ToLocalTime().ToString("HH:mm:ss"));
+                Assert.Equal("Lunch", parts[1].BreakReason);
+                window.Close();
+            }
+            finally
+            {
+                await server.StopAsync();
+            }
+        }
+
+        [AvaloniaFact]
+        public async Task ConfigurationFetch_KeepsTheShownTabHighlighted()
+        {
+            var server = await StartServerAsync();
+            try
+            {
+                var window = await OpenTrackingScreenAsync(server);
+                var tabs = Single<TrackerOptionsControl>(window);
+                var statusCounter = Resolve<IStatusCounterProvider>();
+                await WaitForAsync(() => statusCounter.TrackerLatestSyncMarker != null);
+                Tab(window, "SettingsBorder");
+                var viewModel = (TrackingRepresentationViewModel)tabs.DataContext!;
+                Assert.True(viewModel.IsSettingsVisible);
+
+                await Resolve<IServerService>().TrySyncToServerAsync("Sync Now", null);
+                Dispatcher.UIThread.RunJobs();
+                Assert.True(viewModel.IsSettingsVisible);
+                Assert.Contains("SelectedOptionStyle", tabs.FindControl<Border>("SettingsBorder")!.Classes);
+                Assert.DoesNotContain("SelectedOptionStyle", tabs.FindControl<Border>("HomeBorder")!.Classes);
+                window.Close();
+            }
+            finally
+            {
+                await server.StopAsync();
+            }
+        }
+    }
+}
