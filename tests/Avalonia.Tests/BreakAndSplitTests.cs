@@ -13,7 +13,6 @@ using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Ett;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
-using CydaRel.Tracker.Core.ViewComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels;
 using Xunit;
 using static Avalonia.Tests.OptionsScreensTests;
@@ -44,9 +43,7 @@ namespace Avalonia.Tests
 
                 // The 15-minute choice during the running break, with a short period as the test's own call.
                 Resolve<IDayActivitySummaryService>().PauseAsync(new PauseCommandEventArgs(null, TimeSpan.FromSeconds(1), null), "Resume after a short period");
-                var notification = Resolve<IUserNotificationViewModel>();
-                await WaitForAsync(() => notification.IsVisible && notification.NotificationText == "Would you like to continue working?");
-                Assert.True(NotificationButton(window, "Resume Working").IsEffectivelyVisible);
+                await WaitForAsync(() => Shows(Single<UserNotificationControl>(window), "Would you like to continue working?") && HasButton(window, "Resume Working"));
                 window.Close();
             }
             finally
@@ -68,8 +65,7 @@ namespace Avalonia.Tests
                 {
                     new WorkingHoursModel { DayOfWeekEnum = (int)start.DayOfWeek, WorkStartTime = start.TimeOfDay, WorkEndTime = start.AddHours(1).TimeOfDay }
                 };
-                var notification = Resolve<IUserNotificationViewModel>();
-                await WaitForAsync(() => notification.IsVisible && notification.NotificationText == "Would you like to start working?");
+                await WaitForAsync(() => Shows(Single<UserNotificationControl>(window), "Would you like to start working?") && HasButton(window, "Start Working"));
                 Assert.True(DateTime.UtcNow >= start);
                 Click(window, NotificationButton(window, "Start Working"));
                 await WaitForAsync(() => Shows(Home(window), "Working"));
@@ -156,5 +152,8 @@ namespace Avalonia.Tests
                 await server.StopAsync();
             }
         }
+
+        private static bool HasButton(Window window, string content) =>
+            Single<UserNotificationControl>(window).GetLogicalDescendants().OfType<Button>().Any(b => b.IsEffectivelyVisible && b.Content as string == content);
     }
 }
