@@ -100,7 +100,7 @@ namespace Avalonia.Tests
                 await Task.Delay(2000);
                 viewModel.EnableIdleSplitScreenCommand.Execute(null);
                 var split = idleStart.AddSeconds(1).ToLocalTime().ToString("HH:mm:ss");
-                splitting.GetLogicalDescendants().OfType<TextBox>().Single().Text = split;
+                splitting.GetLogicalDescendants().OfType<TextBox>().Single(t => t.Name == "SplitTimeTextBox").Text = split;
                 Click(window, ButtonShowing(splitting, "Split"));
                 await WaitForAsync(() => !splitting.IsEffectivelyVisible && Shows(alert, $"You were idle from {idleStart.ToLocalTime():hh:mm tt} to {DateTime.Parse(split):hh:mm tt}."));
 

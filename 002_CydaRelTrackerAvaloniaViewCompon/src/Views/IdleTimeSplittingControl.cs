@@ -20,7 +20,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             var splitLabel = new TextBlock { Text = "Split the idle time at (hh:mm):" };
             splitLabel.Classes.Add("WorkDescriptionTextBlockStyle");
 
-            var splitTime = new TextBox { Watermark = "hh:mm" };
+            var splitTime = new TextBox { Name = "SplitTimeTextBox", Watermark = "hh:mm" };
             splitTime.Classes.Add("WorkDescriptionTextboxStyle");
 
             var split = new Button { Content = "Split" };
