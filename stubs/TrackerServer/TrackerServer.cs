@@ -8,7 +8,7 @@
 // events, time logs and device info are recorded for reading back. Subscription and trial are
 // reported ended unless a caller of SetSubscriptionActive/SetTrialActive in this process sets them.
 // Replies use ASP.NET Core's camelCase JSON, which the client's Newtonsoft models read by name.
-// Console start: dotnet run --project stubs/TrackerServer -- --urls http://127.0.0.1:5080
+// Console start: dotnet run --project stubs/TrackerServer -- --urls http://127.0.0.1:5080 [--settings copy-of-tracker-server.json]
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text.Json;
@@ -71,7 +71,7 @@ namespace Stubs.TrackerServer
         public static async Task Main(string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
-            var server = new TrackerServer();
+            var server = new TrackerServer(builder.Configuration["settings"]);
             server.Build(builder);
             await server.App.StartAsync();
             Console.WriteLine("Tracker server stand-in listening on " + server.Url);

@@ -118,6 +118,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 var pauseTime = pauseCommandEventArgs.PauseTime ?? _applicationDateTimeService.GetCurrentUtcDateTime();
                 _loggingManager.Info($"Pausing at {pauseTime} for {pauseCommandEventArgs.PauseAmount} ({pauseCommandEventArgs.BreakReason}): {reason}");
                 StartStretch(TrackerStatusEnum.Break, pauseTime, pauseCommandEventArgs.BreakReason);
+                GetTheMostRecentActivity().BreakReasonId = pauseCommandEventArgs.BreakReasonId;
                 _plannedBreakEndUtc = pauseTime.RunningDateTime + pauseCommandEventArgs.PauseAmount;
                 _inMemoryDb.TrackingInProgress = false;
 
@@ -162,6 +163,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 if (_inMemoryDb.TimeBreakDetailsAppEntity != null)
                 {
                     _inMemoryDb.TimeBreakDetailsAppEntity.BreakOutTime = resumeTime.RunningDateTime;
+                    _inMemoryDb.TimeBreakDetailsAppEntity.BreakInTime = null;
                 }
 
                 var mail = new SendPauseOrResumeEmailToManagerInputModel

@@ -36,7 +36,12 @@ namespace CydaRel.Tracker.Core.ActivityComponent
 
         public void StartTrackingTimeCalculation()
         {
-            _calculationTimer ??= new Timer(_ => CalculateTimes(), null, TimeSpan.Zero, CalculationPeriod);
+            if (_calculationTimer == null)
+            {
+                // The first totals are there when this returns, so what follows the start reads the timesheet date.
+                CalculateTimes();
+                _calculationTimer = new Timer(_ => CalculateTimes(), null, CalculationPeriod, CalculationPeriod);
+            }
         }
 
         public void StopTrackingTimeCalculation()

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ActivityComponent.TaskTracker;
 using CydaRel.Tracker.Core.ApplicationCommands;
 using CydaRel.Tracker.Core.ApplicationCommands.Interfaces;
 using CydaRel.Tracker.Core.ApplicationCommands.ServerQueue;
@@ -29,8 +30,8 @@ namespace CydaRel.Tracker.Core.ServerComponent
     /// in-memory database, refreshes what hangs on it (dynamic configuration, storage credentials),
     /// publishes the day's time logs and the answered work-time-matrix questions, and takes the
     /// questions and reasons the server has for the user. A user signing in (a user context with
-    /// a bearer token) sets the server clock, syncs, pushes this device's details and starts a
-    /// sync every five minutes.
+    /// a bearer token) sets the server clock, syncs, starts the task tracker, pushes this device's
+    /// details and starts a sync every five minutes.
     /// </summary>
     public class ServerService : IServerService
     {
@@ -144,6 +145,9 @@ namespace CydaRel.Tracker.Core.ServerComponent
             Task.Run(async () =>
             {
                 await TrySyncToServerAsync("Signed in", null).ConfigureAwait(false);
+                // The task tracker starts with the configuration in hand: it recovers a killed
+                // session, follows the breaks and sends its task events.
+                _loggingManager.Info($"[TaskTracker] Started in {_unityContainer.Resolve<ITaskTrackerService>().CurrentMode} mode.");
                 var pushDeviceInfoCommand = _unityContainer.Resolve<PushDeviceInfoCommand>();
                 pushDeviceInfoCommand.UserId = userContext.UserId;
                 pushDeviceInfoCommand.Description = "After sign-in";

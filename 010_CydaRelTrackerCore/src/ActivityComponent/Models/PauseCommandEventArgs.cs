@@ -20,5 +20,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.Models
         public TimeSpan PauseAmount { get; }
 
         public string BreakReason { get; }
+
+        public Guid? BreakReasonId { get; set; }
     }
 }

@@ -134,7 +134,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
                             TaskId = s.TaskId,
                             Type = TaskEventType.Stop,
                             // Observed wall-clock: DateTime.UtcNow semantics — Kind must be Utc.
-                            OccurredUtc = stopUtc,
+                            OccurredUtc = DateTime.SpecifyKind(stopUtc, DateTimeKind.Utc),
                             Reason = null,
                             TrackerMode = (TaskTrackerMode)s.StartedInMode,
                             AccumulatedSeconds = (long)accumulatedSpan.TotalSeconds,
@@ -319,7 +319,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
                             ProjectAreaId = row.ProjectAreaId,
                             ActivityTypeId = row.ActivityTypeId,
                             Type = TaskEventType.Stop,
-                            OccurredUtc = row.TouchUtc,
+                            OccurredUtc = DateTime.SpecifyKind(row.TouchUtc, DateTimeKind.Utc),
                             Reason = null,
                             TrackerMode = (TaskTrackerMode)row.TrackerMode,
                             AccumulatedSeconds = null,

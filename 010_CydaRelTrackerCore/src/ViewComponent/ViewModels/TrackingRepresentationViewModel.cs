@@ -546,21 +546,20 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 // A reason without a description (the description box left empty) goes by its name.
                 var reason = string.IsNullOrWhiteSpace(SelecetdBreakReason?.Description) ? SelecetdBreakReason?.BreakReason ?? UserTypedReason : SelecetdBreakReason.Description;
                 AreBreakOptionsVisible = false;
-                Pause(TimeSpan.FromMinutes(_configManager.DefaultPausePeriod), reason, "User took a break");
+                Pause(TimeSpan.FromMinutes(_configManager.DefaultPausePeriod), reason, "User took a break", SelecetdBreakReason?.Id);
                 // The break keeps the picked reason and the answers to its questions.
                 var breakStretch = _dayActivitySummaryService.GetTheMostRecentActivity();
                 if (breakStretch?.TrackerStatus == TrackerStatusEnum.Break && breakStretch.EndApplicationDateTimeEntity == null && breakStretch.BreakReason == reason)
                 {
-                    breakStretch.BreakReasonId = SelecetdBreakReason?.Id;
                     breakStretch.BreakQuestionAndAnswerJson = LocalBreakOptionResponseModel.Count > 0 ? JsonConvert.SerializeObject(LocalBreakOptionResponseModel) : null;
                 }
                 SwitchToHomeViewEventHandler?.Invoke(this, EventArgs.Empty);
             });
         }
 
-        private void Pause(TimeSpan pauseAmount, string breakReason, string reason)
+        private void Pause(TimeSpan pauseAmount, string breakReason, string reason, Guid? breakReasonId = null)
         {
-            _dayActivitySummaryService.PauseAsync(new PauseCommandEventArgs(_applicationDateTimeService.GetCurrentUtcDateTime(), pauseAmount, breakReason), reason);
+            _dayActivitySummaryService.PauseAsync(new PauseCommandEventArgs(_applicationDateTimeService.GetCurrentUtcDateTime(), pauseAmount, breakReason) { BreakReasonId = breakReasonId }, reason);
             RefreshView();
         }
 
