@@ -328,7 +328,7 @@ namespace Avalonia.Tests
         /// <summary>
         /// Picks the break reason from the search's results, as a click in the drop-down does.
         /// </summary>
-        private static async Task PickAsync(ComboBox reasons, string reason)
+        internal static async Task PickAsync(ComboBox reasons, string reason)
         {
             await WaitForAsync(() => reasons.Items.OfType<BreakReasonsModel>().Any(r => r.BreakReason == reason));
             reasons.SelectedItem = reasons.Items.OfType<BreakReasonsModel>().First(r => r.BreakReason == reason);
@@ -339,12 +339,12 @@ namespace Avalonia.Tests
         /// <summary>
         /// The tracker's home (the window holds a second one for the read-only display).
         /// </summary>
-        private static PauseOrResumeControl Home(Window window) => window.GetLogicalDescendants().OfType<PauseOrResumeControl>().First();
+        internal static PauseOrResumeControl Home(Window window) => window.GetLogicalDescendants().OfType<PauseOrResumeControl>().First();
 
-        private static bool Shows(Control control, string text) =>
+        internal static bool Shows(Control control, string text) =>
             control.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.IsEffectivelyVisible && t.Text == text);
 
-        private static Image PauseOrResumeImage(PauseOrResumeControl home) =>
+        internal static Image PauseOrResumeImage(PauseOrResumeControl home) =>
             home.GetLogicalDescendants().OfType<Image>().Single(i => i.Classes.Contains("PauseOrResumeOptionImageStyle") && i.IsEffectivelyVisible);
 
         private static Button ButtonShowing(Control control, string content) =>
@@ -353,7 +353,7 @@ namespace Avalonia.Tests
         /// <summary>
         /// The innermost border holding the text: the views' clickable tiles.
         /// </summary>
-        private static Border Tile(Control control, string text) =>
+        internal static Border Tile(Control control, string text) =>
             control.GetLogicalDescendants().OfType<Border>().Last(b => b.GetLogicalDescendants().OfType<TextBlock>().Any(t => t.Text == text));
 
         private sealed class LastInput : IInactivityInputProvider
