@@ -547,7 +547,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 var reason = string.IsNullOrWhiteSpace(SelecetdBreakReason?.Description) ? SelecetdBreakReason?.BreakReason ?? UserTypedReason : SelecetdBreakReason.Description;
                 AreBreakOptionsVisible = false;
                 Pause(TimeSpan.FromMinutes(_configManager.DefaultPausePeriod), reason, "User took a break", SelecetdBreakReason?.Id);
-                // The break keeps the picked reason and the answers to its questions.
+                // The break keeps the answers to its reason's questions.
                 var breakStretch = _dayActivitySummaryService.GetTheMostRecentActivity();
                 if (breakStretch?.TrackerStatus == TrackerStatusEnum.Break && breakStretch.EndApplicationDateTimeEntity == null && breakStretch.BreakReason == reason)
                 {
