@@ -130,6 +130,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
 
                 _loggingManager.Info($"Pausing at {pauseTime} for {pauseCommandEventArgs.PauseAmount} ({pauseCommandEventArgs.BreakReason}): {reason}");
                 StartStretch(TrackerStatusEnum.Break, pauseTime, pauseCommandEventArgs.BreakReason);
+                GetTheMostRecentActivity().BreakReasonId = pauseCommandEventArgs.BreakReasonId;
                 _plannedBreakEndUtc = pauseTime.RunningDateTime + pauseCommandEventArgs.PauseAmount;
                 _inMemoryDb.TrackingInProgress = false;
 
@@ -174,6 +175,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 if (_inMemoryDb.TimeBreakDetailsAppEntity != null)
                 {
                     _inMemoryDb.TimeBreakDetailsAppEntity.BreakOutTime = resumeTime.RunningDateTime;
+                    _inMemoryDb.TimeBreakDetailsAppEntity.BreakInTime = null;
                 }
 
                 var mail = new SendPauseOrResumeEmailToManagerInputModel
