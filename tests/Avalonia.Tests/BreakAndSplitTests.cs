@@ -44,6 +44,8 @@ namespace Avalonia.Tests
                 // The 15-minute choice during the running break, with a short period as the test's own call.
                 Resolve<IDayActivitySummaryService>().PauseAsync(new PauseCommandEventArgs(null, TimeSpan.FromSeconds(1), null), "Resume after a short period");
                 await WaitForAsync(() => Shows(Single<UserNotificationControl>(window), "Would you like to continue working?") && HasButton(window, "Resume Working"));
+                Click(window, NotificationButton(window, "Resume Working"));
+                await WaitForAsync(() => Shows(home, "Working") && !Shows(home, "On Break"));
                 window.Close();
             }
             finally

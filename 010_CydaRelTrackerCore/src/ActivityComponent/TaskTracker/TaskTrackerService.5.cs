@@ -270,9 +270,16 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Resumes the paused task session; with none paused (Legacy mode, no task) the day's break itself ends.
+        /// </summary>
         public Task ResumeAsync()
         {
-            ResumeFromUserBreak("TaskTracker:UserResume", userInitiated: true);
+            if (!ResumeFromUserBreak("TaskTracker:UserResume", userInitiated: true)
+                && ((ITaskTrackerMemory)_inMemoryDb).CurrentTaskSession?.State != TaskSessionState.UserPaused)
+            {
+                _dayActivitySummaryService.ResumeAsync(forceEarlyResume: false, _applicationDateTimeService.GetCurrentUtcDateTime(), "TaskTracker:UserResume");
+            }
             return Task.CompletedTask;
         }
 
