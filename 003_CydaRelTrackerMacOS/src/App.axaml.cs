@@ -5,6 +5,7 @@ using Avalonia.Markup.Xaml;
 using CydaRel.Tracker.Avalonia.ViewComponent.Views;
 using CydaRel.Tracker.Core;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
+using CydaRel.Tracker.Core.ActivityComponent.TrackingProcessors.Interfaces;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.ConfigManager;
 using CydaRel.Tracker.Core.Common.Constants;
@@ -96,6 +97,7 @@ public partial class App : Application
         container.RegisterSingleton<ICydaRelUninstallService, CydaRelUninstallService>();
         container.RegisterSingleton<IOsPermissionsService, MacOsPermissionsService>();
         container.RegisterSingleton<IInactivityInputProvider, InactivityInputProvider>();
+        container.RegisterSingleton<IProcessUsageTracker, ProcessUsageTracker>();
         container.RegisterSingleton<ICydaRelDerivedConstantsProvider, DerivedConstantsProvider>();
 
         ApplicationUnityConfig.RegisterViewComponents();

@@ -13,6 +13,9 @@ public class NSWorkspace : NSObject
 {
     public static NSWorkspace SharedWorkspace { get; } = new NSWorkspace();
 
+    /// <summary>Null: Linux has no AppKit frontmost application (003 asks the X server there).</summary>
+    public NSRunningApplication FrontmostApplication => null;
+
     /// <summary>The desktop entry of the application with that identifier, or null when none is installed.</summary>
     public NSUrl UrlForApplication(string bundleIdentifier)
     {
@@ -80,6 +83,8 @@ public class NSRunningApplication : NSObject
     }
 
     public string BundleIdentifier { get; }
+
+    public string LocalizedName { get; }
 }
 
 public class NSWorkspaceApplicationEventArgs : NSNotificationEventArgs
