@@ -7,6 +7,7 @@ using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.ActivityComponent.TaskTracker;
 using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Interfaces;
+using CydaRel.Tracker.Core.ActivityComponent.TrackingProcessors.Interfaces;
 using CydaRel.Tracker.Core.ApplicationCommands;
 using CydaRel.Tracker.Core.ApplicationCommands.ActivityViolationCommands;
 using CydaRel.Tracker.Core.ApplicationCommands.Interfaces;
@@ -290,6 +291,10 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 }
                 if (idleFor < idleLimit)
                 {
+                    if (_inMemoryDb.IdleConstructionIdleLogEntity == null)
+                    {
+                        _inMemoryDb.TrackerEventModels.Add(new TrackerEventModel { UserId = working.UserId, TimeSheetDate = working.TimeSheetDate, AlertDateTime = DateTime.Now, AlertName = "Half Idle Time Alert" });
+                    }
                     _inMemoryDb.IdleConstructionIdleLogEntity = new IdleConstructionIdleLogEntityModel { SecondsToFullIdle = (int)(idleLimit - idleFor).TotalSeconds };
                     return;
                 }
@@ -297,6 +302,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 _loggingManager.Info($"No activity since {lastActive:O}: the day turns idle.");
                 var idleStart = _applicationDateTimeService.GetCurrentUtcDateTime().AddTimeSpan(-idleFor);
                 StartStretch(TrackerStatusEnum.Idle, idleStart.CompareTo(working.StartApplicationDateTimeEntity) < 0 ? working.StartApplicationDateTimeEntity : idleStart, null);
+                _inMemoryDb.TrackerEventModels.Add(new TrackerEventModel { UserId = working.UserId, TimeSheetDate = working.TimeSheetDate, AlertDateTime = DateTime.Now, AlertName = "Idle Time Alert" });
                 _inMemoryDb.IdleConstructionIdleLogEntity = new IdleConstructionIdleLogEntityModel
                 {
                     CompletedIdleCycle = true,
@@ -305,10 +311,68 @@ namespace CydaRel.Tracker.Core.ActivityComponent
             });
         }
 
+        /// <summary>
+        /// While the user is Working, the active application (IProcessUsageTracker) is recorded as the day's activity
+        /// spans: the open span (RunningActivityLogAppEntity) runs on to now while the application stays, otherwise it
+        /// ends and a span of the new application opens, with the first behaviour rule whose lookup word its name holds.
+        /// Once the user is no longer Working the open span ends where working ended.
+        /// </summary>
+        private void RecordActiveApplication()
+        {
+            var streams = _inMemoryDb.ActivityStreamsForSyncAppEntity ??= new ActivityStreamsForSyncAppEntityModel();
+            var current = GetTheMostRecentActivity();
+            var isWorking = _inMemoryDb.TrackingInProgress && current?.TrackerStatus == TrackerStatusEnum.Working && current.EndApplicationDateTimeEntity == null;
+            var applicationName = isWorking && _unityContainer.IsRegistered<IProcessUsageTracker>()
+                ? _unityContainer.Resolve<IProcessUsageTracker>().GetActiveWindowDetails().GetAwaiter().GetResult()?.ApplicationName
+                : null;
+            var now = _applicationDateTimeService.GetCurrentUtcDateTime().RunningDateTime;
+            var running = streams.RunningActivityLogAppEntity;
+            if (running != null)
+            {
+                var end = isWorking ? now : (current?.EndApplicationDateTimeEntity ?? current?.StartApplicationDateTimeEntity)?.RunningDateTime ?? now;
+                running.ApplicationEndTime = end > running.ApplicationStartTime ? end : running.ApplicationStartTime;
+                if (running.MatchDetails == applicationName)
+                {
+                    return;
+                }
+            }
+
+            streams.RunningActivityLogAppEntity = null;
+            if (string.IsNullOrEmpty(applicationName))
+            {
+                return;
+            }
+
+            var rule = _inMemoryDb.TrackerConfigFromServer?.BehaviourRules?
+                .FirstOrDefault(x => !string.IsNullOrEmpty(x.LookUpWord) && applicationName.Contains(x.LookUpWord, StringComparison.OrdinalIgnoreCase));
+            var span = new ActivityLogAppEntity
+            {
+                Id = Guid.NewGuid(),
+                UserId = current.UserId,
+                TimeSheetDate = current.TimeSheetDate,
+                ApplicationStartTime = now,
+                ApplicationEndTime = now,
+                MatchDetails = applicationName,
+                RuleId = rule?.RuleId,
+                ApplicationId = rule?.ApplicationId,
+                MatchedBehaviourRuleLookUpWord = rule?.LookUpWord,
+                IsBehaviourRuleApplicabilityByCategory = rule?.IsBehaviourRuleApplicabilityByCategory,
+                TimeFocus = rule?.TimeFocus,
+                TimeActive = rule?.TimeActive,
+                ActionInstantly = rule?.ActionInstantly,
+                ActionFrequency = rule?.ActionFrequency,
+                ActionTimeOut = rule?.ActionTimeOut
+            };
+            streams.ActivityLogDbEntities[span.Id] = span;
+            streams.RunningActivityLogAppEntity = span;
+            _loggingManager.Info($"Active application: {span}");
+        }
+
         private void OnTrackingTick()
         {
             Utilities.TryCatch("Tracking tick", () =>
             {
+                RecordActiveApplication();
                 var runningActivity = _inMemoryDb.ActivityStreamsForSyncAppEntity?.RunningActivityLogAppEntity;
                 if (!_inMemoryDb.TrackingInProgress || runningActivity == null)
                 {

@@ -31,5 +31,10 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
         /// The break reasons the company offers when the user pauses.
         /// </summary>
         public List<BreakReasonsModel> BreakReasons { get; set; }
+
+        /// <summary>
+        /// The application behaviour rules the tracking tick matches the active application against.
+        /// </summary>
+        public List<BehaviourRuleModel> BehaviourRules { get; set; }
     }
 }
