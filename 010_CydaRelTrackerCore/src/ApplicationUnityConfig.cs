@@ -113,6 +113,7 @@ namespace CydaRel.Tracker.Core
             container.RegisterSingleton<IDayActivitySummaryViewModel, DayActivitySummaryViewModel>();
             container.RegisterSingleton<IAppSummaryViewModel, AppSummaryViewModel>();
             container.RegisterSingleton<ITimeEventsViewModel, TimeEventsViewModel>();
+            container.RegisterSingleton<IMyActivityViewModel, MyActivityViewModel>();
             container.RegisterSingleton<IWorkTimeMatrixActionViewModel, WorkTimeMatrixActionViewModel>();
             container.RegisterSingleton<IPlayStoreViewModel, PlayStoreViewModel>();
             container.RegisterSingleton<IUserNotificationViewModel, UserNotificationViewModel>();

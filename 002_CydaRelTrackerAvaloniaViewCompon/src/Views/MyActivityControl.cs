@@ -1,17 +1,21 @@
 using Avalonia.Controls;
-using Avalonia.Media;
+using Avalonia.Markup.Xaml;
+using CydaRel.Tracker.Core;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+using Unity;
 
 namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
 {
     /// <summary>
-    /// The Activity tab: the day's detailed activity. No view model serves it yet, so it stays an empty page; like the
+    /// The Activity tab: the day's detailed activity (IMyActivityViewModel's application spans); like the
     /// other tabs it covers the pause choices beneath it (PauseOrResumeControl lays the tabs over them).
     /// </summary>
-    public class MyActivityControl : UserControl
+    public partial class MyActivityControl : UserControl
     {
         public MyActivityControl()
         {
-            Background = Brushes.White;
+            AvaloniaXamlLoader.Load(this);
+            DataContext = ApplicationUnityConfig.UnityContainer.Resolve<IMyActivityViewModel>();
         }
     }
 }

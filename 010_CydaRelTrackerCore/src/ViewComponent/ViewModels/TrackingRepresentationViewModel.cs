@@ -403,6 +403,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public void LoadActivityDetails()
         {
             ShowView(MyActivityView);
+            _unityContainer.Resolve<IMyActivityViewModel>().LoadMyActivityDetailsForTheDay();
         }
 
         public void LoadMoreOptions()
