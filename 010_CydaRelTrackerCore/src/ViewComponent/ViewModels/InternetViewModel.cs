@@ -1,3 +1,5 @@
+using System;
+using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 
 namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
@@ -7,13 +9,23 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
     /// </summary>
     public class InternetViewModel : ViewModelBase, IInternetViewModel
     {
+        private readonly IInMemoryDb _inMemoryDb;
         private bool _isInternetAvailable = true;
+
+        public InternetViewModel(IInMemoryDb inMemoryDb)
+        {
+            _inMemoryDb = inMemoryDb;
+        }
 
         public bool IsInternetAvailable
         {
             get => _isInternetAvailable;
             set
             {
+                if (_isInternetAvailable && !value)
+                {
+                    _inMemoryDb.TrackerEventModels.Add(new TrackerEventModel { UserId = _inMemoryDb.UserContextAppEntity?.UserId, TimeSheetDate = _inMemoryDb.TimeSummaryAppEntity?.DisplayTimeSheetDate ?? DateTime.Today, AlertDateTime = DateTime.Now, AlertName = "Internet Alert" });
+                }
                 _isInternetAvailable = value;
                 OnPropertyChanged(nameof(IsInternetAvailable));
             }
