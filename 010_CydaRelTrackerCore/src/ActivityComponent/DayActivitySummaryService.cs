@@ -29,7 +29,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
     /// Keeps the signed-in user's day as stretches (working, break, offline) in
     /// IInMemoryDb.DayActivitySummaryModels and moves the tracker between them. Pause and resume
     /// mark the break in TimeBreakDetailsAppEntity and mail the manager through the server. While
-    /// tracking runs, a tracking tick each minute queues the behaviour rule check of the running
+    /// tracking runs, a tracking tick each minute records the active application and queues the behaviour rule check of the running
     /// application, and an idle tick each second watches for the user going idle.
     /// </summary>
     public class DayActivitySummaryService : IDayActivitySummaryService, IActivityController
