@@ -67,7 +67,7 @@ namespace Tracker.Server.Tests
         private static ApiWrapper NewApiWrapper(string url, InMemoryDb inMemoryDb, IApiLogger apiLogger)
         {
             var configManager = Fake.Of<IConfigManager>((nameof(IConfigManager.CydaRelApiUrl), _ => url));
-            return new ApiWrapper(configManager, inMemoryDb, Fake.Of<ILoggingManager>(), apiLogger, new ApiRateLimiter(Fake.Of<ILoggingManager>(), apiLogger), new InternetViewModel());
+            return new ApiWrapper(configManager, inMemoryDb, Fake.Of<ILoggingManager>(), apiLogger, new ApiRateLimiter(Fake.Of<ILoggingManager>(), apiLogger), new InternetViewModel(inMemoryDb));
         }
 
         private sealed class RecordingApiLogger : IApiLogger
