@@ -307,7 +307,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 {
                     if (_inMemoryDb.IdleConstructionIdleLogEntity == null)
                     {
-                        _inMemoryDb.TrackerEventModels.Add(new TrackerEventModel { UserId = working.UserId, TimeSheetDate = working.TimeSheetDate, AlertDateTime = DateTime.Now, AlertName = "Half Idle Time Alert" });
+                        _inMemoryDb.AddTrackerEvent("Half Idle Time Alert");
                     }
                     _inMemoryDb.IdleConstructionIdleLogEntity = new IdleConstructionIdleLogEntityModel { SecondsToFullIdle = (int)(idleLimit - idleFor).TotalSeconds };
                     return;
@@ -316,7 +316,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 _loggingManager.Info($"No activity since {lastActive:O}: the day turns idle.");
                 var idleStart = _applicationDateTimeService.GetCurrentUtcDateTime().AddTimeSpan(-idleFor);
                 StartStretch(TrackerStatusEnum.Idle, idleStart.CompareTo(working.StartApplicationDateTimeEntity) < 0 ? working.StartApplicationDateTimeEntity : idleStart, null);
-                _inMemoryDb.TrackerEventModels.Add(new TrackerEventModel { UserId = working.UserId, TimeSheetDate = working.TimeSheetDate, AlertDateTime = DateTime.Now, AlertName = "Idle Time Alert" });
+                _inMemoryDb.AddTrackerEvent("Idle Time Alert");
                 _inMemoryDb.IdleConstructionIdleLogEntity = new IdleConstructionIdleLogEntityModel
                 {
                     CompletedIdleCycle = true,
@@ -334,7 +334,8 @@ namespace CydaRel.Tracker.Core.ActivityComponent
         {
             Utilities.TryCatch("Reminder tick", () =>
             {
-                var now = DateTime.UtcNow;
+                var clock = _applicationDateTimeService.GetCurrentUtcDateTime();
+                var now = clock.RunningDateTime;
                 var breakReminder = _plannedBreakEndUtc == null || now < _plannedBreakEndUtc ? 0 : 1 + (int)((now - _plannedBreakEndUtc.Value) / ReminderPeriod);
                 if (breakReminder > _breakReminderNumber && GetTheCurrentStatus() == TrackerStatusEnum.Break)
                 {
@@ -352,9 +353,10 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 if (_startWorkReminderDueUtc <= now)
                 {
                     _startWorkReminderDueUtc = null;
-                    if (_inMemoryDb.UserContextAppEntity != null && GetTheCurrentStatus() == TrackerStatusEnum.Offline && _inMemoryDb.IsThereAnActiveShiftNow())
+                    if (_inMemoryDb.UserContextAppEntity != null && GetTheCurrentStatus() == TrackerStatusEnum.Offline && _inMemoryDb.IsThereAnActiveShiftNow(clock))
                     {
-                        _unityContainer.Resolve<IUserNotificationViewModel>().RemindToStartWork(++_startWorkReminderNumber, () => _startWorkReminderDueUtc = DateTime.UtcNow + ReminderPeriod);
+                        _unityContainer.Resolve<IUserNotificationViewModel>().RemindToStartWork(++_startWorkReminderNumber,
+                            () => _startWorkReminderDueUtc = _applicationDateTimeService.GetCurrentUtcDateTime().RunningDateTime + ReminderPeriod);
                     }
                 }
             });

@@ -165,6 +165,11 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
             set => SetAndRaise(ref _trackerEventModels, value);
         }
 
+        public void AddTrackerEvent(string alertName)
+        {
+            TrackerEventModels.Add(new TrackerEventModel { UserId = UserContextAppEntity?.UserId, TimeSheetDate = TimeSummaryAppEntity?.DisplayTimeSheetDate ?? DateTime.Today, AlertDateTime = DateTime.Now, AlertName = alertName });
+        }
+
         public List<WorkMatrixViolationReasons> WorkMatrixViolationReasons
         {
             get => _workMatrixViolationReasons;

@@ -69,6 +69,11 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase.Interfaces
 
         List<TrackerEventModel> TrackerEventModels { get; set; }
 
+        /// <summary>
+        /// Adds the event of an alert raised for the signed-in user now, on the timesheet day shown (the Events tab).
+        /// </summary>
+        void AddTrackerEvent(string alertName);
+
         List<WorkMatrixViolationReasons> WorkMatrixViolationReasons { get; set; }
 
         List<WorkTimeMatrixAppModel> WorkTimeMatrixResponseModel { get; set; }

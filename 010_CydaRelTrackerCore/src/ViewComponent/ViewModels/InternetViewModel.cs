@@ -1,4 +1,3 @@
-using System;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 
@@ -24,7 +23,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             {
                 if (_isInternetAvailable && !value)
                 {
-                    _inMemoryDb.TrackerEventModels.Add(new TrackerEventModel { UserId = _inMemoryDb.UserContextAppEntity?.UserId, TimeSheetDate = _inMemoryDb.TimeSummaryAppEntity?.DisplayTimeSheetDate ?? DateTime.Today, AlertDateTime = DateTime.Now, AlertName = "Internet Alert" });
+                    _inMemoryDb.AddTrackerEvent("Internet Alert");
                 }
                 _isInternetAvailable = value;
                 OnPropertyChanged(nameof(IsInternetAvailable));

@@ -137,7 +137,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
              // A true result means the popup stays hidden. A false result has already set
              // IsVisible, before the text and action below are filled in.
              if(EnableThePopup()) return;
-            InMemoryDb.TrackerEventModels.Add(new TrackerEventModel { UserId = InMemoryDb.UserContextAppEntity?.UserId, TimeSheetDate = InMemoryDb.TimeSummaryAppEntity?.DisplayTimeSheetDate ?? DateTime.Today, AlertDateTime = DateTime.Now, AlertName = "Start Work Reminder" });
+            InMemoryDb.AddTrackerEvent("Start Work Reminder");
 
             // Stored only once the popup is really shown.
             _notNowAction = notNowAction;
@@ -165,7 +165,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         public void RemindBreak(int reminderNumber)
         {
             if (EnableThePopup()) return;
-            InMemoryDb.TrackerEventModels.Add(new TrackerEventModel { UserId = InMemoryDb.UserContextAppEntity?.UserId, TimeSheetDate = InMemoryDb.TimeSummaryAppEntity?.DisplayTimeSheetDate ?? DateTime.Today, AlertDateTime = DateTime.Now, AlertName = "Break Reminder" });
+            InMemoryDb.AddTrackerEvent("Break Reminder");
 
 
             _taskWrapper.ExecuteFunctionInUiThread("Highlight window on auto resume break", ()=>

@@ -234,7 +234,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                         _workTimeMatrixAppModels.AddRange(newQuestions);
                         if (newQuestions.Any())
                         {
-                            _inMemoryDb.TrackerEventModels.Add(new TrackerEventModel { UserId = _inMemoryDb.UserContextAppEntity?.UserId, TimeSheetDate = _inMemoryDb.TimeSummaryAppEntity?.DisplayTimeSheetDate ?? DateTime.Today, AlertDateTime = DateTime.Now, AlertName = "Work Time Matrix Alert" });
+                            _inMemoryDb.AddTrackerEvent("Work Time Matrix Alert");
                         }
 
                         index = _workTimeMatrixAppModels.FindIndex(q => !q.Answered);
