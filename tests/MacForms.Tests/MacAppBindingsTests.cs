@@ -99,6 +99,7 @@ namespace MacForms.Tests
             if (_fixture.InMemoryDb.UserContextAppEntity != null)
             {
                 window.LogoutCommandHandler();
+                await Until(() => _fixture.InMemoryDb.UserContextAppEntity == null);
             }
             var login = _fixture.Find<LoginView>();
             login.FindByName<Entry>("EmailTextBox").Text = _fixture.Server.Users[0].UserName;

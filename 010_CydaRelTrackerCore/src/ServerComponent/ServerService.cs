@@ -46,7 +46,7 @@ namespace CydaRel.Tracker.Core.ServerComponent
         private readonly IDigitalOceanSpacesTokenMaintenanceService _digitalOceanSpacesTokenMaintenanceService;
         private readonly IStatusCounterProvider _statusCounterProvider;
         private readonly IUnityContainer _unityContainer;
-        private int _syncRunning;
+        private readonly SemaphoreSlim _syncLock = new SemaphoreSlim(1, 1);
         private Guid? _signedInUserId;
         private Timer _syncTimer;
 
@@ -76,12 +76,9 @@ namespace CydaRel.Tracker.Core.ServerComponent
 
         public async Task TrySyncToServerAsync(string reason, object state)
         {
-            // One sync at a time; a trigger while one runs is covered by the running one.
-            if (Interlocked.CompareExchange(ref _syncRunning, 1, 0) != 0)
-            {
-                _loggingManager.Info($"Sync already running, skipping: {reason}");
-                return;
-            }
+            // One sync at a time; a trigger while one runs syncs once it is done, so what the trigger brings (a new
+            // sign-in, the stretch an exit or sign-out closed) is not left to a sync that started before it.
+            await _syncLock.WaitAsync().ConfigureAwait(false);
             try
             {
                 _loggingManager.Enter(nameof(TrySyncToServerAsync), nameof(ServerService));
@@ -118,7 +115,7 @@ namespace CydaRel.Tracker.Core.ServerComponent
             finally
             {
                 _inMemoryDb.IsSyncToServerInProgress = false;
-                Interlocked.Exchange(ref _syncRunning, 0);
+                _syncLock.Release();
                 _loggingManager.Exit(nameof(TrySyncToServerAsync), nameof(ServerService));
             }
         }
