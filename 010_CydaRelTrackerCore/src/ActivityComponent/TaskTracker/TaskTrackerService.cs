@@ -593,6 +593,9 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
         private async Task StartInternalAsync(string taskId, DateTime? occurredUtcOverride, bool suppressOutboundEvent, bool allowNoTaskInAnyMode, string description = null, string projectId = null, string activityTypeId = null)
         {
             _loggingManager.Info($"[TaskTracker] StartAsync ENTER taskId={taskId ?? "(null)"} mode={_currentMode}.");
+            // A start waits until startup recovery has run, so the recovery never takes the new session for one a
+            // killed run left open.
+            await _recoveryCompletedTcs.Task.ConfigureAwait(false);
             var mem = (ITaskTrackerMemory)_inMemoryDb;
 
             if (_currentMode == TaskTrackerMode.Off)
