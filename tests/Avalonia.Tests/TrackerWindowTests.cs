@@ -19,6 +19,9 @@ using Unity;
 using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(Avalonia.Tests.TestApp))]
+// One application and dispatcher for the run: the tracker's timers of earlier tests post to the dispatcher from their
+// threads, and a dispatcher recreated per test could be taken over by such a post while it is being set up.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 // The tracker's container and its settings (environment variables) are one per process.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 

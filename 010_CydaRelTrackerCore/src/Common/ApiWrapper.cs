@@ -21,8 +21,8 @@ namespace CydaRel.Tracker.Core.Common
     /// Every request goes through the agent's rate limiter (RateLimitingHandler) and carries the
     /// signed-in user's bearer token. Replies come back as text: the body of a successful answer,
     /// "Unauthorized" or "Forbidden" for those statuses, null for any other failure status, and
-    /// "NetworkNotAvailable" when the server could not be reached. Each call tells the internet alert
-    /// whether the server could be reached.
+    /// "NetworkNotAvailable" when the server could not be reached. The internet alert is told when
+    /// the server's reach changes.
     /// </summary>
     public class ApiWrapper : IApiWrapper
     {
@@ -216,7 +216,10 @@ namespace CydaRel.Tracker.Core.Common
                 using var timeoutSource = new CancellationTokenSource(timeout);
                 using var response = await _httpClient.SendAsync(request, timeoutSource.Token).ConfigureAwait(false);
                 var body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-                _internetViewModel.IsInternetAvailable = true;
+                if (!_internetViewModel.IsInternetAvailable)
+                {
+                    _internetViewModel.IsInternetAvailable = true;
+                }
                 _apiLogger.Log($"{method} {relativeUrl} => {(int)response.StatusCode} {response.ReasonPhrase}");
                 if (response.IsSuccessStatusCode)
                 {
@@ -233,7 +236,10 @@ namespace CydaRel.Tracker.Core.Common
             {
                 _loggingManager.Error($"{method} {relativeUrl}: the server could not be reached", exception);
                 _apiLogger.Log($"{method} {relativeUrl} => {NetworkNotAvailable}");
-                _internetViewModel.IsInternetAvailable = false;
+                if (_internetViewModel.IsInternetAvailable)
+                {
+                    _internetViewModel.IsInternetAvailable = false;
+                }
                 return NetworkNotAvailable;
             }
         }
