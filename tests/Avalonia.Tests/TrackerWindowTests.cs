@@ -32,14 +32,15 @@ namespace Avalonia.Tests
     /// </summary>
     public class TestApp
     {
+        internal static readonly string DataPath = Path.Combine(Path.GetTempPath(), "cydarel-avalonia-tests");
+
         public static AppBuilder BuildAvaloniaApp()
         {
-            var dataPath = Path.Combine(Path.GetTempPath(), "cydarel-avalonia-tests");
-            if (Directory.Exists(dataPath))
+            if (Directory.Exists(DataPath))
             {
-                Directory.Delete(dataPath, true);
+                Directory.Delete(DataPath, true);
             }
-            Environment.SetEnvironmentVariable(ConfigManager.DataPathVariable, dataPath);
+            Environment.SetEnvironmentVariable(ConfigManager.DataPathVariable, DataPath);
             // No X display: the tracker's idle source (the X server's idle time) reports "unknown" instead of the idle
             // time of whatever display the test runner has; idle tests register their own IInactivityInputProvider.
             Environment.SetEnvironmentVariable("DISPLAY", null);
@@ -160,9 +161,8 @@ namespace Avalonia.Tests
         /// </summary>
         internal static Window OpenTrackerWindow()
         {
-            // Signed out at each start: no user is remembered from an earlier test.
-            var configManager = new ConfigManager();
-            File.Delete(Path.Combine(Directory.CreateDirectory(Path.Combine(configManager.CydaRelDBPathNew, configManager.ProductModuleName)).FullName, "LoggedInUserContext.json"));
+            // A data folder of its own: no remembered user, local database rows or logs of an earlier test.
+            Environment.SetEnvironmentVariable(ConfigManager.DataPathVariable, Path.Combine(TestApp.DataPath, Guid.NewGuid().ToString("N")));
             var window = App.StartTracker();
             window.Show();
             Dispatcher.UIThread.RunJobs();
