@@ -144,7 +144,8 @@ namespace CydaRel.Tracker.Core.ServerComponent
                 await TrySyncToServerAsync("Signed in", null).ConfigureAwait(false);
                 // The task tracker starts with the configuration in hand: it recovers a killed
                 // session, follows the breaks and sends its task events.
-                _loggingManager.Info($"[TaskTracker] Started in {_unityContainer.Resolve<ITaskTrackerService>().CurrentMode} mode.");
+                var taskTrackerService = _unityContainer.Resolve<ITaskTrackerService>();
+                _loggingManager.Info($"[TaskTracker] Started in {taskTrackerService.CurrentMode} mode.");
                 var pushDeviceInfoCommand = _unityContainer.Resolve<PushDeviceInfoCommand>();
                 pushDeviceInfoCommand.UserId = userContext.UserId;
                 pushDeviceInfoCommand.Description = "After sign-in";
