@@ -9,6 +9,7 @@ using Avalonia.Threading;
 using CydaRel.Tracker.Avalonia.ViewComponent.Views;
 using CydaRel.Tracker.Core.ActivityComponent.Interfaces;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Ett;
@@ -55,20 +56,21 @@ namespace Avalonia.Tests
         }
 
         [AvaloniaFact]
-        public async Task WorkingHoursBegin_UserNotStarted_AsksToStart()
+        public async Task WorkingHoursBegin_ByTheServersClockAheadOfThisMachines_UserNotStarted_AsksToStart()
         {
             var server = await StartServerAsync();
+            server.ClockOffset = TimeSpan.FromMinutes(2);
             try
             {
                 var window = await OpenTrackingScreenAsync(server);
-                // The working hours the configuration holds now begin in two seconds.
-                var start = DateTime.UtcNow.AddSeconds(2);
+                // The working hours the configuration holds now begin in two seconds by the server's clock.
+                var start = DateTime.UtcNow.AddMinutes(2).AddSeconds(2);
                 Resolve<IInMemoryDb>().TrackerConfigFromServer.WorkHours = new List<WorkingHoursModel>
                 {
                     new WorkingHoursModel { DayOfWeekEnum = (int)start.DayOfWeek, WorkStartTime = start.TimeOfDay, WorkEndTime = start.AddHours(1).TimeOfDay }
                 };
                 await WaitForAsync(() => Shows(Single<UserNotificationControl>(window), "Would you like to start working?") && HasButton(window, "Start Working"));
-                Assert.True(DateTime.UtcNow >= start);
+                Assert.True(Resolve<IApplicationDateTimeService>().GetCurrentUtcDateTime().RunningDateTime >= start);
                 Click(window, NotificationButton(window, "Start Working"));
                 await WaitForAsync(() => Shows(Home(window), "Working"));
                 window.Close();

@@ -72,7 +72,7 @@ namespace Avalonia.Tests
         }
 
         [AvaloniaFact]
-        public async Task PauseAndResumeInTheWindow_PauseAndResumeTheTask()
+        public async Task PauseAndResumeInTheWindowASecondApart_PauseAndResumeTheTask()
         {
             var server = await StartManualModeServerAsync();
             try
@@ -82,8 +82,8 @@ namespace Avalonia.Tests
                 await TakeBreakAsync(window, "Lunch");
                 Assert.Equal(TaskSessionState.UserPaused, Memory.CurrentTaskSession.State);
 
-                // Break-record changes within 5 s of the pause belong to it (TaskTrackerService's transition window).
-                await Task.Delay(TimeSpan.FromSeconds(5.5));
+                // Within the pause's 5 s transition window (TaskTrackerService), which must not hold back the resume.
+                await Task.Delay(TimeSpan.FromSeconds(1));
                 Click(window, PauseOrResumeImage(home));
                 await WaitForAsync(() => Shows(home, "Working"));
 

@@ -76,7 +76,7 @@ namespace MacForms.Tests
         }
 
         [Fact]
-        public void TheInternetAlertShowsOverTheWindowWhileTheServerCannotBeReached()
+        public async Task TheInternetAlertShowsItsMessageAndItsRefreshHidesItOnceTheServerAnswers()
         {
             var internet = _fixture.Resolve<IInternetViewModel>();
             var alert = _fixture.Find<InternetAlertControl>();
@@ -86,6 +86,11 @@ namespace MacForms.Tests
             {
                 internet.IsInternetAvailable = false;
                 Assert.True(((View)alert.Parent).IsVisible);
+                Assert.True(alert.FindByName<StackLayout>("InternetControl").IsVisible);
+                Assert.False(alert.FindByName<ActivityIndicator>("LoadingSpinner").IsVisible);
+
+                Click(alert.FindByName<Button>("RefreshInternet"));
+                await Until(() => !((View)alert.Parent).IsVisible);
             }
             finally
             {

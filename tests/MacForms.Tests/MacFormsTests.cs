@@ -132,17 +132,6 @@ namespace MacForms.Tests
         }
 
         [Fact]
-        public void InternetAlertControlShowsItsSpinnerUntilRefreshed()
-        {
-            var control = new InternetAlertControl();
-
-            Assert.True(control.FindByName<ActivityIndicator>("LoadingSpinner").IsRunning);
-            Assert.False(control.FindByName<StackLayout>("InternetControl").IsVisible);
-            Click(control.FindByName<Button>("RefreshInternet"));
-            Assert.True(control.FindByName<ActivityIndicator>("LoadingSpinner").IsVisible);
-        }
-
-        [Fact]
         public async Task MoreOptionsControlShowsAndChangesTheUsersOptionsAndSyncs()
         {
             await SignOut();

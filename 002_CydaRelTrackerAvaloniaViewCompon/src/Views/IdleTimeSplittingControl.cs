@@ -29,7 +29,12 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
 
             var back = new Button { Content = "< Back" };
             back.Classes.Add("IdleTimeConfirmationSubmissionButtonStyle");
-            back.Click += (_, _) => ((IdleTimeConfirmationViewModel)DataContext!).IsIdleSplitScreenEnabled = false;
+            back.Click += (_, _) =>
+            {
+                var viewModel = (IdleTimeConfirmationViewModel)DataContext!;
+                viewModel.CompleteWorkingValidationMessage = null;
+                viewModel.IsIdleSplitScreenEnabled = false;
+            };
 
             var validation = new TextBlock();
             validation.Classes.Add("IdleConfirmationValidationTextBlockStyle");

@@ -328,12 +328,17 @@ namespace CydaRel.Tracker.Core.ActivityComponent
         /// <summary>
         /// Once a break passes its planned end the user is asked to resume, and asked again each
         /// ReminderPeriod while it runs on. When the working hours begin and the user has not
-        /// started, the user is asked to start; Not now asks again after ReminderPeriod.
+        /// started, the user is asked to start; Not now asks again after ReminderPeriod. While no
+        /// user is signed in or the server's time is not yet set, nothing is read or asked.
         /// </summary>
         private void OnReminderTick()
         {
             Utilities.TryCatch("Reminder tick", () =>
             {
+                if (_inMemoryDb.UserContextAppEntity == null || !_applicationDateTimeService.IsServerTimeSet)
+                {
+                    return;
+                }
                 var clock = _applicationDateTimeService.GetCurrentUtcDateTime();
                 var now = clock.RunningDateTime;
                 var breakReminder = _plannedBreakEndUtc == null || now < _plannedBreakEndUtc ? 0 : 1 + (int)((now - _plannedBreakEndUtc.Value) / ReminderPeriod);

@@ -33,16 +33,19 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
 
         /// <summary>
         /// Only BreakInTime changes are handled. The guards run in a fixed order: the
-        /// web-originated window, the one-shot self-initiated flag, then the fixed break. A set
-        /// BreakInTime opens a break: it becomes a user-break pause or an idle auto-stop. A cleared
-        /// BreakInTime closes one: it resumes a user pause or restarts the remembered target.
+        /// web-originated window (which does not hold back the end of a user pause's break), the
+        /// one-shot self-initiated flag, then the fixed break. A set BreakInTime opens a break: it
+        /// becomes a user-break pause or an idle auto-stop. A cleared BreakInTime closes one: it
+        /// resumes a user pause or restarts the remembered target.
         /// </summary>
         private void OnBreakDetailsChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName != "BreakInTime")
                 return;
 
-            if (IsWithinWebOriginatedTransition())
+            var userPauseEnds = _inMemoryDb.TimeBreakDetailsAppEntity?.BreakInTime == null
+                                && ((ITaskTrackerMemory)_inMemoryDb).CurrentTaskSession?.State == TaskSessionState.UserPaused;
+            if (IsWithinWebOriginatedTransition() && !userPauseEnds)
             {
                 _loggingManager.Info("[TaskTracker] OnBreakDetailsChanged: suppressed (web-originated transition window).");
                 return;

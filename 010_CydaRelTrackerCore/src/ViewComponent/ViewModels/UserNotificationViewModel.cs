@@ -7,6 +7,7 @@ using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Enums;
 using CydaRel.Tracker.Core.ApplicationCommands.MainQueue;
 using CydaRel.Tracker.Core.Common;
 using CydaRel.Tracker.Core.Common.Interfaces;
+using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.MaintenanceComponent.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Common;
@@ -242,7 +243,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             // Suppressed when idle, outside an active shift, after the day is finished, or while
             // an idle dialog is open. The property patterns are false when the view model is null.
             if (trackingRepresentationViewModel.GetTheCurrentStatus() == TrackerStatusEnum.Idle ||
-                !InMemoryDb.IsThereAnActiveShiftNow() ||
+                !InMemoryDb.IsThereAnActiveShiftNow(_unityContainer.Resolve<IApplicationDateTimeService>().GetCurrentUtcDateTime()) ||
                 InMemoryDb.TimeSummaryAppEntity?.FinishDateTimeEntity != null ||
                 trackerInteractiveViewModel is { IsHalfIdleTimeVisible: true } ||
                 trackerInteractiveViewModel is { IsIdleFullConfirmationVisible: true })
