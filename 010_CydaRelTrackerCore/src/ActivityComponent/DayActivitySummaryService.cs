@@ -358,7 +358,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent
                 if (_startWorkReminderDueUtc <= now)
                 {
                     _startWorkReminderDueUtc = null;
-                    if (_inMemoryDb.UserContextAppEntity != null && GetTheCurrentStatus() == TrackerStatusEnum.Offline && _inMemoryDb.IsThereAnActiveShiftNow(clock))
+                    if (GetTheCurrentStatus() == TrackerStatusEnum.Offline && _inMemoryDb.IsThereAnActiveShiftNow(clock))
                     {
                         _unityContainer.Resolve<IUserNotificationViewModel>().RemindToStartWork(++_startWorkReminderNumber,
                             () => _startWorkReminderDueUtc = _applicationDateTimeService.GetCurrentUtcDateTime().RunningDateTime + ReminderPeriod);
