@@ -14,6 +14,7 @@ using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Ett;
 using CydaRel.Tracker.Core.ServerComponent.Interfaces;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using CydaRel.Tracker.Core.ViewComponent.ViewModels;
 using Xunit;
 using static Avalonia.Tests.OptionsScreensTests;
@@ -23,8 +24,9 @@ using static Avalonia.Tests.TrackingScreensTests;
 namespace Avalonia.Tests
 {
     /// <summary>
-    /// The end of a timed break and the start of the working hours remind the user, the idle alert's split, and the
-    /// tab highlight across a configuration fetch: each through the window of 003's start on its own stand-in.
+    /// The end of a timed break and the start of the working hours remind the user, the day's figures with the server's
+    /// clock ahead, the idle alert's split, and the tab highlight across a configuration fetch: each through the window
+    /// of 003's start on its own stand-in.
     /// </summary>
     public class BreakAndSplitTests
     {
@@ -73,6 +75,30 @@ namespace Avalonia.Tests
                 Assert.True(Resolve<IApplicationDateTimeService>().GetCurrentUtcDateTime().RunningDateTime >= start);
                 Click(window, NotificationButton(window, "Start Working"));
                 await WaitForAsync(() => Shows(Home(window), "Working"));
+                window.Close();
+            }
+            finally
+            {
+                await server.StopAsync();
+            }
+        }
+
+        [AvaloniaFact]
+        public async Task AFewSecondsOfWork_ByTheServersClockAheadOfThisMachines_WorkedForAndTheTimeTabCountFromThePeriodsStart()
+        {
+            var server = await StartServerAsync();
+            server.ClockOffset = TimeSpan.FromMinutes(10);
+            try
+            {
+                var window = await OpenTrackingScreenAsync(server);
+                await StartTrackingAsync(window);
+                await Task.Delay(2000);
+
+                Assert.Equal("00h 00m", Resolve<ITrackerUsageViewModel>().WorkedTime);
+                var timeTab = (DayActivitySummaryViewModel)Resolve<IDayActivitySummaryViewModel>();
+                timeTab.LoadSummaryDetailsForTheDay();
+                var working = timeTab.DayActivitySummaryModels.Single(x => x.EndTimeUtc == null);
+                Assert.InRange(working.TimeInMilliseconds, 2000, 60000);
                 window.Close();
             }
             finally

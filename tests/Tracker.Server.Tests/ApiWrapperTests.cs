@@ -12,7 +12,7 @@ using CydaRel.Tracker.Core.InMemoryDatabase;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.ServerComponent.Entities;
 using CydaRel.Tracker.Core.ViewComponent.Models;
-using CydaRel.Tracker.Core.ViewComponent.ViewModels;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 using Stubs.TrackerServer;
 using Xunit;
 using Tests.Shared;
@@ -67,7 +67,7 @@ namespace Tracker.Server.Tests
         private static ApiWrapper NewApiWrapper(string url, InMemoryDb inMemoryDb, IApiLogger apiLogger)
         {
             var configManager = Fake.Of<IConfigManager>((nameof(IConfigManager.CydaRelApiUrl), _ => url));
-            return new ApiWrapper(configManager, inMemoryDb, Fake.Of<ILoggingManager>(), apiLogger, new ApiRateLimiter(Fake.Of<ILoggingManager>(), apiLogger), new InternetViewModel(inMemoryDb));
+            return new ApiWrapper(configManager, inMemoryDb, Fake.Of<ILoggingManager>(), apiLogger, new ApiRateLimiter(Fake.Of<ILoggingManager>(), apiLogger), Fake.Of<IInternetViewModel>());
         }
 
         private sealed class RecordingApiLogger : IApiLogger

@@ -315,12 +315,13 @@ namespace CydaRel.Tracker.Core.ActivityComponent
 
                 _loggingManager.Info($"No activity since {lastActive:O}: the day turns idle.");
                 var idleStart = _applicationDateTimeService.GetCurrentUtcDateTime().AddTimeSpan(-idleFor);
-                StartStretch(TrackerStatusEnum.Idle, idleStart.CompareTo(working.StartApplicationDateTimeEntity) < 0 ? working.StartApplicationDateTimeEntity : idleStart, null);
+                idleStart = idleStart.CompareTo(working.StartApplicationDateTimeEntity) < 0 ? working.StartApplicationDateTimeEntity : idleStart;
+                StartStretch(TrackerStatusEnum.Idle, idleStart, null);
                 _inMemoryDb.AddTrackerEvent("Idle Time Alert");
                 _inMemoryDb.IdleConstructionIdleLogEntity = new IdleConstructionIdleLogEntityModel
                 {
                     CompletedIdleCycle = true,
-                    IdleLogDescription = $"You have been idle since {lastActive.ToLocalTime():hh:mm tt} ({(int)idleFor.TotalMinutes} minutes)."
+                    IdleLogDescription = $"You have been idle since {idleStart.RunningDateTime.ToLocalTime():hh:mm tt} ({(int)idleFor.TotalMinutes} minutes)."
                 };
             });
         }

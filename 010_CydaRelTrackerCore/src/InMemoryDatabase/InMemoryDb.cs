@@ -5,10 +5,12 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.ActivityComponent.TaskTracker.Models;
+using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
 using CydaRel.Tracker.Core.ConfigComponent.Models;
 using CydaRel.Tracker.Core.InMemoryDatabase.AppEntities;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ServerComponent.Ett;
+using Unity;
 
 namespace CydaRel.Tracker.Core.InMemoryDatabase
 {
@@ -167,7 +169,7 @@ namespace CydaRel.Tracker.Core.InMemoryDatabase
 
         public void AddTrackerEvent(string alertName)
         {
-            TrackerEventModels.Add(new TrackerEventModel { UserId = UserContextAppEntity?.UserId, TimeSheetDate = TimeSummaryAppEntity?.DisplayTimeSheetDate ?? DateTime.Today, AlertDateTime = DateTime.Now, AlertName = alertName });
+            TrackerEventModels.Add(new TrackerEventModel { UserId = UserContextAppEntity?.UserId, TimeSheetDate = TimeSummaryAppEntity?.DisplayTimeSheetDate ?? DateTime.Today, AlertDateTime = ApplicationUnityConfig.UnityContainer.Resolve<IApplicationDateTimeService>().GetCurrentUtcDateTime().RunningDateTime.ToLocalTime(), AlertName = alertName });
         }
 
         public List<WorkMatrixViolationReasons> WorkMatrixViolationReasons

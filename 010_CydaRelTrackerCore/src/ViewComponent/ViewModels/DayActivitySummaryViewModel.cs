@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
 using CydaRel.Tracker.Core.Common;
+using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Common;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
@@ -16,11 +17,13 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
     public class DayActivitySummaryViewModel : ViewModelBase, IDayActivitySummaryViewModel
     {
         private readonly IInMemoryDb _inMemoryDb;
+        private readonly IApplicationDateTimeService _applicationDateTimeService;
         private List<DayActivitySummaryDisplayModel> _dayActivitySummaryModels = new List<DayActivitySummaryDisplayModel>();
 
-        public DayActivitySummaryViewModel(IInMemoryDb inMemoryDb)
+        public DayActivitySummaryViewModel(IInMemoryDb inMemoryDb, IApplicationDateTimeService applicationDateTimeService)
         {
             _inMemoryDb = inMemoryDb;
+            _applicationDateTimeService = applicationDateTimeService;
             RefreshCommand = new RelayCommand(LoadSummaryDetailsForTheDay);
         }
 
@@ -54,8 +57,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                         DisplayStatus = x.TrackerStatus == TrackerStatusEnum.Break && !string.IsNullOrWhiteSpace(x.BreakReason)
                             ? $"{x.TrackerStatus} ({x.BreakReason})"
                             : x.TrackerStatus.ToString(),
-                        // An open period counts up to now.
-                        TimeInMilliseconds = (long)((x.EndApplicationDateTimeEntity?.RunningDateTime ?? DateTime.UtcNow)
+                        // An open period counts up to now by the application clock.
+                        TimeInMilliseconds = (long)((x.EndApplicationDateTimeEntity?.RunningDateTime ?? _applicationDateTimeService.GetCurrentUtcDateTime().RunningDateTime)
                                                     - x.StartApplicationDateTimeEntity.RunningDateTime).TotalMilliseconds,
                         StatusRepresentingRowBackgroundColor = x.TrackerStatus switch
                         {

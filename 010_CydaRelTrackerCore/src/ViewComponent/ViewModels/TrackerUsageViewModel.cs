@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using CydaRel.Tracker.Core.ActivityComponent.Models;
+using CydaRel.Tracker.Core.ConfigComponent.Interfaces;
 using CydaRel.Tracker.Core.InMemoryDatabase.Interfaces;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
 
@@ -13,9 +14,12 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
     /// </summary>
     public class TrackerUsageViewModel : ViewModelBase, ITrackerUsageViewModel
     {
-        public TrackerUsageViewModel(IInMemoryDb inMemoryDb)
+        private readonly IApplicationDateTimeService _applicationDateTimeService;
+
+        public TrackerUsageViewModel(IInMemoryDb inMemoryDb, IApplicationDateTimeService applicationDateTimeService)
         {
             InMemoryDb = inMemoryDb;
+            _applicationDateTimeService = applicationDateTimeService;
             InMemoryDb.PropertyChanged += OnInMemoryDbPropertyChanged;
         }
 
@@ -53,12 +57,12 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         }
 
         /// <summary>
-        /// An open period (no end yet) counts up to now.
+        /// An open period (no end yet) counts up to now by the application clock.
         /// </summary>
         private TimeSpan Duration(Func<DayActivitySummaryModel, bool> predicate)
         {
             return TodaysActivities().Where(predicate).Aggregate(TimeSpan.Zero, (total, x) =>
-                total + ((x.EndApplicationDateTimeEntity?.RunningDateTime ?? DateTime.UtcNow) - x.StartApplicationDateTimeEntity.RunningDateTime));
+                total + ((x.EndApplicationDateTimeEntity?.RunningDateTime ?? _applicationDateTimeService.GetCurrentUtcDateTime().RunningDateTime) - x.StartApplicationDateTimeEntity.RunningDateTime));
         }
 
         private static string Format(TimeSpan duration)
