@@ -12,7 +12,7 @@ namespace ElasticSearch.Tests
 {
     public class ElasticAppenderTests
     {
-        private static ILog CreateLogger(ElasticSearchStub stub, string apiKey, string indexName)
+        private static ILog CreateLogger(ElasticSearchStub stub, string apiKey, string indexName, int serverTimeOut = 5000)
         {
             var uri = new Uri(stub.Url);
             var appender = new ElasticAppender
@@ -21,7 +21,7 @@ namespace ElasticSearch.Tests
                 Port = uri.Port,
                 APIKey = apiKey,
                 IndexName = indexName,
-                ServerTimeOut = 5000,
+                ServerTimeOut = serverTimeOut,
                 Environment = "test"
             };
             appender.ActivateOptions();
@@ -62,6 +62,19 @@ namespace ElasticSearch.Tests
             var error = docs.Single(d => (string)d["log"]["level"] == "ERROR");
             Assert.Equal("token expired", (string)error["error"]["message"]);
             Assert.Equal("InvalidOperationException", (string)error["error"]["type"]);
+            await stub.App.StopAsync();
+        }
+
+        [Fact]
+        public async Task EventsReachTheServerWhenNoServerTimeOutIsSet()
+        {
+            var stub = await ElasticSearchStub.StartAsync("secret");
+            var log = CreateLogger(stub, "secret", "untimed", serverTimeOut: 0);
+            log.Info("Sent without a time-out");
+            log.Logger.Repository.Shutdown();
+
+            WaitFor(() => stub.Documents(TodaysIndex("untimed")).Count > 0);
+            Assert.Single(stub.Documents(TodaysIndex("untimed")));
             await stub.App.StopAsync();
         }
 

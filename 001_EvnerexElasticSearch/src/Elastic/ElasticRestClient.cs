@@ -50,9 +50,12 @@ namespace Evnerex.ElasticSearch.Elastic
                 {
                     try
                     {
-                        // ServerTimeOut is in milliseconds; a value of zero or less makes the
-                        // assignment throw, and that exception is caught below.
-                        httpReqClient.Timeout = TimeSpan.FromMilliseconds(_messageTimeOut);
+                        // ServerTimeOut is in milliseconds; a value of zero or less leaves the
+                        // HttpClient default timeout in place.
+                        if (_messageTimeOut > 0)
+                        {
+                            httpReqClient.Timeout = TimeSpan.FromMilliseconds(_messageTimeOut);
+                        }
                         httpReqClient.BaseAddress = new Uri(ServerUrl ?? "");
                         // The configured key is base64-encoded here before being sent, so APIKey
                         // must be given in its raw, unencoded form.
