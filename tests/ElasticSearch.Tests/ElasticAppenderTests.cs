@@ -59,6 +59,7 @@ namespace ElasticSearch.Tests
             Assert.Equal(System.Runtime.InteropServices.RuntimeInformation.OSArchitecture.ToString(), (string)info["host"]["architecture"]);
             Assert.Equal("test", (string)info["service"]["environment"]);
             Assert.EndsWith(".Logs", (string)info["event"]["dataset"]);
+            Assert.Equal("logs", (string)info["data_stream"]["type"]);
             var error = docs.Single(d => (string)d["log"]["level"] == "ERROR");
             Assert.Equal("token expired", (string)error["error"]["message"]);
             Assert.Equal("InvalidOperationException", (string)error["error"]["type"]);

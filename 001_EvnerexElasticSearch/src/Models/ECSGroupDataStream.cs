@@ -6,7 +6,7 @@ namespace Evnerex.ElasticSearch.Models
     /// </summary>
     public class ECSGroupDataStream : ECSGroupBase
     {
-        public ECSGroupDataStream() : base("datastream")
+        public ECSGroupDataStream() : base("data_stream")
         {
 
         }

@@ -106,7 +106,7 @@ namespace Evnerex.ElasticSearch.Models
 
         public ECSGroupDataStream DataStream
         {
-            get { return GetGroup("datastream") as ECSGroupDataStream; }
+            get { return GetGroup("data_stream") as ECSGroupDataStream; }
         }
 
         public ECSGroupEvent Event
