@@ -83,6 +83,10 @@ public partial class TrackerInteractiveControl : Window, ITrackerInteractiveCont
     
     [DllImport("/usr/lib/libobjc.dylib", EntryPoint = "objc_msgSend")]
     private static extern void objc_msgSend_void_ulong(IntPtr receiver, IntPtr selector, ulong arg);
+    
+    [DllImport("/usr/lib/libobjc.dylib", EntryPoint = "objc_msgSend")]
+    [return: MarshalAs(UnmanagedType.I1)]
+    private static extern bool objc_msgSend_bool_IntPtr(IntPtr receiver, IntPtr selector, IntPtr arg);
 
     public TrackerInteractiveControl()
     {
@@ -306,7 +310,8 @@ public partial class TrackerInteractiveControl : Window, ITrackerInteractiveCont
                     if (nsPanel != IntPtr.Zero && sharedApp != IntPtr.Zero)
                     {
                         var setMethod = sel_registerName("setPanelClass:");
-                        objc_msgSend_IntPtr(sharedApp, setMethod, nsPanel);
+                        if (objc_msgSend_bool_IntPtr(sharedApp, sel_registerName("respondsToSelector:"), setMethod))
+                            objc_msgSend_IntPtr(sharedApp, setMethod, nsPanel);
                     }
 
                     // Save and set presentation options to hide menu bar and Dock during overlay
@@ -376,6 +381,8 @@ public partial class TrackerInteractiveControl : Window, ITrackerInteractiveCont
                     var overlayWin = new Window
                     {
                         // Window properties: full-screen, transparent, no decorations or taskbar entry
+                        WindowStartupLocation = WindowStartupLocation.Manual,
+                        Position = scr.Bounds.Position,
                         WindowState = WindowState.FullScreen,
                         SystemDecorations = SystemDecorations.None,
                         CanResize = false,
@@ -398,7 +405,7 @@ public partial class TrackerInteractiveControl : Window, ITrackerInteractiveCont
 
                     overlayWin.Closing += (_, e) =>
                     {
-                        e.Cancel = true;
+                        e.Cancel = !e.IsProgrammatic;
                     };
 
                     // Overlays are tracked so the next toggle, in either direction, can close
