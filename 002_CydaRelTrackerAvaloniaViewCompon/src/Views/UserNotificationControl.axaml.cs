@@ -17,7 +17,7 @@ public class UserNotificationControl : UserControl, IUserNotificationControl
 
     public UserNotificationControl()
     {
-        AvaloniaXamlLoader.Load(this);
+        this.InitializeComponent();
 
         // Bindings are compiled against IUserNotificationViewModel, so the container must supply
         // that interface; the panel's visibility follows its IsUserNotificationVisible.
