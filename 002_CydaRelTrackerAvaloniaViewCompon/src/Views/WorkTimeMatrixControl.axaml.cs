@@ -107,7 +107,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             {
                 // An existing choice is kept. Only a missing selection falls back to the first
                 // reason.
-                if (this.BreakReason.SelectedItem == null)
+                if (this.BreakReason.SelectedItem == null && _workMatrixActionViewModel.BreakReasonsCollection != null && _workMatrixActionViewModel.BreakReasonsCollection.Count > 0)
                 {
                     this.BreakReason.SelectedItem = _workMatrixActionViewModel.BreakReasonsCollection?[0];
                     _workMatrixActionViewModel.Comment = null;
