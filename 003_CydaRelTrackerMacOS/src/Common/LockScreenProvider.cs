@@ -24,9 +24,9 @@ namespace CydaRel.Tracker.MacOS.Common
 
         public string GetLockScreenImagePath()
         {
-            // This is the process's working directory, not the assembly folder, so the path
-            // changes if the app is launched from elsewhere.
-            var assemblyDir = Environment.CurrentDirectory;
+            // This is the application's base folder, so the path does not depend on the
+            // process's working directory.
+            var assemblyDir = AppDomain.CurrentDomain.BaseDirectory;
             var imagePath = _ioWrapper.PathCombine(assemblyDir, "lockscreen.jpg");
             return imagePath;
         }
