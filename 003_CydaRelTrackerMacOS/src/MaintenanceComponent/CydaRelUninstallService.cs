@@ -52,9 +52,9 @@ public class CydaRelUninstallService : ICydaRelUninstallService
             _loggingManager.Info("file copied to " + uninstallTempFullPath);
 
             using Process uninstallProcess = new ();
-            uninstallProcess.StartInfo.FileName = uninstallExeFullPath;
+            uninstallProcess.StartInfo.FileName = uninstallTempFullPath;
             uninstallProcess.Start();
-            _loggingManager.Info("Uninstall process started with " + uninstallExeFullPath);
+            _loggingManager.Info("Uninstall process started with " + uninstallTempFullPath);
         });
     }
 
