@@ -31,7 +31,7 @@ public class SingleApplicationMutexService : ISingleApplicationMutexService, IDi
 			var currentProcess = Process.GetCurrentProcess();
 			var processName = GetNormalizedProcessName(currentProcess);
 
-			var cydaRelProcesses = Process.GetProcessesByName(processName);
+			var cydaRelProcesses = Process.GetProcessesByName(currentProcess.ProcessName);
 
 			_loggingManager.Info($"Process name => {processName}  Process Id => {currentProcess.Id}  Start Time => {currentProcess.StartTime}");
 			_loggingManager.Info($"Number of processes running => {cydaRelProcesses.Length}");
