@@ -127,6 +127,15 @@ namespace GallaVik.Composer
             // 1280 bytes per Opus frame.
             int targetFrameSizeBytes = CalcPCMBytesPerOpusFrameSampleMs();
 
+            if (_overflow != null && _overflow.Length > 0)
+            {
+                byte[] combined = new byte[_overflow.Length + PCMBufferLength];
+                Array.Copy(_overflow, 0, combined, 0, _overflow.Length);
+                Array.Copy(PCMBuffer, 0, combined, _overflow.Length, PCMBufferLength);
+                PCMBuffer = combined;
+                PCMBufferLength = combined.Length;
+            }
+
             // how many frames can we fit in the buffer.
             int frameCount = PCMBufferLength / targetFrameSizeBytes;
 
@@ -144,6 +153,10 @@ namespace GallaVik.Composer
 
                 _oggOpusWriter.AddSingleOpusPacket(opusPacket, (byte) opusFrameSize, _audioOpusTargetFrameMs);
             }
+
+            int remaining = PCMBufferLength - (frameCount * targetFrameSizeBytes);
+            _overflow = new byte[remaining];
+            Array.Copy(PCMBuffer, frameCount * targetFrameSizeBytes, _overflow, 0, remaining);
 
         }
 
