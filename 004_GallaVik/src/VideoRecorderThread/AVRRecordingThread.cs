@@ -570,9 +570,9 @@ namespace GallaVik.VideoRecorderThread
            }
             else
             {
-                // Without video recording the whole stop is skipped, audio included. Audio
-                // therefore stops only together with video.
-                return;
+                // Without video recording the stop is skipped unless audio is still recording.
+                if (!_recordingAudioOn)
+                    return;
             }
 
             // audio.
