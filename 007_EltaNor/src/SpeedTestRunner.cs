@@ -598,9 +598,9 @@ namespace EltaNor {
             ThreadCount = 1; CurrentThreadCount = 0;
             Debug($"Starting Testing...");
 
-            // This source has no timeout and is cancelled nowhere in this method, so the loop runs
-            // until something else stops it.
-            CancellationTokenSource Canc = new CancellationTokenSource();//Just Download forever until we're told to stop
+            // This source times out after the configured download length plus the backoff delay,
+            // which ends the download loops.
+            CancellationTokenSource Canc = new CancellationTokenSource(TimeSpan.FromSeconds(_config.DownloadTestLengthInSeconds + DownloadBackoffDelayInSeconds));//Download until the test length has passed
 
             for (int i = 0; i < _config.MaxThreads; ++i) {
                 var downloadTask = Task.Run(async () => {
