@@ -88,10 +88,10 @@ namespace CydaRel.Tracker.Core.ApplicationCommands.ActivityViolationCommands
                     _loggingManager.Info($"RuleId is null for {activityLogAppEntity}");
                     return;
                 }
-                // Takes the offset in minutes from the first work-hours entry, or 0 if any link in
-                // the chain is null. It only shifts the detected time shown in the email. For
-                // example, an offset of 330 turns an end time of 10:00 into 15:30.
-                var minutesOffset = _inMemoryDb?.TrackerConfigFromServer?.WorkHours?[0]?.TimeZoneOffset ?? 0;
+                // Takes the offset in minutes from the first work-hours entry, or 0 if the list is
+                // empty or any link in the chain is null. It only shifts the detected time shown in
+                // the email. For example, an offset of 330 turns an end time of 10:00 into 15:30.
+                var minutesOffset = _inMemoryDb?.TrackerConfigFromServer?.WorkHours?.FirstOrDefault()?.TimeZoneOffset ?? 0;
 
                 // A null or zero TimeFocus means no focus limit, so the check is skipped.
                 if (activityLogAppEntity.TimeFocus is int and > 0)
