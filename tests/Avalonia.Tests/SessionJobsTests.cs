@@ -132,6 +132,7 @@ namespace Avalonia.Tests
             var server = await StartServerAsync();
             try
             {
+                server.Users[0].FirstName = "Zoë";
                 var window = OpenTrackerWindow();
                 await LoginAsync(window, server.Users[0].UserName, server.Users[0].Password);
                 await WaitForAsync(() => Visible<SubscriptionEnded>(window));
@@ -140,6 +141,7 @@ namespace Avalonia.Tests
                 window = StartAgain();
                 await WaitForAsync(() => Visible<SubscriptionEnded>(window));
                 Assert.False(Visible<LoginView>(window));
+                Assert.Equal("Welcome, Zoë", Resolve<IInMemoryDb>().UserContextAppEntity.WelcomeUser);
                 window.Close();
 
                 // A stand-in started anew knows no token: the sign-in shows.

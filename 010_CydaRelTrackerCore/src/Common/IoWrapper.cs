@@ -138,8 +138,8 @@ namespace CydaRel.Tracker.Core.Common
                 if (FileExists(path))
                 {
                     // If the file starts with a byte-order mark, that encoding is used. Otherwise
-                    // the text is read as ASCII and non-ASCII bytes become '?'.
-                    using (StreamReader reader = new StreamReader(path, Encoding.ASCII, true))
+                    // the text is read as UTF-8.
+                    using (StreamReader reader = new StreamReader(path, Encoding.UTF8, true))
                     {
 
                         text = reader.ReadToEnd();
@@ -211,7 +211,7 @@ namespace CydaRel.Tracker.Core.Common
 
         public DateTime GetLastWriteTime(string fileFullPath)
         {
-            return File.GetCreationTime(fileFullPath);
+            return File.GetLastWriteTime(fileFullPath);
         }
 
         public string PathGetFileName(string filePath)
