@@ -33,6 +33,10 @@ namespace Tracker.Server.Tests
 
             Assert.False(await clock.SetTheTimeBaseLineFromTheServer());
             Assert.False(clock.IsServerTimeSet);
+            // Without the server's time the clock still runs.
+            var first = clock.GetCurrentUtcDateTime().RunningDateTime;
+            await Task.Delay(20);
+            Assert.True(clock.GetCurrentUtcDateTime().RunningDateTime > first);
             Assert.Equal(ApiWrapper.NetworkNotAvailable, await apiWrapper.GetUtcTime());
         }
 

@@ -28,6 +28,7 @@ namespace CydaRel.Tracker.Core.ConfigComponent
         /// so that just one correction runs at a time.
         /// </summary>
         private int _utcCorrectionInProgress = 0;
+        private readonly object _baselineLock = new object();
 
         public ApplicationDateTimeService(IApiWrapper apiWrapper, ILoggingManager loggingManager, INetworkCheckingService networkCheckingService)
         {
@@ -103,10 +104,13 @@ namespace CydaRel.Tracker.Core.ConfigComponent
                         // The server time, the local time and a fresh stopwatch are reset together
                         // so they all refer to the same moment. GetCurrentUtcDateTime relies on
                         // that.
-                        _serverTime = dt.Value;
-                        _localTime = DateTime.UtcNow;
-                        _timeTickerStopWatch = new Stopwatch();
-                        _timeTickerStopWatch.Start();
+                        lock (_baselineLock)
+                        {
+                            _serverTime = dt.Value;
+                            _localTime = DateTime.UtcNow;
+                            _timeTickerStopWatch = new Stopwatch();
+                            _timeTickerStopWatch.Start();
+                        }
                         _loggingManager.Info($"Fetched UTC datetime from server");
                         return true;
                     }
@@ -128,14 +132,23 @@ namespace CydaRel.Tracker.Core.ConfigComponent
 
         public ApplicationDateTimeEntity GetCurrentUtcDateTime()
         {
-            if (_serverTime != null)
+            DateTime? serverTime;
+            DateTime localTime;
+            long elapsedMs;
+            lock (_baselineLock)
+            {
+                serverTime = _serverTime;
+                localTime = _localTime;
+                elapsedMs = _timeTickerStopWatch.ElapsedMilliseconds;
+            }
+            if (serverTime != null)
             {
                 // Example: the user moves the system clock forward 60 s. The local-clock estimate
                 // then runs 60 s ahead of the stopwatch estimate, 60 > 10 triggers a resync, and
                 // the stopwatch-based value is still the one returned.
-                var stopWatchBasedTime = _serverTime.Value.AddMilliseconds(_timeTickerStopWatch.ElapsedMilliseconds);
+                var stopWatchBasedTime = serverTime.Value.AddMilliseconds(elapsedMs);
                 var currentUtcTime = DateTime.UtcNow;
-                var localTimeBasedDateTime = _serverTime.Value + (currentUtcTime - _localTime);
+                var localTimeBasedDateTime = serverTime.Value + (currentUtcTime - localTime);
                 var timeDifference = Math.Abs((localTimeBasedDateTime - stopWatchBasedTime).TotalSeconds);
                 if (timeDifference > 10)
                 {
@@ -146,7 +159,7 @@ namespace CydaRel.Tracker.Core.ConfigComponent
                 return new ApplicationDateTimeEntity(stopWatchBasedTime);
             }
             _loggingManager.Error("Should not have come here. There should have been date that has already been setup here.");
-            return new ApplicationDateTimeEntity(_localTime);
+            return new ApplicationDateTimeEntity(localTime.AddMilliseconds(elapsedMs));
         }
 
         public async Task BlockingFetchServerDateTime()
@@ -187,7 +200,14 @@ namespace CydaRel.Tracker.Core.ConfigComponent
 
                 // This is set before the task is queued, so a caller polling right after this call
                 // never sees false before the fetch has started.
-                FetchCycleRunning = true;
+                lock (_baselineLock)
+                {
+                    if (FetchCycleRunning)
+                    {
+                        return;
+                    }
+                    FetchCycleRunning = true;
+                }
 
                 _loggingManager.Info("Attempting to do a fetch of the server date time async.");
 
