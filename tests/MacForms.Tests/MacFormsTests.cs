@@ -100,6 +100,31 @@ namespace MacForms.Tests
         }
 
         [Fact]
+        public async Task ForgotPasswordMailsTheOtpToAnAddressWithAPlusSign()
+        {
+            await SignOut();
+            var user = _fixture.Server.Users[0];
+            var userName = user.UserName;
+            user.UserName = userName.Replace("@", "+team@");
+            Tap(WithText<Label>(_fixture.Find<LoginView>(), "Forgot Password ?"));
+            var control = _fixture.Find<ForgotPasswordControl>();
+            var viewModel = (IForgotPasswordViewModel)control.BindingContext;
+            try
+            {
+                Descendants(control).OfType<Entry>().First().Text = user.UserName;
+                Click(WithText<Button>(control, "Generate OTP"));
+
+                await Until(() => viewModel.IsOtpViewVisible);
+                Assert.Contains(_fixture.Server.Mails, m => m.Kind == "ForgotPasswordForMobile" && m.To == user.UserName);
+            }
+            finally
+            {
+                user.UserName = userName;
+                viewModel.UserRequestedToSigninHandler();
+            }
+        }
+
+        [Fact]
         public async Task ForgotPasswordRefusesPasswordsThatDoNotMatch()
         {
             var control = _fixture.Find<ForgotPasswordControl>();

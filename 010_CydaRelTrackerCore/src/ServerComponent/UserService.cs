@@ -82,7 +82,7 @@ namespace CydaRel.Tracker.Core.ServerComponent
             try
             {
                 _loggingManager.Enter(nameof(UserService) + " " + nameof(SendResetPasswordLink));
-                return await _apiWrapper.GetResultsFromApiWithAuthorizationUsingGet<PrivoNorJsonResult>($"api/LoginApi/ForgotPassword?emailId={email}");
+                return await _apiWrapper.GetResultsFromApiWithAuthorizationUsingGet<PrivoNorJsonResult>($"api/LoginApi/ForgotPassword?emailId={Uri.EscapeDataString(email ?? string.Empty)}");
             }
             catch (Exception exception)
             {
@@ -226,7 +226,7 @@ namespace CydaRel.Tracker.Core.ServerComponent
                 _loggingManager.Enter(nameof(UserService) + " " + nameof(GetOtpToResetPasswordFromEmailId));
                 // A null companyId interpolates as an empty string, giving companyId= with no
                 // value.
-                return await _apiWrapper.GetResultsFromApiWithAuthorizationUsingGet<PrivoNorJsonResult>($"api/LoginApi/ForgotPasswordForMobile?emailId={email}&companyId={companyId}");
+                return await _apiWrapper.GetResultsFromApiWithAuthorizationUsingGet<PrivoNorJsonResult>($"api/LoginApi/ForgotPasswordForMobile?emailId={Uri.EscapeDataString(email ?? string.Empty)}&companyId={companyId}");
             }
             catch (Exception exception)
             {
@@ -268,8 +268,8 @@ namespace CydaRel.Tracker.Core.ServerComponent
         }
         /// <summary>
         /// Tries to link the device to the user up to 16 times (counts 0 through 15), pausing 5
-        /// seconds after each pass that has not succeeded, so a failing server holds the caller
-        /// about 80 seconds. Only a Success reply ends the loop early.
+        /// seconds after each pass but the last that has not succeeded, so a failing server holds
+        /// the caller about 75 seconds. Only a Success reply ends the loop early.
         /// </summary>
         public async Task AssignDesktopToUser(Guid? userId, Guid? deviceId, Guid? companyId)
         {
@@ -320,11 +320,11 @@ namespace CydaRel.Tracker.Core.ServerComponent
                 finally
                 {
                     // finally also runs after the break; Success is true there, so no pause is
-                    // taken. Thread.Sleep holds the current thread for the 5 seconds instead of
-                    // yielding it.
-                    if (!resultObject.Success)
+                    // taken. Task.Delay yields the thread for the 5 seconds, and no pause follows
+                    // the last pass.
+                    if (!resultObject.Success && reTriesCount < 15)
                     {
-                        Thread.Sleep(TimeSpan.FromSeconds(5));
+                        await Task.Delay(TimeSpan.FromSeconds(5)).ConfigureAwait(false);
                     }
                     _loggingManager.Exit(nameof(UserService) + " " + nameof(AssignDesktopToUser));
                     reTriesCount++;
