@@ -29,9 +29,9 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             get => _isScreenshotsSettingsVisible;
             set
             {
-                // Reset must run before the assignment, or it would clear the value just set. Only
-                // this property raises PropertyChanged, so the flags cleared here send no
-                // notification. Setting false leaves every panel hidden.
+                // Reset must run before the assignment, or it would clear the value just set. The
+                // reset raises PropertyChanged for each flag it clears. Setting false leaves every
+                // panel hidden.
                 ResetAllVisibilitiesToFalse();
                 _isScreenshotsSettingsVisible = value;
                 OnPropertyChanged(nameof(IsScreenshotsSettingsVisible));
@@ -88,7 +88,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         }
 
         /// <summary>
-        /// Changes only the backing fields and raises no PropertyChanged, so bound views are not
+        /// Clears the backing fields and raises PropertyChanged for each, so bound views are
         /// told about these changes.
         /// </summary>
         public void ResetAllVisibilitiesToFalse()
@@ -98,6 +98,11 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             _isActivityBarSettingsVisible = false;
             _isRemindersControlVisible = false;
             _isAutoTrackingControlVisible = false;
+            OnPropertyChanged(nameof(IsScreenshotsSettingsVisible));
+            OnPropertyChanged(nameof(IsWorkingHoursSettingsVisible));
+            OnPropertyChanged(nameof(IsActivityBarSettingsVisible));
+            OnPropertyChanged(nameof(IsRemindersControlVisible));
+            OnPropertyChanged(nameof(IsAutoTrackingControlVisible));
         }
 
         public void ResetViewStyles()
