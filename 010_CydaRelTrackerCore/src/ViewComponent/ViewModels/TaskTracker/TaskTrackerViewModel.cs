@@ -277,6 +277,7 @@ public class TaskTrackerViewModel : ViewModelBase, ITaskTrackerViewModel
                 OnPropertyChanged(nameof(IsRecentSelected));
                 OnPropertyChanged(nameof(IsStarredSelected));
                 OnPropertyChanged(nameof(IsProjectsSelected));
+                OnSidebarSelectionChangedForPickers();
             }
 
             OnPropertyChanged(nameof(VisibleRows));
