@@ -241,8 +241,8 @@ namespace CydaRel.Tracker.Mac.Forms.Common
         }
 
         /// <summary>
-        /// Failures are logged rather than thrown, so a file append can still be attempted after
-        /// creation fails.
+        /// Failures are written to the console rather than thrown, so a file append can still be
+        /// attempted after creation fails.
         /// </summary>
         private void CreateDirectoryRecursively(string path)
         {
@@ -253,7 +253,7 @@ namespace CydaRel.Tracker.Mac.Forms.Common
             }
             catch (Exception ex)
             {
-                Error(ex);
+                Console.WriteLine(ex);
             }
         }
 
