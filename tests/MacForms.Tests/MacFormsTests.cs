@@ -91,6 +91,10 @@ namespace MacForms.Tests
             var code = (string)_fixture.Server.Mails.Last(m => m.Kind == "ForgotPasswordForMobile" && m.To == user.UserName).Body["code"];
             entries[1].Text = code;
             Click(WithText<Button>(control, "Submit OTP"));
+            // The reset step shows alone in the cell the three steps share.
+            Assert.False(Shown(WithText<Button>(control, "Submit OTP")));
+            Assert.False(Shown(WithText<Button>(control, "Generate OTP")));
+            Assert.True(Shown(WithText<Button>(control, "Reset Password")));
             entries[2].Text = "new-password-1";
             entries[3].Text = "new-password-1";
             Click(WithText<Button>(control, "Reset Password"));
@@ -98,6 +102,10 @@ namespace MacForms.Tests
             await Until(() => user.Password == "new-password-1");
             await Until(() => Window.IsLoginViewVisible && !Window.IsForgotPasswordVisible);
         }
+
+        /// <summary>Whether the element and every element above it are visible.</summary>
+        private static bool Shown(Element element) =>
+            element == null || (element is not VisualElement visual || visual.IsVisible) && Shown(element.Parent);
 
         [Fact]
         public async Task ForgotPasswordMailsTheOtpToAnAddressWithAPlusSign()

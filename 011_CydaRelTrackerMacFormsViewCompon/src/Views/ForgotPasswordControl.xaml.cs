@@ -123,11 +123,13 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
             content.Children.Add(CreateSignInLabel());
 
             var panel = CreatePanel(content);
-            // The email step shows exactly when IsOtpViewVisible is false, through the inverted
-            // converter. It and the OTP panel therefore always swap on that one flag, while the
-            // reset panel follows its own flag.
+            // The email step shows when IsOtpViewVisible is false, through the inverted
+            // converter. It and the OTP panel swap on that one flag, and both hide their content
+            // while the reset panel's own flag is set.
             panel.SetBinding(VisualElement.IsVisibleProperty,
                 new Binding("IsOtpViewVisible", converter: GetResource<IValueConverter>("InvertedBooleanToVisibilityConverter")));
+            panel.Children[0].SetBinding(VisualElement.IsVisibleProperty,
+                new Binding("IsResetPasswordVisible", converter: GetResource<IValueConverter>("InvertedBooleanToVisibilityConverter")));
             return panel;
         }
 
@@ -178,6 +180,8 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
 
             var panel = CreatePanel(content);
             panel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsOtpViewVisible"));
+            panel.Children[0].SetBinding(VisualElement.IsVisibleProperty,
+                new Binding("IsResetPasswordVisible", converter: GetResource<IValueConverter>("InvertedBooleanToVisibilityConverter")));
             return panel;
         }
 
