@@ -6,7 +6,6 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views.Settings
     /// <summary>
     /// Representation of working hours settings control.
     /// </summary>
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class WorkingHoursSettingsControl : ContentView, Core.ViewComponent.Interfaces.Views.IWorkingHoursSettingsControl
     {
         /// <summary>
