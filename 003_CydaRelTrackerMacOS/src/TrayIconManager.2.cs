@@ -16,7 +16,7 @@ namespace CydaRel.Tracker.MacOS
 {
     /// <summary>
     /// Owns one menu-bar status item; GenerateTrayIcon creates it and keeps it in _nSStatusItem,
-    /// and ClearTryIcon removes that same item.
+    /// and ClearTrayIcon removes that same item.
     /// </summary>
     public class TrayIconManager
     {
@@ -62,12 +62,12 @@ namespace CydaRel.Tracker.MacOS
 
                 statusItem.Menu = menu;
                 statusItem.HighlightMode = true;
-                // Kept so ClearTryIcon can remove the item; it stays null if creation threw.
+                // Kept so ClearTrayIcon can remove the item; it stays null if creation threw.
                 _nSStatusItem = statusItem;
             });
         }
 
-        public void ClearTryIcon()
+        public void ClearTrayIcon()
         {
             // Does nothing before GenerateTrayIcon has succeeded.
             if (_nSStatusItem != null)

@@ -71,7 +71,7 @@ public class TrayIconManager
         });
     }
     
-    public void ClearTryIcon()
+    public void ClearTrayIcon()
     {
         // Queued after any pending generation, so a clear issued right after a generate removes
         // the icon that call adds.

@@ -88,7 +88,7 @@ namespace Avalonia.Tests
                 await WaitForAsync(() => options.IsEffectivelyVisible);
                 var viewModel = (TrackingRepresentationViewModel)options.DataContext!;
 
-                viewModel.SelecetdBreakReason = null;
+                viewModel.SelectedBreakReason = null;
                 Assert.False(Tile(options, "Take Break").IsEffectivelyEnabled);
                 viewModel.BreakReasonSelectionCommand.Execute(null);
                 Assert.True(Shows(options, "Please select a reason."));

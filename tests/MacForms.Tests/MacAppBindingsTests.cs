@@ -61,7 +61,7 @@ namespace MacForms.Tests
             Assert.False(fifteen.IsVisible);
 
             Tracking.PauseCommand.Execute(null);
-            Tracking.SelecetdBreakReason = Tracking.BreakReasonsCollection.First(r => r.BreakReason == "Lunch");
+            Tracking.SelectedBreakReason = Tracking.BreakReasonsCollection.First(r => r.BreakReason == "Lunch");
             Tracking.BreakReasonSelectionCommand.Execute(null);
 
             Assert.Equal("On Break", Tracking.CurrentStatusDisplay);

@@ -125,7 +125,7 @@ namespace Tracker.Server.Tests
 
             viewModel.SetWorkTimeMatrixActionForView();
             Assert.Equal(questionId, viewModel.WorkTimeMatrixOnScreen.Id.ToString());
-            viewModel.SelecetdBreakReason = _fixture.InMemoryDb.WorkMatrixViolationReasons[0];
+            viewModel.SelectedBreakReason = _fixture.InMemoryDb.WorkMatrixViolationReasons[0];
             viewModel.Comment = "Customer call ran long";
             viewModel.DisplayNextQuestion();
 

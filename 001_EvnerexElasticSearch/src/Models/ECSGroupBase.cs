@@ -66,13 +66,13 @@ namespace Evnerex.ElasticSearch.Models
             }
             sb.Append("{");
 
-            bool placedFirstConent = false;
+            bool placedFirstContent = false;
             foreach(string n in _settings.Keys)
             {
-                if (placedFirstConent)
+                if (placedFirstContent)
                     sb.Append(", ");
                 else
-                    placedFirstConent = true;
+                    placedFirstContent = true;
                 sb.Append("\"" + JsonEscape(n) + "\" : \"" + JsonEscape(_settings[n]) + "\"");
             }
 
@@ -82,18 +82,18 @@ namespace Evnerex.ElasticSearch.Models
                 {
                     if(g._GroupType == ECSGroupType.Group)
                     {
-                        if (placedFirstConent)
+                        if (placedFirstContent)
                             sb.Append(", ");
                         else
-                            placedFirstConent = true;
+                            placedFirstContent = true;
                         sb.Append(g.ToString());
                     }
                     else if(g._GroupType == ECSGroupType.List)
                     {
-                        if (placedFirstConent)
+                        if (placedFirstContent)
                             sb.Append(", ");
                         else
-                            placedFirstConent = true;
+                            placedFirstContent = true;
                         sb.Append("\"" + g._groupName + "\" : [ " + g.ToString() + " ]");
                     }
                 }

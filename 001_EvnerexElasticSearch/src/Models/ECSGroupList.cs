@@ -38,14 +38,14 @@ namespace Evnerex.ElasticSearch.Models
 
         public override string ToString()
         {
-            bool placedFirstConent = false;
+            bool placedFirstContent = false;
             var sb = new StringBuilder();
             foreach (var s in _list)
             {
-                if (placedFirstConent)
+                if (placedFirstContent)
                     sb.Append(",");
                 else
-                    placedFirstConent = true;
+                    placedFirstContent = true;
 
                 sb.Append("\"" + JsonEscape(s) + "\"");
             }

@@ -51,7 +51,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
                 {
                     // Stores a copy, so descriptions typed later in ReasonTextBox change the copy
                     // and not the item listed in the drop-down.
-                    _trackingRepresentationViewModel.SelecetdBreakReason = new BreakReasonsModel
+                    _trackingRepresentationViewModel.SelectedBreakReason = new BreakReasonsModel
                     {
                         Id = selectedItem.Id,
                         BreakReason = selectedItem.BreakReason,
@@ -68,27 +68,27 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
                     _trackingRepresentationViewModel.LocalBreakOptionResponseModel.Clear();
 
                     _trackingRepresentationViewModel.IsOtherOptionSelected =
-                        _trackingRepresentationViewModel.SelecetdBreakReason.Id == _trackingRepresentationViewModel.OthersBreakReasonId;
+                        _trackingRepresentationViewModel.SelectedBreakReason.Id == _trackingRepresentationViewModel.OthersBreakReasonId;
 
-                    if (!string.IsNullOrEmpty(_trackingRepresentationViewModel.SelecetdBreakReason.Description))
+                    if (!string.IsNullOrEmpty(_trackingRepresentationViewModel.SelectedBreakReason.Description))
                     {
-                        _trackingRepresentationViewModel.SelecetdBreakReason.Description = _trackingRepresentationViewModel.SelecetdBreakReason.Description;
+                        _trackingRepresentationViewModel.SelectedBreakReason.Description = _trackingRepresentationViewModel.SelectedBreakReason.Description;
                         // Setting the text fires OnReasonChanged, which clears
                         // CurrentBreakQuestions. The questions must therefore be filled in after
                         // this step, or they would be wiped.
-                        ReasonTextBox.Text = _trackingRepresentationViewModel.SelecetdBreakReason.Description;
+                        ReasonTextBox.Text = _trackingRepresentationViewModel.SelectedBreakReason.Description;
                     }
                     else
                     {
-                        _trackingRepresentationViewModel.SelecetdBreakReason.Description = null;
+                        _trackingRepresentationViewModel.SelectedBreakReason.Description = null;
                         ReasonTextBox.Text = string.Empty;
                     }
 
-                    if (!string.IsNullOrWhiteSpace(_trackingRepresentationViewModel.SelecetdBreakReason.QuestionJson))
+                    if (!string.IsNullOrWhiteSpace(_trackingRepresentationViewModel.SelectedBreakReason.QuestionJson))
                     {
                         try
                         {
-                            var questions = JsonConvert.DeserializeObject<List<BreakQuestion>>(_trackingRepresentationViewModel.SelecetdBreakReason.QuestionJson);
+                            var questions = JsonConvert.DeserializeObject<List<BreakQuestion>>(_trackingRepresentationViewModel.SelectedBreakReason.QuestionJson);
 
                             // Posted, so the questions replace the collection only after this
                             // handler returns. A null result from the JSON becomes an empty list,
@@ -112,7 +112,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
 
                     // Setting this text raises TextBox_TextChanged, which clears the drop-down
                     // selection and searches for the chosen reason's name.
-                    SearchTextBox.Text = _trackingRepresentationViewModel.SelecetdBreakReason.BreakReason;
+                    SearchTextBox.Text = _trackingRepresentationViewModel.SelectedBreakReason.BreakReason;
                     SearchTextBox.IsVisible = false;
                     BreakReason.IsVisible = false;
                     SearchTextBox.IsVisible = true;
@@ -122,14 +122,14 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
 
         /// <summary>
         /// The description box shows only while there are no questions. Typing here keeps
-        /// SelecetdBreakReason.Description equal to the typed text.
+        /// SelectedBreakReason.Description equal to the typed text.
         /// </summary>
         private void OnReasonChanged(object sender, TextChangedEventArgs e)
         {
             _trackingRepresentationViewModel.UserTypedReason = ReasonTextBox.Text;
-            if (_trackingRepresentationViewModel.SelecetdBreakReason != null)
+            if (_trackingRepresentationViewModel.SelectedBreakReason != null)
             {
-                _trackingRepresentationViewModel.SelecetdBreakReason.Description = ReasonTextBox.Text;
+                _trackingRepresentationViewModel.SelectedBreakReason.Description = ReasonTextBox.Text;
             }
             _trackingRepresentationViewModel.BreakOptionValidationMessage = null;
             // Requires CurrentBreakQuestions to be non-null.
@@ -165,13 +165,13 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
 
         /// <summary>
         /// Closing without a pick restores the name of the last chosen reason. This assumes
-        /// SelecetdBreakReason is already set.
+        /// SelectedBreakReason is already set.
         /// </summary>
         private void OnDropDownClosed(object sender, EventArgs e)
         {
             if (BreakReason.SelectedItem == null || BreakReason.SelectedItem == "")
             {
-                SearchTextBox.Text = _trackingRepresentationViewModel.SelecetdBreakReason.BreakReason;
+                SearchTextBox.Text = _trackingRepresentationViewModel.SelectedBreakReason.BreakReason;
                 SearchTextBox.IsVisible = false;
                 SearchTextBox.IsVisible = true;
                 BreakReason.IsVisible = false;

@@ -104,7 +104,7 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
             {
                 // A new model is built from the chosen entry, so the view model holds its own
                 // instance rather than the list item itself.
-                _idleTimeConfirmationViewModel.SelecetdBreakReason = new BreakReasonsModel
+                _idleTimeConfirmationViewModel.SelectedBreakReason = new BreakReasonsModel
                 {
                     Id = selectedItem.Id,
                     BreakReason = selectedItem.BreakReason,
@@ -118,13 +118,13 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
                 _idleTimeConfirmationViewModel.LocalBreakOptionResponseModel.Clear();
                 // Follow-up state for the previous reason is cleared, and "other" is detected by
                 // Id.
-                _idleTimeConfirmationViewModel!.IsOtherOptionSelected = _idleTimeConfirmationViewModel.SelecetdBreakReason.Id == _idleTimeConfirmationViewModel.OthersBreakReasonId;
+                _idleTimeConfirmationViewModel!.IsOtherOptionSelected = _idleTimeConfirmationViewModel.SelectedBreakReason.Id == _idleTimeConfirmationViewModel.OthersBreakReasonId;
 
                 // The view model and the text box are both set so the description matches the
                 // chosen reason. An empty description clears both.
-                if (!string.IsNullOrEmpty(_idleTimeConfirmationViewModel.SelecetdBreakReason.Description))
+                if (!string.IsNullOrEmpty(_idleTimeConfirmationViewModel.SelectedBreakReason.Description))
                 {
-                    _idleTimeConfirmationViewModel.WorkDescription = _idleTimeConfirmationViewModel.SelecetdBreakReason.Description;
+                    _idleTimeConfirmationViewModel.WorkDescription = _idleTimeConfirmationViewModel.SelectedBreakReason.Description;
                     CompleteWorkingTimeDescription.Text = _idleTimeConfirmationViewModel.WorkDescription;
                 }
                 else
@@ -134,11 +134,11 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
                 }
                 
                 // Parse the questions for the selected reason
-                if (!string.IsNullOrWhiteSpace(_idleTimeConfirmationViewModel.SelecetdBreakReason.QuestionJson))
+                if (!string.IsNullOrWhiteSpace(_idleTimeConfirmationViewModel.SelectedBreakReason.QuestionJson))
                 {
                     try
                     {
-                        var questions = JsonConvert.DeserializeObject<List<BreakQuestion>>(_idleTimeConfirmationViewModel.SelecetdBreakReason.QuestionJson);
+                        var questions = JsonConvert.DeserializeObject<List<BreakQuestion>>(_idleTimeConfirmationViewModel.SelectedBreakReason.QuestionJson);
                         // A JSON "null" deserializes to null and becomes an empty collection. The
                         // index is reset so questions start from the first.
                         _idleTimeConfirmationViewModel.CurrentBreakQuestions = new System.Collections.ObjectModel.ObservableCollection<BreakQuestion>(questions ?? new List<BreakQuestion>());
@@ -155,7 +155,7 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
 
                 // The search box shows the chosen reason's name and the list is hidden until the
                 // box is pressed again.
-                SearchTextBox.Text = _idleTimeConfirmationViewModel.SelecetdBreakReason.BreakReason;
+                SearchTextBox.Text = _idleTimeConfirmationViewModel.SelectedBreakReason.BreakReason;
                 SearchTextBox.IsVisible = false;
                 BreakReason.IsVisible = false;
                 SearchTextBox.IsVisible = true;
@@ -183,7 +183,7 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
         // the list again.
         if (BreakReason.SelectedItem == null || BreakReason.SelectedItem == "")
         {
-            SearchTextBox.Text = _idleTimeConfirmationViewModel.SelecetdBreakReason.BreakReason;
+            SearchTextBox.Text = _idleTimeConfirmationViewModel.SelectedBreakReason.BreakReason;
             SearchTextBox.IsVisible = false;
             SearchTextBox.IsVisible = true;
             BreakReason.IsVisible = false;

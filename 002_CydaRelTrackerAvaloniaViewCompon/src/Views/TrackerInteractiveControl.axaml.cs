@@ -39,7 +39,7 @@ public partial class TrackerInteractiveControl : Window, ITrackerInteractiveCont
     private ILoggingManager _loggingManager;
     private IDayActivitySummaryService _dayActivitySummaryService;
     private IApplicationDateTimeService? _applicationDateTimeService;
-    private bool _currentIdleConfimValue { get; set; }
+    private bool _currentIdleConfirmValue { get; set; }
     private static TrayIcon _notifyIcon;
     private IConfigManager _configManager;
     private bool _wasMinimized = false;
@@ -238,7 +238,7 @@ public partial class TrackerInteractiveControl : Window, ITrackerInteractiveCont
             // It is because, when full time off is applied, then mouse pointer has freedom to click anywhere even 
             // other windows
             if (e.PropertyName == "IsIdleFullConfirmationVisible" &&
-                _currentIdleConfimValue != _trackerInteractiveViewModel!.IsIdleFullConfirmationVisible)
+                _currentIdleConfirmValue != _trackerInteractiveViewModel!.IsIdleFullConfirmationVisible)
             {
                 _taskWrapper.ExecuteFunctionInUiThread("Maximizing window because window should be on top",
                     () =>
@@ -274,7 +274,7 @@ public partial class TrackerInteractiveControl : Window, ITrackerInteractiveCont
                 
                 // The value is recorded right after the work is queued, so the next notification
                 // is compared against it.
-                _currentIdleConfimValue = _trackerInteractiveViewModel!.IsIdleFullConfirmationVisible;
+                _currentIdleConfirmValue = _trackerInteractiveViewModel!.IsIdleFullConfirmationVisible;
             }
         });
     }

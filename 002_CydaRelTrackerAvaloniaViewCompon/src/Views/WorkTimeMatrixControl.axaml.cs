@@ -37,10 +37,10 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
                     // Picking a reason overwrites whatever comment was typed with the reason's
                     // Description, or clears it when there is none. It also clears any earlier
                     // validation message.
-                    _workMatrixActionViewModel.SelecetdBreakReason = (WorkMatrixViolationReasons)BreakReason.SelectedItem;
+                    _workMatrixActionViewModel.SelectedBreakReason = (WorkMatrixViolationReasons)BreakReason.SelectedItem;
                    
-                    if (_workMatrixActionViewModel.SelecetdBreakReason.Description !=null)
-                        _workMatrixActionViewModel.Comment = _workMatrixActionViewModel.SelecetdBreakReason.Description;
+                    if (_workMatrixActionViewModel.SelectedBreakReason.Description !=null)
+                        _workMatrixActionViewModel.Comment = _workMatrixActionViewModel.SelectedBreakReason.Description;
                     else
                         _workMatrixActionViewModel.Comment =null;
 

@@ -154,7 +154,7 @@ namespace CydaRel.Tracker.Core.ConfigComponent
                 {
                     _loggingManager.Info($"TimedifferenceOccur for utc, _serverTime=> {_serverTime}, StopwatchBasedUtc=> {stopWatchBasedTime}, LocalTimeBasedUtc=> {localTimeBasedDateTime}, currentUtc=> {currentUtcTime}");
                     // This runs in the background and does not delay this call.
-                    TriggertoCorrectUtcTime();
+                    TriggerToCorrectUtcTime();
                 }
                 return new ApplicationDateTimeEntity(stopWatchBasedTime);
             }
@@ -240,7 +240,7 @@ namespace CydaRel.Tracker.Core.ConfigComponent
                 _loggingManager.Exit(nameof(FetchServerDateTimeAsync), nameof(ApplicationDateTimeService));
             }
         }
-        private void TriggertoCorrectUtcTime()
+        private void TriggerToCorrectUtcTime()
         {
             // Only the caller that switches 0 to 1 goes on. Others return while a correction is
             // already running.
@@ -253,7 +253,7 @@ namespace CydaRel.Tracker.Core.ConfigComponent
             {
                 try
                 {
-                    await TriggeringforUtc().ConfigureAwait(false);
+                    await TriggeringForUtc().ConfigureAwait(false);
                 }
                 finally
                 {
@@ -266,7 +266,7 @@ namespace CydaRel.Tracker.Core.ConfigComponent
         /// Tries one direct fetch first. If it fails, it falls back to the retry loop with the 15 s
         /// wait.
         /// </summary>
-        private async Task TriggeringforUtc()
+        private async Task TriggeringForUtc()
         {
             try
             {
@@ -277,12 +277,12 @@ namespace CydaRel.Tracker.Core.ConfigComponent
                 }
                 _loggingManager.Info("Direct getutc fialed, so try with timeout");
                 await RefreshServerTimeWithTimeout().ConfigureAwait(false);
-                _loggingManager.Info("RefreshServerTimeWithTimeout done at TriggertoCorrectUtcTime");
+                _loggingManager.Info("RefreshServerTimeWithTimeout done at TriggerToCorrectUtcTime");
 
             }
             finally
             {
-                _loggingManager.Info("Exiting from TriggertoCorrectUtcTime()");
+                _loggingManager.Info("Exiting from TriggerToCorrectUtcTime()");
             }
         }
     }

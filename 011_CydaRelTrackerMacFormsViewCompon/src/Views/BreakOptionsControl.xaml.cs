@@ -30,10 +30,10 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
         {
             if (this.BreakReason.SelectedItem is BreakReasonsModel model)
             {
-                _trackingRepresentationViewModel.SelecetdBreakReason = model;
+                _trackingRepresentationViewModel.SelectedBreakReason = model;
                 // A list item whose BreakReason is "Select Reason" acts as a placeholder, so it
                 // clears the typed text and hides the "other" handling.
-                if (_trackingRepresentationViewModel.SelecetdBreakReason.BreakReason == "Select Reason")
+                if (_trackingRepresentationViewModel.SelectedBreakReason.BreakReason == "Select Reason")
                 {
                     _trackingRepresentationViewModel.IsOtherOptionSelected = false;
                     ReasonTextBox.Text = "";
@@ -41,15 +41,15 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
                 else
                 {
                     //Others option
-                    if (_trackingRepresentationViewModel.SelecetdBreakReason.Id == _trackingRepresentationViewModel.OthersBreakReasonId)
+                    if (_trackingRepresentationViewModel.SelectedBreakReason.Id == _trackingRepresentationViewModel.OthersBreakReasonId)
                         _trackingRepresentationViewModel.IsOtherOptionSelected = true;
                     else
                         _trackingRepresentationViewModel.IsOtherOptionSelected = false;
                     _trackingRepresentationViewModel.BreakOptionValidationMessage = null;
-                    if (string.IsNullOrEmpty(_trackingRepresentationViewModel.SelecetdBreakReason.Description))
-                        ReasonTextBox.Text = _trackingRepresentationViewModel.SelecetdBreakReason.Description;
+                    if (string.IsNullOrEmpty(_trackingRepresentationViewModel.SelectedBreakReason.Description))
+                        ReasonTextBox.Text = _trackingRepresentationViewModel.SelectedBreakReason.Description;
                     else
-                        ReasonTextBox.Text = _trackingRepresentationViewModel.SelecetdBreakReason.Description;
+                        ReasonTextBox.Text = _trackingRepresentationViewModel.SelectedBreakReason.Description;
                 }
                 // Runs after the text box is set so the view model holds the same text the user
                 // sees, including the cleared value for the placeholder entry.
@@ -68,8 +68,8 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
         private void OnReasonChanged(object sender, TextChangedEventArgs e)
         {
             _trackingRepresentationViewModel.UserTypedReason = ReasonTextBox.Text;
-            if (_trackingRepresentationViewModel.SelecetdBreakReason != null)
-                _trackingRepresentationViewModel.SelecetdBreakReason.BreakReason = ReasonTextBox.Text;
+            if (_trackingRepresentationViewModel.SelectedBreakReason != null)
+                _trackingRepresentationViewModel.SelectedBreakReason.BreakReason = ReasonTextBox.Text;
             // Any edit clears a shown validation message until the next validation run.
             _trackingRepresentationViewModel.BreakOptionValidationMessage = null;
         }

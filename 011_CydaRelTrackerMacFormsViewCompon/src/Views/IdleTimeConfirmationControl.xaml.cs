@@ -78,17 +78,17 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
             // falls through and changes nothing.
             if (this.BreakReason.SelectedItem is BreakReasonsModel)
             {
-                this._idleTimeConfirmationViewModel.SelecetdBreakReason = (BreakReasonsModel)this.BreakReason.SelectedItem;
+                this._idleTimeConfirmationViewModel.SelectedBreakReason = (BreakReasonsModel)this.BreakReason.SelectedItem;
                 // An entry whose text equals the placeholder "Select Reason" counts as no choice:
                 // the Others flag and the description are both cleared.
-                if (this._idleTimeConfirmationViewModel.SelecetdBreakReason.BreakReason == "Select Reason")
+                if (this._idleTimeConfirmationViewModel.SelectedBreakReason.BreakReason == "Select Reason")
                 {
                     this._idleTimeConfirmationViewModel.IsOtherOptionSelected = false;
                     this._idleTimeConfirmationViewModel.WorkDescription = "";
                 }
                 else
                 {
-                    if(this._idleTimeConfirmationViewModel.SelecetdBreakReason.Id == this._idleTimeConfirmationViewModel.OthersBreakReasonId)
+                    if(this._idleTimeConfirmationViewModel.SelectedBreakReason.Id == this._idleTimeConfirmationViewModel.OthersBreakReasonId)
                     {
                         this._idleTimeConfirmationViewModel.IsOtherOptionSelected = true;
                     }
@@ -99,13 +99,13 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
 
                     // The description falls back to the reason's display text when the reason has
                     // no description of its own.
-                    if(string.IsNullOrEmpty(this._idleTimeConfirmationViewModel.SelecetdBreakReason.Description))
+                    if(string.IsNullOrEmpty(this._idleTimeConfirmationViewModel.SelectedBreakReason.Description))
                     {
-                        this._idleTimeConfirmationViewModel.WorkDescription = this._idleTimeConfirmationViewModel.SelecetdBreakReason.BreakReason;
+                        this._idleTimeConfirmationViewModel.WorkDescription = this._idleTimeConfirmationViewModel.SelectedBreakReason.BreakReason;
                     }
                     else
                     {
-                        this._idleTimeConfirmationViewModel.WorkDescription = this._idleTimeConfirmationViewModel.SelecetdBreakReason.Description;
+                        this._idleTimeConfirmationViewModel.WorkDescription = this._idleTimeConfirmationViewModel.SelectedBreakReason.Description;
                     }
                 }
 

@@ -127,12 +127,12 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
                 nsStatusItem.HighlightMode = true;
 
                 // The item is stored only if every step above succeeded, so a failure leaves it
-                // null and ClearTryIcon just logs.
+                // null and ClearTrayIcon just logs.
                 _nSStatusItem = nsStatusItem;
             });
         }
 
-        void ClearTryIcon()
+        void ClearTrayIcon()
         {
             if (_nSStatusItem != null)
             {
@@ -278,7 +278,7 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
                         WindowState = WindowStateEnum.Minimize;
                     });
 
-                    ClearTryIcon();
+                    ClearTrayIcon();
                 }
             });
         }

@@ -14,5 +14,5 @@ public interface ITrackerLiveConnection
     /// Returns void, so callers cannot await delivery or observe a failure.
     /// </summary>
     void NotifyStatusToHubAsync(UserRealTimeData userRealTimeData);
-    void SetSignelRTeardown();
+    void SetSignalRTeardown();
 }

@@ -32,7 +32,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private bool _isIdleSplitScreenEnabled;
         private string _workDescription;
         private string _completeWorkingValidationMessage;
-        private BreakReasonsModel _selecetdBreakReason;
+        private BreakReasonsModel _selectedBreakReason;
 
         public IdleTimeConfirmationViewModel(IInMemoryDb inMemoryDb, ILoggingManager loggingManager, IDayActivitySummaryService dayActivitySummaryService,
             IApplicationDateTimeService applicationDateTimeService, IUnityContainer unityContainer)
@@ -154,13 +154,13 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         public ObservableCollection<BreakReasonsModel> WorkingTypeBreakReasonsCollection { get; } = new ObservableCollection<BreakReasonsModel>();
 
-        public BreakReasonsModel SelecetdBreakReason
+        public BreakReasonsModel SelectedBreakReason
         {
-            get => _selecetdBreakReason;
+            get => _selectedBreakReason;
             set
             {
-                _selecetdBreakReason = value;
-                OnPropertyChanged(nameof(SelecetdBreakReason));
+                _selectedBreakReason = value;
+                OnPropertyChanged(nameof(SelectedBreakReason));
             }
         }
 
@@ -262,7 +262,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                     return;
                 }
 
-                if (!IsUserClickedYes && AbilityToSelectBreakReasons && SelecetdBreakReason == null)
+                if (!IsUserClickedYes && AbilityToSelectBreakReasons && SelectedBreakReason == null)
                 {
                     CompleteWorkingValidationMessage = "Please select a reason.";
                     return;
@@ -278,7 +278,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 LocalBreakOptionResponseModel.AddRange(CurrentBreakQuestions);
                 var answer = IsUserClickedYes
                     ? $"Idle time marked as working: {WorkDescription}"
-                    : $"Idle time marked as break: {SelecetdBreakReason?.BreakReason ?? WorkDescription}";
+                    : $"Idle time marked as break: {SelectedBreakReason?.BreakReason ?? WorkDescription}";
                 _loggingManager.Info(answer);
                 // The idle stretch takes the answer: work with its description, or a break with its reason and answers.
                 var idleStretch = _dayActivitySummaryService.GetTheMostRecentActivity();
@@ -286,8 +286,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 {
                     idleStretch.TrackerStatus = IsUserClickedYes ? TrackerStatusEnum.Working : TrackerStatusEnum.Break;
                     idleStretch.UserComments = WorkDescription;
-                    idleStretch.BreakReasonId = IsUserClickedYes ? null : SelecetdBreakReason?.Id;
-                    idleStretch.BreakReason = IsUserClickedYes ? null : SelecetdBreakReason?.BreakReason;
+                    idleStretch.BreakReasonId = IsUserClickedYes ? null : SelectedBreakReason?.Id;
+                    idleStretch.BreakReason = IsUserClickedYes ? null : SelectedBreakReason?.BreakReason;
                     idleStretch.BreakQuestionAndAnswerJson = LocalBreakOptionResponseModel.Count > 0 ? JsonConvert.SerializeObject(LocalBreakOptionResponseModel) : null;
                 }
                 // With the idle span split, the part answered ends at the first split time and the rest is the next

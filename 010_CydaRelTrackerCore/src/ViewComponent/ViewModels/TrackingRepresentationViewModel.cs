@@ -49,7 +49,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private bool _finishCommandActive;
         private DateTime? _resumeAtUtc;
         private DateTime? _finishAtUtc;
-        private BreakReasonsModel _selecetdBreakReason;
+        private BreakReasonsModel _selectedBreakReason;
         private string _breakOptionValidationMessage;
         private string _currentStatusDisplay;
 
@@ -218,13 +218,13 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         public bool IsReadOnlyViewVisible => false;
 
-        public BreakReasonsModel SelecetdBreakReason
+        public BreakReasonsModel SelectedBreakReason
         {
-            get => _selecetdBreakReason;
+            get => _selectedBreakReason;
             set
             {
-                _selecetdBreakReason = value;
-                OnPropertyChanged(nameof(SelecetdBreakReason));
+                _selectedBreakReason = value;
+                OnPropertyChanged(nameof(SelectedBreakReason));
                 OnPropertyChanged(nameof(IsBreakEnabled));
             }
         }
@@ -262,7 +262,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         public bool IsQuestionnaireActive => CurrentBreakQuestions.Count > 0;
 
-        public bool IsBreakEnabled => SelecetdBreakReason != null || !AbilityToSelectBreakReasons;
+        public bool IsBreakEnabled => SelectedBreakReason != null || !AbilityToSelectBreakReasons;
 
         #endregion
 
@@ -473,7 +473,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         {
             Utilities.TryCatch("Break reason selected", () =>
             {
-                if (AbilityToSelectBreakReasons && SelecetdBreakReason == null)
+                if (AbilityToSelectBreakReasons && SelectedBreakReason == null)
                 {
                     BreakOptionValidationMessage = "Please select a reason.";
                     return;
@@ -497,9 +497,9 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 LocalBreakOptionResponseModel.AddRange(CurrentBreakQuestions);
                 BreakOptionValidationMessage = null;
                 // A reason without a description (the description box left empty) goes by its name.
-                var reason = string.IsNullOrWhiteSpace(SelecetdBreakReason?.Description) ? SelecetdBreakReason?.BreakReason ?? UserTypedReason : SelecetdBreakReason.Description;
+                var reason = string.IsNullOrWhiteSpace(SelectedBreakReason?.Description) ? SelectedBreakReason?.BreakReason ?? UserTypedReason : SelectedBreakReason.Description;
                 AreBreakOptionsVisible = false;
-                Pause(TimeSpan.FromMinutes(_configManager.DefaultPausePeriod), reason, "User took a break", SelecetdBreakReason?.Id);
+                Pause(TimeSpan.FromMinutes(_configManager.DefaultPausePeriod), reason, "User took a break", SelectedBreakReason?.Id);
                 // The break keeps the answers to its reason's questions.
                 var breakStretch = _dayActivitySummaryService.GetTheMostRecentActivity();
                 if (breakStretch?.TrackerStatus == TrackerStatusEnum.Break && breakStretch.EndApplicationDateTimeEntity == null && breakStretch.BreakReason == reason)

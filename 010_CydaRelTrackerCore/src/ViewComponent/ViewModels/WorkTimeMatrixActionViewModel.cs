@@ -86,7 +86,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 
         public RelayCommand NextQuestionCommand { get; }
 
-        public WorkMatrixViolationReasons SelecetdBreakReason { get; set; }
+        public WorkMatrixViolationReasons SelectedBreakReason { get; set; }
         public event EventHandler BreakOptionsResetHandler;
 
         public bool SubmitButtonVisible
@@ -275,7 +275,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 // this entry's rule category or has no category. The placeholder rows set no Id,
                 // so they count as nothing selected.
                 if (string.IsNullOrWhiteSpace(Comment) || (_inMemoryDb.WorkMatrixViolationReasons != null && _inMemoryDb.WorkMatrixViolationReasons.Where(x => x.RuleCategoryEnum == WorkTimeMatrixOnScreen.RuleCategoryEnum || x.RuleCategoryEnum == null).ToList().Count > 0 &&
-                                (SelecetdBreakReason?.Id == null || SelecetdBreakReason?.Id == Guid.Empty)))
+                                (SelectedBreakReason?.Id == null || SelectedBreakReason?.Id == Guid.Empty)))
                 {
                     ValidationMessage = "Please provide a response";
                 }
@@ -304,7 +304,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                         questionToUpdate.Answered = true;
                         // Marks the answer as not yet published.
                         questionToUpdate.IsPublished = false;
-                        questionToUpdate.ReasonOptionId = SelecetdBreakReason?.Id;
+                        questionToUpdate.ReasonOptionId = SelectedBreakReason?.Id;
                         // The local save runs in the background and is not awaited, so the view
                         // moves on at once. A failure here is not seen by this method.
                         _ = Task.Run(async () =>
@@ -333,7 +333,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                     }
                     SubmitButtonVisible = index + 1 == _workTimeMatrixAppModels.Count;
                     // Clears the reason choice so it does not carry over to the next entry.
-                    SelecetdBreakReason = null;
+                    SelectedBreakReason = null;
                     OnPropertyChanged(nameof(Index));
                     OnPropertyChanged(nameof(SubmitButtonVisible));
                     OnPropertyChanged(nameof(AtleastChartext));

@@ -44,7 +44,7 @@ public interface IIdleTimeConfirmationViewModel : INotifyPropertyChanged
     /// </summary>
     ObservableCollection<BreakReasonsModel> WorkingTypeBreakReasonsCollection { get; }
 
-    BreakReasonsModel SelecetdBreakReason { get; set; }
+    BreakReasonsModel SelectedBreakReason { get; set; }
 
     bool IsOtherOptionSelected { get; set; }
 

@@ -106,7 +106,7 @@ public interface ITrackingRepresentationViewModel : INotifyPropertyChanged
     /// </summary>
     ObservableCollection<BreakReasonsModel> BreakReasonsCollection { get; }
 
-    BreakReasonsModel SelecetdBreakReason { get; set; }
+    BreakReasonsModel SelectedBreakReason { get; set; }
 
     string BreakOptionValidationMessage { get; set; }
 

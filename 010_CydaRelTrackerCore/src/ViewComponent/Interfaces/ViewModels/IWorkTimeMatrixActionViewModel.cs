@@ -11,7 +11,7 @@ public interface IWorkTimeMatrixActionViewModel
 {
     event EventHandler BreakOptionsResetHandler;
 
-    WorkMatrixViolationReasons SelecetdBreakReason { get; set; }
+    WorkMatrixViolationReasons SelectedBreakReason { get; set; }
 
     string Comment { get; set; }
 
