@@ -10,7 +10,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
 {
     public partial class TaskTrackerService : ITaskTrackerService
     {
-        #region Crash recovery on startup (Phase 3.9)
+        #region Crash recovery on startup
 
         /// <summary>
         /// Force-quit detection. If the previous process exited with a task session
