@@ -3,7 +3,7 @@ using Avalonia.Controls;
 namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
 {
     /// <summary>
-    /// The window has no .axaml: its layout is built in code by PopulateLayout (TrackerInteractiveControl.2).
+    /// The window has no .axaml: its layout is built in code by PopulateLayout (TrackerInteractiveControl.PopulateLayout).
     /// </summary>
     public partial class TrackerInteractiveControl
     {

@@ -1,6 +1,7 @@
+using System;
 using CydaRel.Tracker.Core;
-using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 using CydaRel.Tracker.Core.ViewComponent.Interfaces.ViewModels;
+using CydaRel.Tracker.Core.ViewComponent.Interfaces.Views;
 using Unity;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -8,22 +9,21 @@ using Xamarin.Forms.Xaml;
 namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class AppStoreLinkPopupControl : ContentView, IPlayStoreLinkPopUpControl
+    public partial class PlayStoreLinkPopupControl : ContentView, IPlayStoreLinkPopUpControl
     {
         private readonly IPlayStoreViewModel _playStoreViewModel;
-        /// <summary>
-        /// Code-behind for the QR popup; closing is delegated to the shared view model rather than
-        /// removing this view, so whatever shows the popup also hides it.
-        /// </summary>
-        public AppStoreLinkPopupControl()
+
+        public PlayStoreLinkPopupControl()
         {
             InitializeComponent();
-            // Resolved after InitializeComponent, so the tap handler needs this container
-            // registration before the close icon is tapped.
+            // Resolved from the shared container rather than injected, because XAML creates this
+            // control through its parameterless constructor.
             _playStoreViewModel = ApplicationUnityConfig.UnityContainer.Resolve<IPlayStoreViewModel>();
         }
-        private void OnAppStoreCloseClicked(object sender, System.EventArgs e)
+
+        void OnPlayStoreCloseClicked(object sender, EventArgs e)
         {
+            // Closing is left to the view model; the popup does not hide itself.
             _playStoreViewModel.ClosePlayStoreOptionCommandHandler();
         }
     }

@@ -8,7 +8,7 @@ namespace CydaRel.Tracker.Mac.Forms.ViewComponent.Views.Settings
     /// <summary>
     /// What InitializeComponent of WorkingHoursSettingsControl (built in code, no .xaml) uses and no
     /// part declares: the constructor, the named lists and the lists' item templates. Every list
-    /// shows the same message cell (CreateMessageCell in .2).
+    /// shows the same message cell (CreateMessageCell in .MessageCell).
     /// </summary>
     public partial class WorkingHoursSettingsControl
     {
