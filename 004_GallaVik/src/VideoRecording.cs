@@ -17,8 +17,7 @@ namespace GallaVik
             // The caller's logger is wrapped so the recorder can switch debug logging on per
             // recording without touching the caller's logger.
             Logging.VideoRecorderLogWrapper wrappedLogger = new Logging.VideoRecorderLogWrapper(logger);
-            VideoRecorderThread.VRThreadManager recorder = new VideoRecorderThread.VRThreadManager(captureSource, wrappedLogger);
-            return recorder;
+            return new VideoRecorderThread.VRThreadManager(captureSource, wrappedLogger);
         }
 
         /// <summary>
@@ -32,8 +31,7 @@ namespace GallaVik
             // The audio-video manager also initialises the shared audio manager in its
             // constructor; when that fails it only logs, and recording goes on with video alone.
             Logging.VideoRecorderLogWrapper wrappedLogger = new Logging.VideoRecorderLogWrapper(logger);
-            VideoRecorderThread.AVRThreadManager recorder = new VideoRecorderThread.AVRThreadManager(captureSource, wrappedLogger);
-            return recorder;
+            return new VideoRecorderThread.AVRThreadManager(captureSource, wrappedLogger);
         }
     }
 }

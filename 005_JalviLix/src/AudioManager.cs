@@ -110,8 +110,7 @@ namespace JalviLix
             // is loaded and false is returned.
             if (!string.IsNullOrEmpty(platformDll))
             {
-                string binFolder = GetPlatformBasePath();
-                string dllName = Path.Combine(binFolder, platformDll);
+                string dllName = Path.Combine(GetPlatformBasePath(), platformDll);
                 try
                 {
                     _logger.Info("Loading Audio Driver " + dllName);

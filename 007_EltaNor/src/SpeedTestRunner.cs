@@ -233,8 +233,7 @@ namespace EltaNor {
                     AllTasks.Add(Updater);
                     // Waiting inside the loop makes each server's ping finish before the next one
                     // starts, so pings run one after another.
-                    Task[] Remaining = AllTasks.ToArray();
-                    Task.WaitAll(Remaining);
+                    Task.WaitAll(AllTasks.ToArray());
                 }
             }
 
@@ -318,7 +317,7 @@ namespace EltaNor {
                 if (End > 0) {
                     // Estimate is bytes per millisecond from one 65535-byte post, e.g. 65535 bytes
                     // in 100ms gives about 655.
-                    EstSpeed = (double)65535 / End;
+                    EstSpeed = 65535 / End;
                     Debug($"EstSpeed {EstSpeed}");
                 } else
                     EstSpeed = 65535;
@@ -377,7 +376,7 @@ namespace EltaNor {
                             Interlocked.Increment(ref CurrentThreadCount);
 
                             while (!Canc.IsCancellationRequested)
-                                await UploadAsync(httpClient, URL, Guid.NewGuid(), _testGuid, (int)uploadbuffer.Length, Canc.Token).ConfigureAwait(false);
+                                await UploadAsync(httpClient, URL, Guid.NewGuid(), _testGuid, uploadbuffer.Length, Canc.Token).ConfigureAwait(false);
 
                             Interlocked.Decrement(ref CurrentThreadCount); CurrentThreadCount--;
                         }
@@ -400,8 +399,7 @@ namespace EltaNor {
 
             // The result is whatever the last sample tick computed; it stays at its previous value
             // if no tick saw every worker active.
-            double Speed = retUploadSpeed;
-            return Speed;
+            return retUploadSpeed;
         }
 
         public void Test(string BaseUrl, Guid? spludge, Guid? testID, int? sizeInBytes, CancellationToken cancellationToken) {
@@ -571,7 +569,7 @@ namespace EltaNor {
                 httpClient.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue() { NoCache = true };
 
                 while (!((ThreadParams)Canc).Token.IsCancellationRequested)
-                    await DownloadAsync(httpClient, URL, Guid.NewGuid(), _testGuid, (int)20000, ((ThreadParams)Canc).Token).ConfigureAwait(true);
+                    await DownloadAsync(httpClient, URL, Guid.NewGuid(), _testGuid, 20000, ((ThreadParams)Canc).Token).ConfigureAwait(true);
 
                 ((ThreadParams)Canc).Event.Set();
             }
@@ -610,7 +608,7 @@ namespace EltaNor {
                             httpClient.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue() { NoCache = true };
 
                             while (!Canc.IsCancellationRequested)
-                                await DownloadAsync(httpClient, URL, Guid.NewGuid(), _testGuid, (int)20000, Canc.Token).ConfigureAwait(false);
+                                await DownloadAsync(httpClient, URL, Guid.NewGuid(), _testGuid, 20000, Canc.Token).ConfigureAwait(false);
                         }
                     } catch (TaskCanceledException) {  } catch (Exception E) { Error(E.Message, E); }
                 }, Canc.Token);

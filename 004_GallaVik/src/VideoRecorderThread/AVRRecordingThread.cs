@@ -213,8 +213,7 @@ namespace GallaVik.VideoRecorderThread
                                     this._logger.Error("VIDEO: Exception Capturing Frame.", ex);
                                 }
 
-                                TimeSpan tsPostCapture = (DateTime.Now - starttimer);
-                                double nTimeDelta = tsPostCapture.TotalMilliseconds;
+                                double nTimeDelta = (DateTime.Now - starttimer).TotalMilliseconds;
 
                                 // The capture time is subtracted so frames keep to the target
                                 // rate. For example, a 100 ms interval with a 30 ms capture waits
@@ -348,8 +347,7 @@ namespace GallaVik.VideoRecorderThread
                             outputFileName = _currentConfig.AudioVideoOutputDirectory + "/" + _currentConfig.AudioVideoOutputPrefix + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_vt1";
                         }
 
-                        DateTime timestamp = DateTime.UtcNow;
-                        outPipe = new Pipes.VideoRecordingPipe_VPXENC(_currentConfig.VPXFilePath, outputFileName, _logger, timestamp);
+                        outPipe = new Pipes.VideoRecordingPipe_VPXENC(_currentConfig.VPXFilePath, outputFileName, _logger, DateTime.UtcNow);
                     }
                     else
                     {
@@ -364,8 +362,7 @@ namespace GallaVik.VideoRecorderThread
                         }
 
 
-                        DateTime timestamp = DateTime.UtcNow;
-                        outPipe = new Pipes.VideoRecordingPipe_FileStream(outputFileName, _logger, timestamp);
+                        outPipe = new Pipes.VideoRecordingPipe_FileStream(outputFileName, _logger, DateTime.UtcNow);
                     }
 
                     Y4M = new Composer.VideoRecorderComposerY4M(_captureSource, outPipe, _currentConfig.VideoTargetFrameRate, _logger);
@@ -431,8 +428,7 @@ namespace GallaVik.VideoRecorderThread
                                 outputFileName = _currentConfig.AudioVideoOutputDirectory + "/" + _currentConfig.AudioVideoOutputPrefix + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_at1";
                             }
 
-                            DateTime timestamp = DateTime.UtcNow;
-                            outAudioPipe = new Pipes.VideoRecordingPipe_FileStream(outputFileName, _logger, timestamp);
+                            outAudioPipe = new Pipes.VideoRecordingPipe_FileStream(outputFileName, _logger, DateTime.UtcNow);
                         }
                         else if (_currentConfig.AudioOutputType == AudioRecordingOutputType.Wav)
                         {
@@ -445,8 +441,7 @@ namespace GallaVik.VideoRecorderThread
                                 outputFileName = _currentConfig.AudioVideoOutputDirectory + "/" + _currentConfig.AudioVideoOutputPrefix + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + "_at2";
                             }
 
-                            DateTime timestamp = DateTime.UtcNow;
-                            outAudioPipe = new Pipes.VideoRecordingPipe_FileStream(outputFileName, _logger, timestamp);
+                            outAudioPipe = new Pipes.VideoRecordingPipe_FileStream(outputFileName, _logger, DateTime.UtcNow);
                         }
 
                         if (outAudioPipe == null)
