@@ -34,8 +34,7 @@ public class TrayIconManager
                 
                 statusItem.SendActionOn(NSTouchPhase.Any);
                 
-                ObjCRuntime.Selector action = new ObjCRuntime.Selector("MenuAction:");
-                statusItem.Action = action;
+                statusItem.Action = new ObjCRuntime.Selector("MenuAction:");
 
                 NSMenu menu = new NSMenu();
                 

@@ -259,8 +259,7 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
                 BreakReason.SelectedItem = null;
                 if (textBox != null)
                 {
-                    var searchText = textBox.Text;
-                    _trackingRepresentationViewModel.ApplySearchForBreakOptions(searchText);
+                    _trackingRepresentationViewModel.ApplySearchForBreakOptions(textBox.Text);
                 }
             });
         }

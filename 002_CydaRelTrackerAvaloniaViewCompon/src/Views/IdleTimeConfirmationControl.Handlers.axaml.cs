@@ -259,8 +259,7 @@ public partial class IdleTimeConfirmationControl : UserControl, IIdleTimeConfirm
             BreakReason.SelectedItem = null;
             if (textBox != null)
             {
-                var text = textBox.Text;
-                _idleTimeConfirmationViewModel.ApplySearchForBreakOptions(text);
+                _idleTimeConfirmationViewModel.ApplySearchForBreakOptions(textBox.Text);
             }
         });
     }

@@ -209,8 +209,8 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
                     // Puts back the content-sized, non-topmost window after the locked mode.
                     SizeToContent = SizeToContent.WidthAndHeight;
 
-                    SetWindowLevel(this, 0);
-                    ((Window)this).Topmost = false;
+                    SetWindowLevel(this, NSNormalWindowLevel);
+                    Topmost = false;
 
                     // Collects generations 0 and 1 without blocking, then waits for finalizers, so
                     // the closed overlays are finalized during this call.

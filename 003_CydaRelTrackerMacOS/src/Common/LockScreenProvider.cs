@@ -27,8 +27,7 @@ namespace CydaRel.Tracker.MacOS.Common
             // This is the application's base folder, so the path does not depend on the
             // process's working directory.
             var assemblyDir = AppDomain.CurrentDomain.BaseDirectory;
-            var imagePath = _ioWrapper.PathCombine(assemblyDir, "lockscreen.jpg");
-            return imagePath;
+            return _ioWrapper.PathCombine(assemblyDir, "lockscreen.jpg");
         }
     }
 }

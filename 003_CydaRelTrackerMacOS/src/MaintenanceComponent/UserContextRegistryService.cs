@@ -87,7 +87,6 @@ public class UserContextRegistryService : IUserContextRegistryService
 		var tempPath = "";
 		tempPath = _ioWrapper.PathCombine(_configManager.CydaRelDBPathNew, _configManager.ProductModuleName);
 		_ioWrapper.CreateDirectoryRecursively(tempPath);
-		var path = _ioWrapper.PathCombine(tempPath, "LoggedInUserContext.json");
-		return path;
+		return _ioWrapper.PathCombine(tempPath, "LoggedInUserContext.json");
 	}
 }
