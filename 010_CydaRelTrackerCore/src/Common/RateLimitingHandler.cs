@@ -67,7 +67,7 @@ namespace CydaRel.Tracker.Core.Common
             var cause = decision.Reason == ApiRateLimitReason.ServerCooldown
                 ? "server Retry-After still running"
                 : "agent call budget spent";
-            return new HttpResponseMessage((HttpStatusCode)429)
+            return new HttpResponseMessage(HttpStatusCode.TooManyRequests)
             {
                 RequestMessage = request,
                 ReasonPhrase = NotSentReasonPhrase,

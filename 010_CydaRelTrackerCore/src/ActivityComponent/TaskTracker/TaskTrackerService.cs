@@ -285,8 +285,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
                     try
                     {
                         _selfInitiatedBreakChange = true;
-                        var nowBad = _applicationDateTimeService.GetCurrentUtcDateTime();
-                        _dayActivitySummaryService.ResumeAsync(forceEarlyResume: false, nowBad, reason);
+                        _dayActivitySummaryService.ResumeAsync(forceEarlyResume: false, _applicationDateTimeService.GetCurrentUtcDateTime(), reason);
                     }
                     catch (Exception ex)
                     {
@@ -327,8 +326,7 @@ namespace CydaRel.Tracker.Core.ActivityComponent.TaskTracker
                 // Mirror StartInternalAsync's StartTracking call so the status bar reflects the resumed task.
                 try
                 {
-                    var nowStatusBar = _applicationDateTimeService.GetCurrentUtcDateTime();
-                    _activityController.StartTracking(true, nowStatusBar, "TaskTracker:ResumeFromBreak");
+                    _activityController.StartTracking(true, _applicationDateTimeService.GetCurrentUtcDateTime(), "TaskTracker:ResumeFromBreak");
                 }
                 catch (Exception ex)
                 {

@@ -40,7 +40,7 @@ namespace CydaRel.Tracker.Core.DatabaseComponent.DbEntities
             UserId = webcamSnapshotAppEntity.UserId;
             // Stored as a plain int so the column does not depend on the enum type; null means no
             // status was recorded.
-            CaptureStatus = (int)webcamSnapshotAppEntity.CaptureStatus;
+            CaptureStatus = webcamSnapshotAppEntity.CaptureStatus;
             CaptureStatusDetail = webcamSnapshotAppEntity.CaptureStatusDetail;
         }
 

@@ -239,10 +239,10 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 return true;
             }
 
-            var trackingRepresentationViewModel = ApplicationUnityConfig.UnityContainer.Resolve<IDayActivitySummaryService>();
+            var dayActivitySummaryService = ApplicationUnityConfig.UnityContainer.Resolve<IDayActivitySummaryService>();
             // Suppressed when idle, outside an active shift, after the day is finished, or while
             // an idle dialog is open. The property patterns are false when the view model is null.
-            if (trackingRepresentationViewModel.GetTheCurrentStatus() == TrackerStatusEnum.Idle ||
+            if (dayActivitySummaryService.GetTheCurrentStatus() == TrackerStatusEnum.Idle ||
                 !InMemoryDb.IsThereAnActiveShiftNow(_unityContainer.Resolve<IApplicationDateTimeService>().GetCurrentUtcDateTime()) ||
                 InMemoryDb.TimeSummaryAppEntity?.FinishDateTimeEntity != null ||
                 trackerInteractiveViewModel is { IsHalfIdleTimeVisible: true } ||

@@ -580,8 +580,7 @@ public class TaskTrackerViewModel : ViewModelBase, ITaskTrackerViewModel
         {
             try
             {
-                var isTrackingEnabled = _inMemoryDb?.TrackerConfigFromServer?.TrackerSettings?.IsTrackingEnabled;
-                return isTrackingEnabled == false;
+                return _inMemoryDb?.TrackerConfigFromServer?.TrackerSettings?.IsTrackingEnabled == false;
             }
             catch { return false; }
         }

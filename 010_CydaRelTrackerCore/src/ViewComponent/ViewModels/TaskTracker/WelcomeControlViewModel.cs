@@ -599,8 +599,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels.TaskTracker
             {
                 try
                 {
-                    var now = DateTime.Now;
-                    return now.ToString("dd-MMM-yyyy (dddd)");
+                    return DateTime.Now.ToString("dd-MMM-yyyy (dddd)");
                 }
                 catch { return string.Empty; }
             }
@@ -619,8 +618,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels.TaskTracker
 
                 try
                 {
-                    var local = session.StartedUtc.ToLocalTime();
-                    return "Start Time : " + local.ToString("hh:mm tt");
+                    return "Start Time : " + session.StartedUtc.ToLocalTime().ToString("hh:mm tt");
                 }
                 catch { return string.Empty; }
             }
