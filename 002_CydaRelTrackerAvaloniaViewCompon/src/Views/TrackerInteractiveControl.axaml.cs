@@ -774,7 +774,7 @@ public partial class TrackerInteractiveControl : Window, ITrackerInteractiveCont
     private void OnCloseTroubleshootMessagePopUp(object sender, PointerPressedEventArgs e)
     {
         _trackerInteractiveViewModel!.IsSyncMessagePopupOpened = false;
-        _trackerInteractiveViewModel!.IsNotStartedAlertMessagePopUpOpend = false;
+        _trackerInteractiveViewModel!.IsNotStartedAlertMessagePopUpOpened = false;
         // Both popup flags are cleared before the refresh so it sees them closed.
         _trackerInteractiveViewModel.RefreshVisibilities();
     }

@@ -5,15 +5,15 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
 {
     /// <summary>
     /// The Google Play and App Store QR popups: closing one tells whoever shows the popups
-    /// (ClosePlatStoreControlHandler) to hide them.
+    /// (ClosePlayStoreControlHandler) to hide them.
     /// </summary>
     public class PlayStoreViewModel : IPlayStoreViewModel
     {
-        public event EventHandler ClosePlatStoreControlHandler;
+        public event EventHandler ClosePlayStoreControlHandler;
 
         public void ClosePlayStoreOptionCommandHandler()
         {
-            ClosePlatStoreControlHandler?.Invoke(this, EventArgs.Empty);
+            ClosePlayStoreControlHandler?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
         private bool _isWorkTimeMatrixVisible;
         private bool _isExitVisible;
         private bool _isSyncMessagePopupOpened;
-        private bool _isNotStartedAlertMessagePopUpOpend;
+        private bool _isNotStartedAlertMessagePopUpOpened;
         private bool _isFixingSyncProblem;
         private bool _isFixingTrackingProblem;
 
@@ -61,7 +61,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             // The password reset returns to the sign-in when the user asks for it or the reset went through.
             forgotPasswordViewModel.UserRequestedToSignin += (_, _) => IsForgotPasswordVisible = false;
             forgotPasswordViewModel.SuccessfulPasswordResetHandler += (_, _) => IsForgotPasswordVisible = false;
-            playStoreViewModel.ClosePlatStoreControlHandler += (_, _) =>
+            playStoreViewModel.ClosePlayStoreControlHandler += (_, _) =>
             {
                 IsPlayStorePopupVisible = false;
                 IsAppStorePopupVisible = false;
@@ -209,10 +209,10 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             set => SetValue(ref _isSyncMessagePopupOpened, value, nameof(IsSyncMessagePopupOpened));
         }
 
-        public bool IsNotStartedAlertMessagePopUpOpend
+        public bool IsNotStartedAlertMessagePopUpOpened
         {
-            get => _isNotStartedAlertMessagePopUpOpend;
-            set => SetValue(ref _isNotStartedAlertMessagePopUpOpend, value, nameof(IsNotStartedAlertMessagePopUpOpend));
+            get => _isNotStartedAlertMessagePopUpOpened;
+            set => SetValue(ref _isNotStartedAlertMessagePopUpOpened, value, nameof(IsNotStartedAlertMessagePopUpOpened));
         }
 
         /// <summary>
@@ -233,11 +233,11 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             private set => SetValue(ref _isFixingTrackingProblem, value, nameof(IsFixingTrackingProblem));
         }
 
-        public bool IsTroubleshootMessageVisible => IsSyncMessagePopupOpened || IsNotStartedAlertMessagePopUpOpend;
+        public bool IsTroubleshootMessageVisible => IsSyncMessagePopupOpened || IsNotStartedAlertMessagePopUpOpened;
 
         public bool IsSyncProblemVisible => IsSyncMessagePopupOpened;
 
-        public bool IsTrackingProblemVisible => IsNotStartedAlertMessagePopUpOpend;
+        public bool IsTrackingProblemVisible => IsNotStartedAlertMessagePopUpOpened;
 
         public bool IsSyncAlertVisible => IsSyncProblemVisible || IsTrackingProblemVisible;
 
@@ -348,7 +348,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             {
                 IsFixingTrackingProblem = true;
                 await _dayActivitySummaryService.RefreshViewsAsync().ConfigureAwait(false);
-                IsNotStartedAlertMessagePopUpOpend = false;
+                IsNotStartedAlertMessagePopUpOpened = false;
             }
             catch (Exception exception)
             {

@@ -9,7 +9,7 @@ public interface IPlayStoreViewModel
 {
     #region Event Declarations
 
-    event EventHandler ClosePlatStoreControlHandler;
+    event EventHandler ClosePlayStoreControlHandler;
 
     void ClosePlayStoreOptionCommandHandler();
 

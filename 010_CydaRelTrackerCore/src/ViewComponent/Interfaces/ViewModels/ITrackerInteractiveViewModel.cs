@@ -61,7 +61,7 @@ public interface ITrackerInteractiveViewModel : INotifyPropertyChanged
 
     bool IsSyncMessagePopupOpened { get; set; }
 
-    bool IsNotStartedAlertMessagePopUpOpend { get; set; }
+    bool IsNotStartedAlertMessagePopUpOpened { get; set; }
 
     RelayCommand LogoutCommand { get; }
 
