@@ -53,10 +53,13 @@ namespace Windows.Tests
             breaks.PauseCommand.Execute(null);
             Assert.Equal(TimeSpan.FromMinutes(15), Assert.Single(pauses).PauseAmount);
 
-            // NextDateCommand steps back to yesterday, where no pause is offered.
-            breaks.NextDateCommand.Execute(null);
+            // PreviousDateCommand steps back to yesterday, where no pause is offered; NextDateCommand returns to today.
+            breaks.PreviousDateCommand.Execute(null);
             Assert.Equal("Yesterday", Assert.Single(breaks.UserBreaks).BreakReason);
             Assert.False(breaks.PauseImageVisibility);
+            breaks.NextDateCommand.Execute(null);
+            Assert.Equal(today, breaks.TimesheetDate);
+            Assert.True(breaks.PauseImageVisibility);
         }
 
         private static DayActivitySummaryModel Row(Guid userId, TrackerStatusEnum status, DateTime start, DateTime? end, string reason)

@@ -193,7 +193,7 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
                 {
                     // Each step goes through the setter, which refreshes the list and the pause
                     // image. A null date leaves everything unchanged.
-                    TimesheetDate = TimesheetDate.Value.AddDays(-1);
+                    TimesheetDate = TimesheetDate.Value.AddDays(1);
                 }
             });
         }
@@ -204,8 +204,8 @@ namespace CydaRel.Tracker.Core.ViewComponent.ViewModels
             {
                 if (TimesheetDate != null)
                 {
-                    // AddDays(1) moves to the following day.
-                    TimesheetDate = TimesheetDate.Value.AddDays(1);
+                    // AddDays(-1) moves to the day before.
+                    TimesheetDate = TimesheetDate.Value.AddDays(-1);
                 }
             });
         }
