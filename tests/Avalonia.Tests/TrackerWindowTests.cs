@@ -89,6 +89,8 @@ namespace Avalonia.Tests
 
                 Assert.Equal("Please enter the email address and the password.", ValidationMessage(window));
                 Assert.True(Visible<LoginView>(window));
+                // Before anyone signs in, the exit-only menu is reachable.
+                Assert.Contains(window.GetLogicalDescendants().OfType<Grid>(), g => g.Classes.Contains("ExitOptionGridStyle") && g.IsEffectivelyVisible);
                 window.Close();
             }
             finally

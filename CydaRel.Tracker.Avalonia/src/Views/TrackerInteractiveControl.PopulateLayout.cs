@@ -286,10 +286,10 @@ namespace CydaRel.Tracker.Avalonia.ViewComponent.Views
             rootGrid.Children.Add(CreateHost(new UserNotificationControl(), new Binding("IsSubscriptionEnded") { Converter = invertedConverter }));
 
             // Both exit grids share one auto-width column and overlap. The logout variant is keyed
-            // to IsExitVisible and the exit-only variant to IsLoginViewVisible, so the flags decide
-            // which menu is reachable.
+            // to IsExitVisible and the exit-only variant to IsLoginViewVisible; the area shows
+            // while either does, so the flags decide which menu is reachable.
             var exitArea = new Grid { VerticalAlignment = VerticalAlignment.Bottom };
-            exitArea.Bind(IsVisibleProperty, new Binding("IsExitVisible"));
+            exitArea.Bind(IsVisibleProperty, new MultiBinding { Converter = BoolConverters.Or, Bindings = { new Binding("IsExitVisible"), new Binding("IsLoginViewVisible") } });
             exitArea.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Auto));
             var exitWithLogoutGrid = CreateExitGrid(window, true);
             exitWithLogoutGrid.Bind(IsVisibleProperty, new Binding("IsExitVisible"));
