@@ -175,6 +175,7 @@ namespace Avalonia.Tests
                 Assert.True(viewModel.IsSettingsVisible);
                 Assert.Contains("SelectedOptionStyle", tabs.FindControl<Border>("SettingsBorder")!.Classes);
                 Assert.DoesNotContain("SelectedOptionStyle", tabs.FindControl<Border>("HomeBorder")!.Classes);
+                Assert.DoesNotContain("SelectedOptionStyle", tabs.FindControl<TextBlock>("HomeText")!.Classes);
                 window.Close();
             }
             finally
